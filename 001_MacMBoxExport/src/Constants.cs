@@ -1,0 +1,15 @@
+namespace MacMBoxExport
+{
+	public class Constants
+	{
+		/// <summary>
+		/// Shared instance that is read by the licence lookup. It must be assigned before any
+		/// licence fetch.
+		/// </summary>
+		public static Class1 class1Obj;
+
+		public Constants()
+		{
+		}
+	}
+}

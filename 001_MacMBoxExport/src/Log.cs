@@ -1,0 +1,86 @@
+using System;
+using System.Linq;
+using System.IO;
+using Aspose.Email.Mapi;
+using static MacMBoxExport.ConstantsDll;
+using Foundation;
+
+namespace MacMBoxExport
+{
+    /// <summary>
+    /// Three append-only logs in Desktop/PRODUCTROOTDIR/PRODUCTNAMEDIR. Append mode creates a
+    /// missing file but not a missing folder, so a missing folder throws, which is caught and
+    /// returned as false.
+    /// </summary>
+    public class Log
+    {
+        public Log()
+        {
+
+        }
+
+        public static Boolean WriteLog(string strMessage)
+        {
+            try
+            {
+
+              
+                string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                // Each call opens, writes one line and closes, so nothing stays open between
+                // calls.
+                string logFilePath = folderPath + "/" + PRODUCTROOTDIR + "/" + PRODUCTNAMEDIR + "" + "/SavingLog.txt";
+                System.IO.Stream LogFilePath = new System.IO.FileStream(logFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
+                var sw = new System.IO.StreamWriter(LogFilePath);
+                sw.WriteLine(strMessage);
+                sw.Close();
+                LogFilePath.Close();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+        }
+
+        public static Boolean WriteFailLog(string strMessage)
+        {
+            try
+            {
+
+                string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                string logFilePath = folderPath + "/" + PRODUCTROOTDIR + "/" + PRODUCTNAMEDIR + "" + "/FailedLog.txt";
+                System.IO.Stream LogFilePath = new System.IO.FileStream(logFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
+                var sw = new System.IO.StreamWriter(LogFilePath);
+                sw.WriteLine(strMessage);
+                sw.Close();
+                LogFilePath.Close();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+        }
+
+        public static Boolean WriteErrorLog(string strMessage)
+        {
+            try
+            {
+
+                string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                string logFilePath = folderPath + "/" + PRODUCTROOTDIR + "/" + PRODUCTNAMEDIR + "" + "/"+PRODUCTNAMEDIR+"ErrorLog.txt";
+                System.IO.Stream LogFilePath = new System.IO.FileStream(logFilePath,System.IO.FileMode.Append, System.IO.FileAccess.Write);
+                var sw = new System.IO.StreamWriter(LogFilePath);
+                // Only the error log prefixes each line with the local date and time.
+                sw.WriteLine(DateTime.Now.ToString()+" "+strMessage);
+                sw.Close();
+                LogFilePath.Close();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+        }
+    }
+}
