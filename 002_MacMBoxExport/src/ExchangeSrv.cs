@@ -167,6 +167,30 @@ namespace MacMBoxExport
             return _client.GetMailboxInfo(targetMailbox.Trim());
         }
 
+        // Points the signed-in connection at another mailbox (null or blank = the signed-in user's
+        // own) and reloads its folder metadata; throws when that mailbox cannot be opened.
+        public static void SelectTargetMailbox(string mailbox)
+        {
+            if (_client == null)
+                throw new InvalidOperationException("Exchange is not signed in.");
+
+            try { _client.ResetImpersonation(); } catch { }
+            lock (_syncRoot)
+            {
+                _folderPathCache.Clear();
+            }
+
+            ExchangeSettings.TargetMailbox = String.IsNullOrWhiteSpace(mailbox) ? null : mailbox.Trim();
+            ExchangeMailboxInfo mailboxInfo = GetMailboxInfoForRun();
+            if (mailboxInfo == null || String.IsNullOrEmpty(mailboxInfo.RootUri))
+                throw new InvalidOperationException("Exchange did not return mailbox folder metadata for '" + (ExchangeSettings.TargetMailbox ?? ExchangeSettings.User) + "'.");
+
+            _rootUri = mailboxInfo.RootUri;
+            _contactsUri = mailboxInfo.ContactsUri;
+            _calendarUri = mailboxInfo.CalendarUri;
+            _mailboxInfo = mailboxInfo;
+        }
+
         // Reads the GetUserAdminMailboxes SOAP response directly into a plain DTO list.
         public static bool TryGetAdminMailboxes(out List<ExchangeAdminMailbox> mailboxes)
         {

@@ -1,7 +1,6 @@
 using Aspose.Email.Clients;
 using Microsoft.Identity.Client;
 using System;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Azure.Core;
@@ -65,6 +64,23 @@ namespace MacMBoxExport
             // Get new token
             _accessToken = GetTokenAsync().GetAwaiter().GetResult();
             return new OAuthToken(_accessToken);
+        }
+
+        /// <summary>
+        /// Returns a valid access token: the shared one or its silent renewal (GetValidTokenAsync),
+        /// else a sign-in through the browser for scope1 (the scopes the silent renewals ask for; the
+        /// bare Graph address in _scopes is no valid scope), whose result becomes the shared result.
+        /// </summary>
+        public async Task<string> GetTokenAsync()
+        {
+            AuthenticationResult result = await GetValidTokenAsync(CancellationToken.None).ConfigureAwait(false);
+            if (result == null || result.ExpiresOn <= DateTimeOffset.UtcNow)
+            {
+                result = await _pca.AcquireTokenInteractive(scope1).ExecuteAsync().ConfigureAwait(false);
+                ConstantsDll.resultTar = result;
+            }
+            _accessToken = result.AccessToken;
+            return _accessToken;
         }
 
         /// <summary>

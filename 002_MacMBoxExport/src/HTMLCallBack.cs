@@ -2,7 +2,6 @@ namespace MacMBoxExport
 {
     using System;
     using System.Net;
-    using Aspose.Words;
     using Aspose.Words.Loading;
 
     /// <summary>

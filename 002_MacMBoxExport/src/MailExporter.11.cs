@@ -2,11 +2,7 @@ using System;
 using System.IO;
 using Aspose.Email.Mapi;
 using System.Text;
-using Aspose.Email;
 using Aspose.Email.Clients;
-using Aspose.Email.Clients.Google;
-using Aspose.Email.Clients.Exchange;
-using Aspose.Email.Clients.Exchange.WebService;
 using Aspose.Email.Clients.Imap;
 
 namespace MacMBoxExport

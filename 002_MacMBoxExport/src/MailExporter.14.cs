@@ -1,4 +1,3 @@
-using Aspose.Email.Mapi;
 using Microsoft.Graph;
 using Microsoft.Graph.Me.MailFolders;
 using Microsoft.Graph.Me.MailFolders.Item.ChildFolders;
@@ -6,16 +5,18 @@ using Microsoft.Graph.Me.Messages.Item.Attachments.CreateUploadSession;
 using Microsoft.Graph.Models;
 using Microsoft.Kiota.Abstractions;
 using System.IO;
-using System.Net.Http.Headers;
-using System.Text;
 using System.Threading.Tasks;
-using static System.Net.Mime.MediaTypeNames;
 namespace MacMBoxExport
 {
 	public partial class MailExporter
 	{
 		private sealed partial class ConfiguratorCache
 		{
+			public static readonly ConfiguratorCache Instance = new ConfiguratorCache();
+			// Bound to the two Configure methods on first use (ChildFoldersQueryContext.GetChildFolders).
+			public static System.Action<RequestConfiguration<MailFoldersRequestBuilder.MailFoldersRequestBuilderGetQueryParameters>> MailFoldersConfigurator;
+			public static System.Action<RequestConfiguration<ChildFoldersRequestBuilder.ChildFoldersRequestBuilderGetQueryParameters>> ChildFoldersConfigurator;
+
 			/// <summary>
 			/// Sets the page size and the two selected properties for top-level folder listings, so
 			/// each page returns only those fields.
@@ -171,6 +172,50 @@ namespace MacMBoxExport
 			private int chunkOffset;
 			private System.Runtime.CompilerServices.TaskAwaiter<UploadResult<FileAttachment>> uploadResultAwaiter;
 			private System.Runtime.CompilerServices.TaskAwaiter voidAwaiter;
+			private System.Runtime.CompilerServices.TaskAwaiter<bool> resultAwaiter;
+
+			/// <summary>
+			/// Runs the upload through UploadAttachmentAsync (MailExporter.15.cs) and completes Builder
+			/// with its result: the first call starts it, the call after an incomplete await resumes it.
+			/// </summary>
+			public void MoveNext()
+			{
+				bool result;
+				try
+				{
+					System.Runtime.CompilerServices.TaskAwaiter<bool> awaiter;
+					if (State != 0)
+					{
+						awaiter = Owner.UploadAttachmentAsync(MessageId, Attachment, AttachmentName).GetAwaiter();
+						if (!awaiter.IsCompleted)
+						{
+							State = 0;
+							resultAwaiter = awaiter;
+							Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
+							return;
+						}
+					}
+					else
+					{
+						awaiter = resultAwaiter;
+						resultAwaiter = default;
+					}
+					result = awaiter.GetResult();
+				}
+				catch (System.Exception ex)
+				{
+					State = -2;
+					Builder.SetException(ex);
+					return;
+				}
+				State = -2;
+				Builder.SetResult(result);
+			}
+
+			public void SetStateMachine(System.Runtime.CompilerServices.IAsyncStateMachine stateMachine)
+			{
+				Builder.SetStateMachine(stateMachine);
+			}
 		}
 	}
 }

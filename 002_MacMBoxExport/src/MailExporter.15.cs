@@ -23,7 +23,7 @@ namespace MacMBoxExport
                 // limit goes through an upload session.
                 if (attachment.ContentBytes.Length < IntConstants.GetInt(8608))
                 {
-                    await RetryAsync<Microsoft.Graph.Models.Attachment>(() => ConstantsDll.graphClientTar.Me.Messages[messageId].Attachments.PostAsync(attachment), StringTable.GetString(40704) + attachmentName + StringTable.GetString(40711));
+                    await ExecuteWithRetryAsync<Microsoft.Graph.Models.Attachment>(() => ConstantsDll.graphClientTar.Me.Messages[messageId].Attachments.PostAsync(attachment), StringTable.GetString(40704) + attachmentName + StringTable.GetString(40711));
                     return true;
                 }
                 var uploadSessionBody = new CreateUploadSessionPostRequestBody
@@ -40,7 +40,7 @@ namespace MacMBoxExport
                 };
                 // If creating the session still fails after retries, the outer catch logs it and
                 // returns false.
-                Microsoft.Graph.Models.UploadSession uploadSession = await RetryAsync<Microsoft.Graph.Models.UploadSession>(() => ConstantsDll.graphClientTar.Me.Messages[messageId].Attachments.CreateUploadSession.PostAsync(uploadSessionBody), StringTable.GetString(40704) + attachmentName + StringTable.GetString(40720));
+                Microsoft.Graph.Models.UploadSession uploadSession = await ExecuteWithRetryAsync<Microsoft.Graph.Models.UploadSession>(() => ConstantsDll.graphClientTar.Me.Messages[messageId].Attachments.CreateUploadSession.PostAsync(uploadSessionBody), StringTable.GetString(40704) + attachmentName + StringTable.GetString(40720));
                 using (var contentStream = new MemoryStream(attachment.ContentBytes))
                 {
                     // The stream is disposed when this block ends, so every attempt must happen

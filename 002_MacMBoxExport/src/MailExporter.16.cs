@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Aspose.Email;
 using Microsoft.Graph.Models;
@@ -30,7 +29,7 @@ public async Task<Message?> ExportMessageAsync(string FilePath, MailMessage Sour
         // A body read failure leaves an empty plain-text body so the message is still created.
         try
         {
-            if (SourceMessage.BodyType == MsgType.Html)
+            if (SourceMessage.BodyType == Aspose.Email.Mapi.BodyContentType.Html)
             {
                 bodyContent = SourceMessage.HtmlBody;
                 bodyType = BodyType.Html;
@@ -66,7 +65,7 @@ public async Task<Message?> ExportMessageAsync(string FilePath, MailMessage Sour
         //Attachments: embed up to the inline size limit, upload the rest afterwards
         List<FileAttachment> attachmentNodes = BuildFileAttachments(SourceMessage, MailboxUser);
         List<FileAttachment> uploadOnlyAttachments = BuildUploadOnlyAttachments(SourceMessage, MailboxUser);
-        var embeddedAttachments = new List<Attachment>();
+        var embeddedAttachments = new List<Microsoft.Graph.Models.Attachment>();
         var overflowAttachments = new List<FileAttachment>();
         long runningBytes = 0;
         foreach (var one in attachmentNodes)
@@ -170,10 +169,10 @@ public async Task<Message?> ExportMessageAsync(string FilePath, MailMessage Sour
         Message? createdMessage;
         try
         {
-            // Creation goes through RetryAsync; an exception that escapes it means the message is
+            // Creation goes through ExecuteWithRetryAsync; an exception that escapes it means the message is
             // skipped.
-            createdMessage = await RetryAsync(
-                () => App_Code.StaticClass.graphClient.Users[FilePath].MailFolders[ConstantsDll.Zero].Messages.PostAsync(messageObject)!,
+            createdMessage = await ExecuteWithRetryAsync(
+                () => ConstantsDll.graphClientTar.Users[FilePath].MailFolders[ConstantsDll.Zero].Messages.PostAsync(messageObject)!,
                 "Graph createMessage call for: mbox_files/" + MailboxUser);
         }
         catch (Exception e)

@@ -9,12 +9,12 @@ namespace MacMBoxExport
     public partial class MailExporter
     {
         /// <summary>
-        /// Wraps ImportMessageAsync, passing a boolean and a string read from ValueTable rather
+        /// Wraps ImportMessageAsync, passing a boolean and a string read from the Support tables rather
         /// than taking them from the caller.
         /// </summary>
         private async Task<Message> CreateDraftMessageAsync(MailMessage message, bool flag, string filePath)
         {
-            return await ImportMessageAsync(message, flag, filePath, ValueTable.IntConstants.GetValue(9168) != 0, ValueTable.StringTable.GetString(41392));
+            return await ImportMessageAsync(message, flag, filePath, Support.IntConstants.GetInt(9168) != 0, Support.StringTable.GetString(41392));
         }
 
         /// <summary>
@@ -23,7 +23,7 @@ namespace MacMBoxExport
         /// </summary>
         private async Task<T> ExecuteWithRetryAsync<T>(Func<Task<T>> operation, string label)
         {
-            int retryCount = ValueTable.IntConstants.GetValue(9192);
+            int retryCount = Support.IntConstants.GetInt(9192);
             while (true)
             {
                 try
@@ -35,29 +35,29 @@ namespace MacMBoxExport
                     string str = string.Format(ConstantsDll.One, ex);
                     string[] obj = new string[]
                     {
-                        ValueTable.StringTable.GetString(2729),
+                        Support.StringTable.GetString(2729),
                         str,
-                        ValueTable.StringTable.GetString(30383),
+                        Support.StringTable.GetString(30383),
                         label,
-                        ValueTable.StringTable.GetString(41405),
-                        (retryCount + ValueTable.IntConstants.GetValue(9244)).ToString(),
-                        ValueTable.StringTable.GetString(25666)
+                        Support.StringTable.GetString(41405),
+                        (retryCount + Support.IntConstants.GetInt(9244)).ToString(),
+                        Support.StringTable.GetString(25666)
                     };
                     LogDll.WriteErrorLog(string.Concat(obj));
                     // Rethrows the original exception with its stack trace when the attempt limit
                     // is reached or the error is not transient.
-                    if (retryCount + ValueTable.IntConstants.GetValue(9252) >= ValueTable.IntConstants.GetValue(9256) || !IsTransientError(ex, str))
+                    if (retryCount + Support.IntConstants.GetInt(9252) >= Support.IntConstants.GetInt(9256) || !IsTransientError(ex, str))
                     {
                         throw;
                     }
                     ApiException apiException = ex as ApiException;
                     // Matching resource strings or the configured status code take the refresh
                     // path instead of a delay; a failed refresh rethrows.
-                    if (ContainsAny(str, ShortResourceStrings) || (apiException != null && apiException.ResponseStatusCode == ValueTable.IntConstants.GetValue(9260)))
+                    if (ContainsAny(str, ShortResourceStrings) || (apiException != null && apiException.ResponseStatusCode == Support.IntConstants.GetInt(9260)))
                     {
                         if (!RefreshOTar())
                         {
-                            LogDll.WriteErrorLog(ValueTable.StringTable.GetString(41426) + label);
+                            LogDll.WriteErrorLog(Support.StringTable.GetString(41426) + label);
                             throw;
                         }
                     }
@@ -68,7 +68,7 @@ namespace MacMBoxExport
                 }
                 // Reached only after a handled failure, since success returns from inside the
                 // loop.
-                retryCount += ValueTable.IntConstants.GetValue(9272);
+                retryCount += Support.IntConstants.GetInt(9272);
             }
         }
     }

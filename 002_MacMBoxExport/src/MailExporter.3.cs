@@ -1,9 +1,7 @@
 using System;
-using System.Text;
 using Aspose.Email.Mapi;
 using Aspose.Email;
 using Support;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace MacMBoxExport
 {

@@ -160,7 +160,7 @@ namespace MacMBoxExport
                     // message with inline images but no file attachments is posted without those
                     // images.
                     if (mailMessage.LinkedResources.Count > 0) {
-                        foreach (LinkedResource lr in mailMessage.LinkedResources) {
+                        foreach (Aspose.Email.LinkedResource lr in mailMessage.LinkedResources) {
                             if (lr != null) {
                                 string lrName = MailExporter.ResolveFileName(lr.ContentType?.Name, null, lr.ContentType);
                                 byte[] lrBytes = MailExporter.ReadStreamBytes(lr.ContentStream);
@@ -176,7 +176,7 @@ namespace MacMBoxExport
                 message.AdditionalData = extensionData;
                 // Everything is sent in one POST, so the attachments are inline in the request
                 // body and count toward a single request's size.
-                return await Helpers.Clients.GraphServiceClient.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages.PostAsync(message);
+                return await ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages.PostAsync(message);
             } catch (Exception) {
 				throw;
 			}
@@ -220,7 +220,7 @@ namespace MacMBoxExport
 				// When there are attachments, the message is first posted with an empty attachment
 				// list. Each attachment is then posted separately to the created message, and the
 				// message is finally patched.
-				var MailMsgEML = Helpers.Clients.GraphServiceClient.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID];
+				var MailMsgEML = ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID];
 					mssg.Attachments = attachmentList;
 					var msgEml =  await MailMsgEML.Messages.PostAsync(mssg);
                     foreach (Aspose.Email.Attachment mimeAttachment in mailMessage.Attachments) {
@@ -248,7 +248,7 @@ namespace MacMBoxExport
                         }
                     }
                     if (mailMessage.LinkedResources.Count > 0) {
-                        foreach (LinkedResource lr in mailMessage.LinkedResources) {
+                        foreach (Aspose.Email.LinkedResource lr in mailMessage.LinkedResources) {
 							var lrInMssg = false;
                             if (lr != null) {
                                 // Linked resources whose content-type name equals a file
@@ -276,7 +276,7 @@ namespace MacMBoxExport
 
 				// The patch sends the full message again, including the already-uploaded
 				// attachment results in Attachments.
-				var MailMessage = Helpers.Clients.GraphServiceClient.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages[msgEml.Id];
+				var MailMessage = ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages[msgEml.Id];
 				var uptatedmtMsg = await MailMessage.PatchAsync(mssg);
             	// The message is moved into folderID, the same folder it was created in. .Wait()
             	// blocks until the move completes.
@@ -288,7 +288,7 @@ namespace MacMBoxExport
                 // in the non-draft path.
                 mssg.Body = body;
                 mssg.AdditionalData = extensionData;
-                return await Helpers.Clients.GraphServiceClient.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages.PostAsync(mssg);
+                return await ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages.PostAsync(mssg);
             }
             } catch (Exception ex) {
                 // When the export has been aborted, any failure returns null instead of throwing.
@@ -447,10 +447,10 @@ namespace MacMBoxExport
         /// Returns false instead of throwing, so the caller must check the result. It posts through
         /// Users[mailboxUser].Messages rather than a folder path.
         /// </summary>
-        private async Task<bool> UploadAttachmentAsync(string messageId, FileAttachment graphAttch, string mailboxUser)
+        private async Task<bool> PostAttachmentToMailboxAsync(string messageId, FileAttachment graphAttch, string mailboxUser)
         {
             try {
-                await Helpers.Clients.GraphServiceClient.Users[mailboxUser]
+                await ConstantsDll.graphClientTar.Users[mailboxUser]
 										.Messages[messageId]
 										.Attachments.PostAsync(graphAttch)
 										.ConfigureAwait(continueOnCapturedContext: false);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using Aspose.Email.Storage.Mbox;
@@ -70,7 +69,7 @@ namespace MacMBoxExport
 
             try
             {
-                var folder = RetryAsync(
+                var folder = ExecuteWithRetryAsync(
                     () => ConstantsDll.graphClientTar.Me.MailFolders[wellKnownName].GetAsync(),
                     "ResolveNativeFolderOut").GetAwaiter().GetResult();
 
@@ -168,7 +167,7 @@ namespace MacMBoxExport
             {
                 // An empty parent creates a top-level folder; otherwise the parent ID passes
                 // through WellKnownToLower before the child is posted.
-                var result = RetryAsync(
+                var result = ExecuteWithRetryAsync(
                     () => string.IsNullOrWhiteSpace(folderId)
            ? ConstantsDll.graphClientTar.Me.MailFolders.PostAsync(mailFolder)
            : ConstantsDll.graphClientTar.Me.MailFolders[MboxFolderMapping.WellKnownToLower(folderId)].ChildFolders.PostAsync(mailFolder),
@@ -209,7 +208,7 @@ namespace MacMBoxExport
         {
             try
             {
-                MailFolderCollectionResponse oMailFolderCollResp = RetryAsync(
+                MailFolderCollectionResponse oMailFolderCollResp = ExecuteWithRetryAsync(
          () => string.IsNullOrWhiteSpace(folderID)
             ? ConstantsDll.graphClientTar.Me.MailFolders.GetAsync()
             : ConstantsDll.graphClientTar.Me.MailFolders[folderID].ChildFolders.GetAsync(),
@@ -233,7 +232,7 @@ namespace MacMBoxExport
                     if (string.IsNullOrEmpty(oMailFolderCollResp.OdataNextLink))
                         break;
                     string nextLink = oMailFolderCollResp.OdataNextLink;
-                    oMailFolderCollResp = RetryAsync(
+                    oMailFolderCollResp = ExecuteWithRetryAsync(
                         () => string.IsNullOrWhiteSpace(folderID)
             ? ConstantsDll.graphClientTar.Me.MailFolders.WithUrl(nextLink).GetAsync()
             : ConstantsDll.graphClientTar.Me.MailFolders[folderID].ChildFolders.WithUrl(nextLink).GetAsync(),

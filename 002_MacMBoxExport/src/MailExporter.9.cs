@@ -1,6 +1,5 @@
 using Aspose.Email.Mapi;
 using Aspose.Email;
-using MacMBoxExport;
 using Support;
 using System;
 

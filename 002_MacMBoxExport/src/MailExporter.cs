@@ -2,22 +2,8 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Text;
-using System.Linq;
 
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-
-using Aspose.Email;
-using Aspose.Email.Mapi;
-using Aspose.Email.Storage.Pst;
-
-using Syncfusion.Pdf;
-using Syncfusion.DocIO.DLS;
-using Syncfusion.DocIORenderer;
-using Syncfusion.XlsIORenderer;
-using Syncfusion.XlsIO;
-using Syncfusion.Pdf.Graphics;
-using Syncfusion.Pdf.Interactive;
 using Support;
 
 namespace MacMBoxExport

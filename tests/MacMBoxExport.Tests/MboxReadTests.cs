@@ -36,6 +36,7 @@ namespace MacMBoxExport.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "mbx-read-" + Path.GetRandomFileName());
             string mbox = WriteMbox(dir, "Inbox.mbox", ("alice@example.com", "First note", null), ("bob@example.com", "Second note", null));
+            ConstantsDll.mboxLoadOptions = new Aspose.Email.Storage.Mbox.MboxLoadOptions();
             var exporter = new MailExporter();
             Assert.True(exporter.seven(mbox));
             var read = new List<(string, string)>();
