@@ -1,4 +1,3 @@
-using CoreGraphics;
 using Foundation;
 using AppKit;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Security.Principal;
 using System.Text.RegularExpressions;
 using AppKit;
 using CoreGraphics;
@@ -14,7 +13,7 @@ namespace MacMBoxExport
 	public class ActivateLicDlg : NSViewController
 	{
 		NSViewController _presentor;
-		MacMBoxExport.Class1 class1Obj;
+		MacMBoxExport.MailExporter class1Obj;
 		string strConfigBasePath;
 		string CONFIGFILEPATH;
 		string CONFIGFILENAMEWITHPATH;
@@ -61,7 +60,7 @@ namespace MacMBoxExport
 
 				View.Window.StandardWindowButton (NSWindowButton.Zoom).Hidden = true;
 				try {
-					class1Obj = new Class1 (); 
+					class1Obj = new MailExporter (); 
 				} catch (System.Exception ex) {
 					var exMessage1 = String.Format ("{0} exception caught", (object)ex);
 					LogDll.WriteErrorLog (" " + exMessage1 + " in VC.VWA04512");

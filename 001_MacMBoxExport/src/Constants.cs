@@ -6,7 +6,7 @@ namespace MacMBoxExport
 		/// Shared instance that is read by the licence lookup. It must be assigned before any
 		/// licence fetch.
 		/// </summary>
-		public static Class1 class1Obj;
+		public static MailExporter class1Obj;
 
 		public Constants()
 		{

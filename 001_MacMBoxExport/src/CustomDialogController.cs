@@ -1,11 +1,6 @@
 using AppKit;
 using Foundation;
 using System;
-using Aspose.Email.Mapi;
-using Aspose.Email;
-using CoreGraphics;
-using CoreAnimation;
-using static MacMBoxExport.ConstantsDll;
 
 namespace MacMBoxExport
 {

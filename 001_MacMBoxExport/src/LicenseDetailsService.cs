@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.Text;
-using VelneTec;
 
 namespace MacMBoxExport
 {

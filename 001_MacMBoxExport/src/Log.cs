@@ -1,9 +1,5 @@
 using System;
-using System.Linq;
-using System.IO;
-using Aspose.Email.Mapi;
 using static MacMBoxExport.ConstantsDll;
-using Foundation;
 
 namespace MacMBoxExport
 {

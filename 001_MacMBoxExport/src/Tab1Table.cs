@@ -1,6 +1,4 @@
-using System;
 using AppKit;
-using Foundation;
 using System.Collections.Generic;
 
 namespace MacMBoxExport

@@ -1,7 +1,4 @@
-using System;
 using AppKit;
-using CoreGraphics;
-using Foundation;
 
 namespace MacMBoxExport
 {

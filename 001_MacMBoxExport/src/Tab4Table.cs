@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using AppKit;
-using Foundation;
 
 namespace MacMBoxExport
 {

@@ -2,12 +2,9 @@ using AppKit;
 using CoreGraphics;
 using Foundation;
 using System;
-using Microsoft.Identity.Client;
 using Aspose.Email.Clients.Graph;
-using Aspose.Email;
 using System.Linq;
 using System.Threading.Tasks;
-using CoreAnimation;
 using static MacMBoxExport.ConstantsDll;
 
 

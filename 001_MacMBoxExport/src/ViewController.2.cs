@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using AppKit;
 using Foundation;
 using System.Diagnostics;

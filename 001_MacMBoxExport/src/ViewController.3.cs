@@ -1,19 +1,11 @@
 using System;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
-using System.Security.Cryptography.X509Certificates;
 
-using Aspose.Email.Exchange;
 using AppKit;
 using Foundation;
 using Aspose.Email;
-using Aspose.Email.Storage.Pst;
 using Aspose.Email.Storage.Mbox;
-using Aspose.Email.Mapi;
-using Microsoft.Identity.Client;
-
-using itextstyledxmlparser = iText.StyledXmlParser;
 
 namespace MacMBoxExport
 {
@@ -187,53 +179,7 @@ namespace MacMBoxExport
 			case "LicModalSegue":
 				// Setting the `Presentor` here allows us to call event on the origin
 				var licDlg = segue.DestinationController as ActivateLicDlg;
-				licDlg.HideActButton += new EventHandler((s,e)=>
-					{
-						this.ActLic.Hidden=true;
-						strProductType = Constants.class1Obj.ReadEntryFromConfigFile ();
-						// Each product type fixes the window title and hides activation. The Four
-						// type also removes the listed export choices and the Exchange entry, then
-						// selects the first item so a removed entry cannot stay selected.
-						if (strProductType == ConstantsDll.Four)
-						{
-							ActLic.Enabled = false;
-							ActLic.Hidden = true;
-							SetWindowTitle(ConstantsDll.STANDARD_PRODUCTNAME);
-							PopupExportType.RemoveItem(ConstantsDll.ThreeFour);
-							PopupExportType.RemoveItem(ConstantsDll.ThreeFive);
-							PopupExportType.RemoveItem(ConstantsDll.EIGHT07);
-							PopupExportType.RemoveItem(ConstantsDll.FourZero);
-							PopupExportType.RemoveItem(ConstantsDll.ThreeSix);
-							PopupExportType.RemoveItem(ConstantsDll.ThreeSeven);
-							PopupExportType.RemoveItem(ConstantsDll.ThreeEight);
-							PopupExportType.RemoveItem(ConstantsDll.ThreeNine);
-							//Remove ExchangeServerTitle
-							PopupExportType.RemoveItem(ExchangeServerTitle);
-							//Select first item in Popup box
-							PopupExportType.SelectItem(0);
-
-						}
-						else if (strProductType == ConstantsDll.Five)
-						{
-							ActLic.Enabled = false;
-							ActLic.Hidden = true;
-							SetWindowTitle(ConstantsDll.PRO_PRODUCTNAME);
-						}
-						else if (strProductType == ConstantsDll.Six)
-						{
-							ActLic.Enabled = false;
-							ActLic.Hidden = true;
-							SetWindowTitle(ConstantsDll.MGR_PRODUCTNAME);
-						}
-						else
-						{
-							// Any other product type is the demo, so the activation button stays
-							// available.
-							ActLic.Enabled = true;
-							ActLic.Hidden = false;
-							SetWindowTitle(ConstantsDll.PRODUCTNAMEDEMO);
-						}
-					});
+				licDlg.HideActButton += new EventHandler(ApplyEdition);
 				licDlg.Presentor = this;
 				break;
 			case "AbtModalSegue":
@@ -242,6 +188,56 @@ namespace MacMBoxExport
 				abtDlg.Presentor = this;
 				break;
  			}
+		}
+
+		// The edition read from the config file sets the title, the activation button and the
+		// export choices; run after an activation and when the window first appears.
+		private void ApplyEdition(object s, EventArgs e)
+		{
+			this.ActLic.Hidden=true;
+			strProductType = Constants.class1Obj.ReadEntryFromConfigFile ();
+			// Each product type fixes the window title and hides activation. The Four
+			// type also removes the listed export choices and the Exchange entry, then
+			// selects the first item so a removed entry cannot stay selected.
+			if (strProductType == ConstantsDll.Four)
+			{
+				ActLic.Enabled = false;
+				ActLic.Hidden = true;
+				SetWindowTitle(ConstantsDll.STANDARD_PRODUCTNAME);
+				PopupExportType.RemoveItem(ConstantsDll.ThreeFour);
+				PopupExportType.RemoveItem(ConstantsDll.ThreeFive);
+				PopupExportType.RemoveItem(ConstantsDll.EIGHT07);
+				PopupExportType.RemoveItem(ConstantsDll.FourZero);
+				PopupExportType.RemoveItem(ConstantsDll.ThreeSix);
+				PopupExportType.RemoveItem(ConstantsDll.ThreeSeven);
+				PopupExportType.RemoveItem(ConstantsDll.ThreeEight);
+				PopupExportType.RemoveItem(ConstantsDll.ThreeNine);
+				//Remove ExchangeServerTitle
+				PopupExportType.RemoveItem(ExchangeServerTitle);
+				//Select first item in Popup box
+				PopupExportType.SelectItem(0);
+
+			}
+			else if (strProductType == ConstantsDll.Five)
+			{
+				ActLic.Enabled = false;
+				ActLic.Hidden = true;
+				SetWindowTitle(ConstantsDll.PRO_PRODUCTNAME);
+			}
+			else if (strProductType == ConstantsDll.Six)
+			{
+				ActLic.Enabled = false;
+				ActLic.Hidden = true;
+				SetWindowTitle(ConstantsDll.MGR_PRODUCTNAME);
+			}
+			else
+			{
+				// Any other product type is the demo, so the activation button stays
+				// available.
+				ActLic.Enabled = true;
+				ActLic.Hidden = false;
+				SetWindowTitle(ConstantsDll.PRODUCTNAMEDEMO);
+			}
 		}
 
 		private void InitTab31Controls()

@@ -5,17 +5,13 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using AppKit;
 using Aspose.Email;
-using Aspose.Email.Clients.Exchange.WebService;
 using Aspose.Email.Mapi;
 using CoreGraphics;
 using Foundation;
-using MacMBoxExport.ExchangeServer;
-using MacMBoxExport.GmailMails;
 
 namespace MacMBoxExport
 {

@@ -1,20 +1,9 @@
 using System;
 using System.IO;
-using System.Threading;
-using System.Linq;
-using System.Timers;
 using Foundation;
 using AppKit;
-using Microsoft.Graph;
 using System.Threading.Tasks;
 using Aspose.Email;
-using Aspose.Email.Mbox;
-using Aspose.Email.Clients;
-using Aspose.Email.Clients.Exchange;
-using Aspose.Email.Clients.Imap;
-using System.Net.Http;
-using System.Net.NetworkInformation;
-using System.Security.Cryptography;
 
 
 
@@ -246,7 +235,7 @@ namespace MacMBoxExport
 					// Attachments that could not be merged are handed to
 					// the fallback.
 					if (Directory.GetFiles (attachmentFolder).Length != 0)
-						Constants.class1Obj.threetwo (pdfFile, tempFile, attachmentFolder);
+						Constants.class1Obj.AppendAttachment (pdfFile, tempFile, attachmentFolder);
 					// Whatever remains after the merge and the fallback is deleted. A delete
 					// failure on one file does not stop the others.
 					foreach (string file in Directory.GetFiles (attachmentFolder)) { try { File.Delete (file); } catch { } }

@@ -1,16 +1,9 @@
 using System;
-using System.Drawing;
 using System.IO;
 using Foundation;
 using AppKit;
-using WebKit;
-using System.Security;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.ComponentModel;
-using System.Timers;
-using CoreGraphics;
-using Aspose.Email.Mapi;
 
 namespace MacMBoxExport
 {

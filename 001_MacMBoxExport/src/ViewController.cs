@@ -1,20 +1,9 @@
 using System;
-using System.Data;
 using System.IO;
-using System.Collections.Generic;
-using System.Net.Http;
-using Microsoft.Identity.Client;
-using System.Net.Http.Headers;
 using System.Text;
-using System.Linq;
-using Foundation;
 using AppKit;
-using Xamarin.Mac;
-using Aspose.Email.Storage.Pst;
-using Aspose.Email.Storage.Ost;
 using Aspose.Email.Storage.Mbox;
 using Aspose.Email;
-using Aspose.Email.Clients.Exchange.WebService;
 
 namespace MacMBoxExport
 {

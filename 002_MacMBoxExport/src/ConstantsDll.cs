@@ -93,8 +93,8 @@ namespace MacMBoxExport
 		public const string EIGHT07 = "Thunderbird Profile";	// 18
 		public const string ThreeSix = "Hotmail";	// 16
 		public const string ThreeSeven = "IMAP";	// 13
-		public const string ThreeEight = "EMLX";	// other Pro-only types
-		public const string ThreeNine = "MHTML";
+		public const string ThreeEight = "";	// Pro-only export titles whose type no code shows
+		public const string ThreeNine = "";
 		public const string FourZero = "Office 365";	// 12
 		public const string FourFive = "CSV";	// 6
 		public const string FourSix = "Gmail";	// 7
