@@ -95,7 +95,7 @@ namespace MacMBoxExport
 			try
 			{
 			// A failure to open the link is only logged, and the dialog stays open.
-			System.Diagnostics.Process.Start(ConstantsDll.WEBSITEURL);
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ConstantsDll.WEBSITEURL) { UseShellExecute = true });
 			}
 			catch(Exception e)
 			{
@@ -110,7 +110,7 @@ namespace MacMBoxExport
 		{
 			try
 			{
-				System.Diagnostics.Process.Start(ConstantsDll.SUPPORTURL);
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ConstantsDll.SUPPORTURL) { UseShellExecute = true });
 			}
 			catch(Exception e)
 			{
@@ -124,7 +124,7 @@ namespace MacMBoxExport
 		{
 			try
 			{
-				System.Diagnostics.Process.Start(ConstantsDll.BUYURL);
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ConstantsDll.BUYURL) { UseShellExecute = true });
 			}
 			catch(Exception e)
 			{

@@ -117,7 +117,7 @@ namespace MacMBoxExport
 				string licenseKey = string.Empty;
 				string totalUser = string.Empty;
 
-				Constants.class1Obj.ReadLicFromConfigFile (ref emailAddress, ref licenseKey, ref totalUser);
+				Constants.class1Obj.ReadLicFromConfigFile (ref totalUser, ref emailAddress, ref licenseKey);
 
 				emailAddress = (emailAddress ?? string.Empty).Trim ();
 				licenseKey = (licenseKey ?? string.Empty).Trim ();

@@ -168,9 +168,11 @@ namespace MacMBoxExport
                             NodeObj.State = 1;
                         }
 
-                        // Pushes the new state to all descendants, then reloads so every visible
+                        // Pushes the new state to all descendants and up through the parents
+                        // (mixed where their children differ), then reloads so every visible
                         // checkbox is rebuilt from node states.
                         ShowAllNodes(NodeObj, NodeObj.State);
+                        ShowAllParent(NodeObj.Parent, NodeObj.State);
 
                         outlineView.ReloadData();
                     };

@@ -287,13 +287,13 @@ namespace MacMBoxExport
 				{
                     string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
                     folderPath = folderPath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.FourNine;
-                    Process.Start(folderPath);
+                    Process.Start(new ProcessStartInfo(folderPath) { UseShellExecute = true });
 				}
 				// For local exports the output location is opened whichever button was pressed.
 				// Cloud types have no local folder to open.
 				if (!IsCloudSavingType(iExportType))
 				{
-					Process.Start(strDestFilePath);
+					Process.Start(new ProcessStartInfo(strDestFilePath) { UseShellExecute = true });
 				}
 			}
 			catch (Exception ex)

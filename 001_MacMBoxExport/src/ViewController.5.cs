@@ -671,7 +671,7 @@ namespace MacMBoxExport
 		void BuyButtonClick (NSObject sender)
 		{
 			try {
-				System.Diagnostics.Process.Start (ConstantsDll.BUYURL);
+				System.Diagnostics.Process.Start (new System.Diagnostics.ProcessStartInfo (ConstantsDll.BUYURL) { UseShellExecute = true });
 			} catch (Exception ex) {
 				string msg = string.Format ("{0} exception caught", ex);
 				Log.WriteErrorLog (" " + msg + " in BuyBottonClick func");

@@ -319,7 +319,7 @@ namespace MacMBoxExport
             {
                 // The help page opens through the system. A failure is logged only and never shown
                 // to the user.
-                System.Diagnostics.Process.Start(ConstantsDll.HELPURL);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ConstantsDll.HELPURL) { UseShellExecute = true });
             }
             catch (Exception e)
             {

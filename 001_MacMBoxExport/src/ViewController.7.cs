@@ -457,7 +457,7 @@ namespace MacMBoxExport
 					string strpath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
 					strpath = strpath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.FourNine;
-					Process.Start(strpath);
+					Process.Start(new ProcessStartInfo(strpath) { UseShellExecute = true });
 				}
 			} catch (Exception ex) {
 				string strExMessage = string.Format(ConstantsDll.One, ex);
@@ -468,7 +468,7 @@ namespace MacMBoxExport
         [Action ("SuportBottonClick:")]
 		private void SuportBottonClick (Foundation.NSObject sender){
 			try {
-				Process.Start(ConstantsDll.SUPPORTURL);
+				Process.Start(new ProcessStartInfo(ConstantsDll.SUPPORTURL) { UseShellExecute = true });
 			} catch (Exception ex) {
 				string strMessage = string.Format("{0} exception caught", ex);
 				Log.WriteErrorLog(" " + strMessage + " in SuportBottonClick func");

@@ -117,13 +117,13 @@ namespace MacMBoxExport
                 try
                 {
                     int iSameNameCount = 1;
-                    strDestFile = strDestFilePath + @"\" + iSameNameCount.ToString() + ".pst";
+                    strDestFile = strDestFilePath + "/" + iSameNameCount.ToString() + ".pst";
 
                     // Stops at the first numbered name that does not exist. With 1.pst and 2.pst
                     // present, the result is 3.pst.
                     while (File.Exists(strDestFile))//if file exists
                     {
-                        strDestFile = strDestFilePath + @"\" + iSameNameCount.ToString() + ".pst";
+                        strDestFile = strDestFilePath + "/" + iSameNameCount.ToString() + ".pst";
                         iSameNameCount = iSameNameCount + 1;
                     }
                 }
@@ -208,7 +208,7 @@ namespace MacMBoxExport
                 {
                     try
                     {
-                        strDestFile = strPathCreate + @"\" + tmp + ".pst";
+                        strDestFile = strPathCreate + "/" + tmp + ".pst";
                     }
                     catch (Exception exp)
                     {
@@ -224,7 +224,7 @@ namespace MacMBoxExport
                     // strPathCreate and tmp.
                     while (File.Exists(strDestFile))  //#If Path and File Exists then 
                     {
-                        strDestFile = strDestFilePath + @"\" + strRootFolder + @"\" + strFileNameWithoutExt + @"\" + iSameName.ToString() + ".pst";
+                        strDestFile = strDestFilePath + "/" + strRootFolder + "/" + strFileNameWithoutExt + "/" + iSameName.ToString() + ".pst";
                         iSameName = iSameName + 1;//Increment the Value by 1
                     }
                 }

@@ -154,7 +154,7 @@ namespace MacMBoxExport
                 }
                 byte[] bytearr;
                 bytearr = (System.Text.Encoding.UTF8.GetBytes(strArray));
-                string strResult = GetMD5Hash(bytearr);
+                string strResult = GetMD5Hash(bytearr).ToUpper();
                 if (strResult.Length <= 0)
                 {
                     return "";
@@ -179,9 +179,9 @@ namespace MacMBoxExport
         {
             //Read Lic Activation File from Set Location
             String strLicFolderPath = "", strLicFileName = "", strFile = "";
-            strLicFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\" + ConstantsDll.PRODUCTROOTDIR + @"\" + ConstantsDll.PRODUCTNAMEDIR;
+            strLicFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + StringTable.GetString(2879) + ConstantsDll.PRODUCTROOTDIR + StringTable.GetString(2879) + ConstantsDll.PRODUCTNAMEDIR;
             strLicFileName = ConstantsDll.CONFIGFILE;
-            strFile = strLicFolderPath + @"\" + strLicFileName;
+            strFile = strLicFolderPath + StringTable.GetString(2879) + strLicFileName;
             if (File.Exists(strFile) == false)
             {
                 if (CreateNewConfigFileWithLicKey(strLicFileName, iLicType, em, li, type) == 0)
@@ -197,7 +197,7 @@ namespace MacMBoxExport
                 while (File.Exists(filename))
                 {
                     legacyFileName = ConstantsDll.PRODUCTCONFIG + k.ToString() + ConstantsDll.PRODUCTEXT;
-                    filename = strLicFolderPath + @"\" + legacyFileName;
+                    filename = strLicFolderPath + StringTable.GetString(2879) + legacyFileName;
                     k = k + 2;
 
                 }
@@ -220,7 +220,7 @@ namespace MacMBoxExport
                     File.Move(strFile, strFile + ConstantsDll.BCKEXT);
                     if (!File.Exists(strFile))
                     {
-                        File.Move(strLicFolderPath + @"\" + legacyFileName, strFile);
+                        File.Move(strLicFolderPath + StringTable.GetString(2879) + legacyFileName, strFile);
                     }
                     else
                     {
@@ -305,13 +305,13 @@ namespace MacMBoxExport
             try
             {
                 string strConfigFilePath = "";
-                strConfigFilePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\" + ConstantsDll.PRODUCTROOTDIR + @"\" + ConstantsDll.PRODUCTNAMEDIR;
+                strConfigFilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + StringTable.GetString(2879) + ConstantsDll.PRODUCTROOTDIR + StringTable.GetString(2879) + ConstantsDll.PRODUCTNAMEDIR;
                 if (!Directory.Exists(strConfigFilePath))
                 {
                     DirectoryInfo di = Directory.CreateDirectory(strConfigFilePath);
 
                 }
-                FileStream fs = new FileStream(strConfigFilePath + @"\" + strFileName, FileMode.Create, FileAccess.Write);
+                FileStream fs = new FileStream(strConfigFilePath + StringTable.GetString(2879) + strFileName, FileMode.Create, FileAccess.Write);
                 StreamWriter m_streamWriter = new StreamWriter(fs);
                 string data = Security.Encrypt(ConstantsDll.PRODUCTNAMEDIR + "CONFIG", ConstantsDll.ENC_DEC_KEY);
                 m_streamWriter.WriteLine(data);
@@ -335,8 +335,8 @@ namespace MacMBoxExport
             try
             {
                 string strConfigFilePath = "";
-                strConfigFilePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\" + ConstantsDll.PRODUCTROOTDIR + @"\" + ConstantsDll.PRODUCTNAMEDIR;
-                FileStream fs = new FileStream(strConfigFilePath + @"\" + strFileName, FileMode.Append, FileAccess.Write);
+                strConfigFilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + StringTable.GetString(2879) + ConstantsDll.PRODUCTROOTDIR + StringTable.GetString(2879) + ConstantsDll.PRODUCTNAMEDIR;
+                FileStream fs = new FileStream(strConfigFilePath + StringTable.GetString(2879) + strFileName, FileMode.Append, FileAccess.Write);
                 StreamWriter m_streamWriter = new StreamWriter(fs);
                 string data = Security.Encrypt(strData, ConstantsDll.ENC_DEC_KEY);
                 m_streamWriter.WriteLine(data);

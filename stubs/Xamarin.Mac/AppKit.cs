@@ -407,8 +407,12 @@ namespace AppKit
 		public void SetContentSize (CGSize size) => Frame = new CGRect (Frame.X, Frame.Y, size.Width, size.Height);
 		public NSButton StandardWindowButton (NSWindowButton b)
 		{
-			if (!buttons.TryGetValue (b, out var button))
+			if (!buttons.TryGetValue (b, out var button)) {
 				buttons[b] = button = new NSButton ();
+				// A click of the close button asks the delegate, then closes the window (performClose:).
+				if (b == NSWindowButton.CloseButton)
+					button.Activated += (s, e) => { if (Delegate?.WindowShouldClose (this) ?? true) Close (); };
+			}
 			return button;
 		}
 		/// <summary>Closes the window at once (a dialog's window closes its dialog); the delegate hears WillClose.</summary>
@@ -516,6 +520,8 @@ namespace AppKit
 		public virtual void ViewDidAppear () { }
 		public virtual void ViewWillDisappear () { }
 		public virtual void PrepareForSegue (NSStoryboardSegue segue, NSObject sender) { }
+		/// <summary>Performs the storyboard segue with this identifier, as a click on its control does.</summary>
+		public void PerformSegue (string identifier, NSObject sender) => NSApplication.PerformSegue (identifier, sender);
 		/// <summary>The first read without a view calls LoadView and then ViewDidLoad, as Cocoa does.</summary>
 		public NSView View
 		{

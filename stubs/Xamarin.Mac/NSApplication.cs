@@ -224,6 +224,9 @@ namespace AppKit
 			Show (dest, null, false);
 		}
 
+		internal static void PerformSegue (string identifier, NSObject sender) =>
+			PerformSegue (board.Connections.Values.First (c => (string)c.Segue?.Attribute ("identifier") == identifier), sender);
+
 		internal static void Dismiss (NSViewController vc)
 		{
 			if (!shown.Contains (vc))
@@ -262,6 +265,9 @@ namespace AppKit
 			foreach (var vc in Controllers ())
 				if (Storyboard.Property (vc.GetType (), name)?.GetValue (vc) is NSObject o)
 					return o;
+			// The front window's close button (NSWindow.StandardWindowButton).
+			if (name == nameof (NSWindowButton.CloseButton))
+				return Controllers ().First ().View.Window.StandardWindowButton (NSWindowButton.CloseButton);
 			foreach (var vc in Controllers ())
 				if (Titled (vc.View, name) is NSButton b)
 					return b;
