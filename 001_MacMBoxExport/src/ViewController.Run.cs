@@ -244,7 +244,7 @@ namespace MacMBoxExport
 					name = Path.GetFileNameWithoutExtension (item);
 					strPathCreate = (iExportType == 11 || iExportType == 18 ? strDestFilePathTab3 : strDestFilePath) + "/" + strRoot + "/" + name;
 					if (cloud) {
-						exporter.onenine (bDefaultFolder, Path.GetFileName (item), Path.GetExtension (item), ref strCloudPath, strRoot, strDateTime, delimiter);
+						exporter.onenine (bDefaultFolder, name, Path.GetExtension (item), ref strCloudPath, strRoot, strDateTime, delimiter);
 						skip |= CloudFolder (strCloudPath) == null;
 					} else if (iExportType == 0) {
 						// One PST for the run, or one per MBOX with Separate PST (its folder is the
@@ -299,7 +299,7 @@ namespace MacMBoxExport
 							ConstantsDll.iExportedMailCount++;
 							TotExportedCountList [i]++;
 						} else if (!cloud)
-							NoteMessageSaveFailure (ConstantsDll.mailMessageObj, item);
+							NoteMessageSaveFailure (ConstantsDll.mailMessageObj, strRoot + "/" + name);
 						BeginInvokeOnMainThread (UpdateIntermediateProgressBar);
 						BeginInvokeOnMainThread (UpdateExportStatus);
 					}
@@ -311,6 +311,7 @@ namespace MacMBoxExport
 						return;
 					WriteFolderDetailLog (item, ConstantsDll.TotMailCountList [i], TotExportedCountList [i], Volatile.Read (ref _savingMessagesFailed) - failedBefore);
 					ExportedStatusList [i] = skip ? "Skipped" : StopFlag ? "Stopped" : "Completed";
+					ConstantsDll.iFileCount = i + 1;
 					RunOnMain (UpdateProgressBar, UpdateExportStatus);
 				}
 

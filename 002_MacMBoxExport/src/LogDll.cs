@@ -22,7 +22,7 @@ namespace MacMBoxExport
         private static readonly object BatchLock = new object();
         private static string GetReportDirectory()
         {
-            return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + ConstantsDll.PATH_SEPARATOR + ConstantsDll.PRODUCTROOTDIR + ConstantsDll.PATH_SEPARATOR + ConstantsDll.PRODUCTNAMEDIR;
+            return Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + ConstantsDll.PATH_SEPARATOR + ConstantsDll.PRODUCTROOTDIR + ConstantsDll.PATH_SEPARATOR + ConstantsDll.PRODUCTNAMEDIR;
         }
 
         private static string GetLogFile()

@@ -169,7 +169,7 @@ namespace MacMBoxExport
                 // with that name exists.
                 while (System.IO.File.Exists(strActualFileName))
                 {
-                    strActualFileName = temp + @"\" + strFileSavingName + StringTable.GetString(3785) + k.ToString() + extension;
+                    strActualFileName = temp + "/" + strFileSavingName + StringTable.GetString(3785) + k.ToString() + extension;
                     k = k + 1;
                 }
                 // Keeps only the first 255 characters and then appends the extension, so the final
@@ -213,7 +213,7 @@ namespace MacMBoxExport
                 bool status = LogDll.WriteErrorLog("Message " + " could not be created and will be skipped from " + "exportation process. As MBox file format supports " + "converting " + exceptionMessage + " PST and EML file formats only.");
                 int No = ConstantsDll.iExportedMailCount;
                 No = No + 1;
-                strActualFileName = strDestFilePath + @"\" + strMBoxFileName + @"\" + No.ToString() + extension;
+                strActualFileName = strDestFilePath + "/" + strMBoxFileName + "/" + No.ToString() + extension;
             }
             return true;
         }

@@ -73,7 +73,7 @@ namespace MacMBoxExport
                             fileName1 = fileName1.Replace(',', '_');
                             fileName1 = fileName1.Replace(';', '_');
                             fileName1 = fileName1.Replace('\'', '_');
-                            string attachedFileName = strPathAttachement + @"\" + fileName1;
+                            string attachedFileName = strPathAttachement + "/" + fileName1;
 
                             try
                             {

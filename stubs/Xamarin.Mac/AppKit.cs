@@ -94,7 +94,7 @@ namespace AppKit
 		internal virtual NSCell CellObject => null;
 		public bool Enabled { get; set; } = true;
 		public virtual string StringValue { get; set; } = "";
-		public double DoubleValue { get; set; }
+		public double DoubleValue { get => double.TryParse (StringValue, out double d) ? d : 0; set => StringValue = value.ToString (); }
 		public NSFont Font { get; set; }
 		public NSTextAlignment Alignment { get; set; }
 		public NSLineBreakMode LineBreakMode { get; set; }

@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Aspose.Email;
+using Xunit;
+
+namespace MacMBoxExport.Tests
+{
+    // The export run (issue 5): ThreadRunFunc for PST and the file formats, naming, the PST options,
+    // stop, a failing message, the progress table and the report.
+    public class ExportTests
+    {
+        const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+        const string Attached = "From bob@e.com Mon Jan  1 10:00:09 2024\nFrom: Bob <bob@e.com>\nTo: someone@example.com\n" +
+            "Subject: With file\nDate: Mon, 1 Jan 2024 10:00:09 +0000\nMIME-Version: 1.0\nContent-Type: multipart/mixed; boundary=\"B\"\n\n" +
+            "--B\nContent-Type: text/plain\n\nBody of With file\n--B\nContent-Type: text/plain; name=\"notes.txt\"\n" +
+            "Content-Disposition: attachment; filename=\"notes.txt\"\n\nattached text\n--B--\n\n";
+
+        // <dir>/in/Inbox.mbox: two "Same" messages of one day, then one with an attachment; <dir>/in/Sent.mbox: one.
+        static string[] Inputs(out string dir)
+        {
+            dir = Path.Combine(Path.GetTempPath(), "mbx-export-" + Path.GetRandomFileName());
+            string inbox = MboxReadTests.WriteMbox(Path.Combine(dir, "in"), "Inbox.mbox", ("alice@e.com", "Same", null), ("carol@e.com", "Same", null));
+            File.AppendAllText(inbox, Attached);
+            return new[] { inbox, MboxReadTests.WriteMbox(Path.Combine(dir, "in"), "Sent.mbox", ("me@e.com", "Sent one", null)) };
+        }
+
+        static volatile ViewController running;
+
+        // The state Export on Tab31 leaves for the thread (destination <dir>/out, root "in"), then the
+        // real ThreadRunFunc; returns what the host printed.
+        static string Export(int type, string dir, string[] inputs, out ViewController vc, params (string, object)[] fields)
+        {
+            AppHarness.Run("", out vc);
+            Directory.CreateDirectory(Path.Combine(dir, "out"));
+            foreach (var (name, value) in fields.Concat(new (string, object)[] { ("iExportType", type), ("strDestFilePath", Path.Combine(dir, "out")), ("strDestFilePathTab3", dir) }))
+                typeof(ViewController).GetField(name, Private).SetValue(vc, value);
+            ConstantsDll.inputListFin.Clear();
+            ConstantsDll.inputListFin.AddRange(inputs);
+            AppHarness.Get<List<string>>(vc, "inputListFinRoot").AddRange(inputs.Select(p => "in"));
+            AppHarness.Get<List<int>>(vc, "inputListFinGTakeFlag").AddRange(inputs.Select(p => 0));
+            ConstantsDll.ProgressValue = 100.0 / inputs.Length;
+            TextWriter old = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            running = vc;
+            try { Call(vc, "ThreadRunFunc"); }
+            finally { Console.SetOut(old); }
+            return output.ToString();
+        }
+
+        static void Call(ViewController vc, string method, params object[] args) => typeof(ViewController).GetMethod(method, Private).Invoke(vc, args);
+
+        static string[] Names(string folder) => Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+
+        // The last run's part of the saving report.
+        static string Report()
+        {
+            string log = File.ReadAllText(Path.Combine(AppHarness.Home, "Desktop", "MacMBoxExport", "MacMBoxExport", "SavingLog.txt"));
+            return log.Substring(log.LastIndexOf("OUTPUT CONVERSION"));
+        }
+
+        // "<pst path>: <folder>/ x <messages>" for every .pst under dir.
+        static string[] Psts(string dir) => Directory.GetFiles(dir, "*.pst", SearchOption.AllDirectories).OrderBy(p => p, StringComparer.Ordinal)
+            .SelectMany(p => { using var zip = ZipFile.OpenRead(p); return zip.Entries.Where(e => e.Name.EndsWith(".eml")).GroupBy(e => e.FullName.Substring(0, e.FullName.Length - e.Name.Length))
+                .Select(g => Path.GetRelativePath(dir, p) + ": " + g.Key + " x" + g.Count()).ToArray(); }).ToArray();
+
+        [Fact]
+        public void FromTheWindowAPstIsWrittenWithTheProgressTableAndTheReport()
+        {
+            string[] inputs = Inputs(out string dir);
+            string dest = Path.Combine(dir, "dest");
+            Directory.CreateDirectory(dest);
+            string output = AppHarness.Run($"choose {inputs[0]}|{inputs[1]}\nclick Tab1AddFiles\nclick NextButton\nwait Tab2WaitMessage2 complete\nclick NextButton\n" +
+                $"choose {dest}\nclick Tab3Box2DestBrowseButton\nclick NextButton\nclick NextButton\nwait StopButton Finish\nrows Tab4Table\nshow FailedMsg\nclick BackButton\nshow TabView\n", out ViewController vc);
+            Assert.Contains("| Export Completed | Export completed. Items are saved in: " + dest + "/MacMBoxExport_", output);
+            Assert.Contains($"Tab4Table: 2 rows\n  0: {inputs[0]} | 3 | 3 | Completed\n  1: {inputs[1]} | 1 | 1 | Completed\n", output);
+            Assert.Equal(2, AppHarness.Get<AppKit.NSTextField>(vc, "Tab4FileCount").DoubleValue);
+            Assert.Contains("FailedMsg: value=Failed Messages: 0", output);
+            Assert.Contains("TabView: selected=Filters", output);
+            string pst = Directory.GetFiles(dest, "*.pst", SearchOption.AllDirectories).Single();
+            Assert.Equal("1.pst", Path.GetFileName(pst));
+            Assert.Equal(new[] { "1.pst: in/Inbox/ x3", "1.pst: in/Sent/ x1" }, Psts(Path.GetDirectoryName(pst)));
+            using (var zip = ZipFile.OpenRead(pst))
+                Assert.Contains(zip.Entries, e => new StreamReader(e.Open()).ReadToEnd().Contains("filename=\"notes.txt\""));
+            string report = Report();
+            Assert.Contains("Folder: " + inputs[0] + " | Total Message Count: 3 | Converted Message Count: 3 | Failed Message Count: 0", report);
+            Assert.Contains("Folder: " + inputs[1] + " | Total Message Count: 1 | Converted Message Count: 1 | Failed Message Count: 0", report);
+            Assert.Matches(@"Messages Converted +: 4/4", report);
+        }
+
+        // Codes 1-5 in the savers' order; the second "Same" gets a numbered name (without an
+        // extension where oneone has no case for it).
+        [Theory]
+        [InlineData(1, ".msg", ".msg")]
+        [InlineData(2, ".eml", ".eml")]
+        [InlineData(3, ".emlx", "")]
+        [InlineData(4, ".html", ".html")]
+        [InlineData(5, ".mhtml", "")]
+        public void EachFileFormatWritesOneFilePerMessageUnderRootAndMboxName(int type, string ext, string duplicateExt)
+        {
+            string[] inputs = Inputs(out string dir);
+            Export(type, dir, inputs.Take(1).ToArray(), out ViewController vc);
+            string folder = Path.Combine(dir, "out", "in", "Inbox");
+            Assert.Equal(new[] { "Same01012024" + ext, "Same010120241" + duplicateExt, "With file01012024" + ext }, Names(folder));
+            string withFile = Path.Combine(folder, "With file01012024" + ext);
+            if (type <= 2)
+            {
+                MailMessage message = MailMessage.Load(withFile);
+                Assert.Equal(("With file", "bob@e.com"), (message.Subject, message.From.Address));
+                Assert.Equal("attached text", new StreamReader(message.Attachments.Single().ContentStream).ReadToEnd().Trim());
+            }
+            else
+                Assert.Contains("Body of With file", File.ReadAllText(withFile));
+            if (type == 3)
+                Assert.Matches(@"^\d+\n(.|\n)*Subject: With file(.|\n)*attached text(.|\n)*</plist>", File.ReadAllText(withFile));
+            if (type == 4)
+            {
+                Assert.Contains("<b>notes.txt </b>", File.ReadAllText(withFile));
+                Assert.Equal("attached text", File.ReadAllText(Path.Combine(folder, "With file01012024", "notes.txt")).Trim());
+            }
+            Assert.Equal(new[] { 3 }, AppHarness.Get<List<int>>(vc, "TotExportedCountList"));
+        }
+
+        [Theory]
+        [InlineData(3, "01012024Bob _bob@e.com_With file.eml|01012024alice@e.comSame.eml|01012024carol@e.comSame.eml")]
+        [InlineData(5, "202401011000.eml|2024010110001.eml|2024010110002.eml")]
+        [InlineData(10, "1.eml|2.eml|3.eml")]
+        public void NamingPatternsNameTheFilesAndKeepThemUnique(int pattern, string names)
+        {
+            string[] inputs = Inputs(out string dir);
+            Export(2, dir, inputs.Take(1).ToArray(), out _, ("SelectedNamingCon", pattern));
+            Assert.Equal(names.Split('|'), Names(Path.Combine(dir, "out", "in", "Inbox")));
+        }
+
+        [Theory]
+        [InlineData(true, false, "in/Inbox/Inbox.pst: Inbox/ x3|in/Sent/Sent.pst: Sent/ x1")]
+        [InlineData(false, true, "1(1).pst: in/Inbox/ x1|1(2).pst: in/Inbox/ x1|1(3).pst: in/Sent/ x1|1.pst: in/Inbox/ x1")]
+        [InlineData(true, true, "in/Inbox/Inbox(1).pst: Inbox/ x1|in/Inbox/Inbox(2).pst: Inbox/ x1|in/Inbox/Inbox.pst: Inbox/ x1|in/Sent/Sent.pst: Sent/ x1")]
+        public void SeparateAndSplitPst(bool separate, bool split, string psts)
+        {
+            string[] inputs = Inputs(out string dir);
+            // Split at the first byte, so every message after a store's first starts the next one.
+            Export(0, dir, inputs, out ViewController vc, ("bSelectedChcekBox1Val", separate), ("bSelectedChcekBox2Val", split), ("lSplitSize", 1L));
+            Assert.Equal(psts.Split('|'), Psts(Path.Combine(dir, "out")));
+            foreach (var (choice, bytes) in new[] { (0, 500L << 20), (1, 1L << 30), (5, 20L << 30) })
+            {
+                typeof(ViewController).GetField("iSelectedCheckBox3Val", Private).SetValue(vc, choice);
+                Call(vc, "PSTSplitSizeCalculation");
+                Assert.Equal(bytes, AppHarness.Get<long>(vc, "lSplitSize"));
+            }
+        }
+
+        [Fact]
+        public void StopEndsTheRunAfterTheCurrentMessage()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mbx-export-" + Path.GetRandomFileName());
+            string big = MboxReadTests.WriteMbox(Path.Combine(dir, "in"), "Big.mbox", Enumerable.Range(0, 400).Select(i => ("a@e.com", "m" + i, (string)null)).ToArray());
+            string late = MboxReadTests.WriteMbox(Path.Combine(dir, "in"), "Late.mbox", ("a@e.com", "late", null));
+            running = null;
+            ConstantsDll.iExportedMailCount = 0;
+            var stopper = new Thread(() =>
+            {
+                while (running == null || ConstantsDll.iExportedMailCount == 0) Thread.SpinWait(10);
+                Call(running, "StopButtonClick", new object[] { null });
+            });
+            stopper.Start();
+            string output = Export(2, dir, new[] { big, late }, out ViewController vc, ("SelectedNamingCon", 10));
+            stopper.Join();
+            Assert.Contains("| Are you sure, you want to stop ? | [Ok, Cancel] -> 1000", output);
+            Assert.Contains("| Export Stopped | Export stopped. Items saved so far are in: ", output);
+            int saved = AppHarness.Get<List<int>>(vc, "TotExportedCountList").Single();
+            Assert.InRange(saved, 1, 399);
+            Assert.Equal(saved, Directory.GetFiles(Path.Combine(dir, "out", "in", "Big")).Length);
+            Assert.Equal(new[] { "Stopped" }, AppHarness.Get<List<string>>(vc, "ExportedStatusList"));
+            Assert.Contains("Messages Converted", Report());
+        }
+
+        // A folder where the second message's file would go: its save fails, the others go on.
+        [Fact]
+        public void AFailingMessageIsCountedShownAndReported()
+        {
+            string[] inputs = Inputs(out string dir);
+            Directory.CreateDirectory(Path.Combine(dir, "out", "in", "Inbox", "2.eml"));
+            Export(2, dir, inputs.Take(1).ToArray(), out ViewController vc, ("SelectedNamingCon", 10));
+            Assert.Equal(new[] { "1.eml", "3.eml" }, Names(Path.Combine(dir, "out", "in", "Inbox")));
+            Assert.Equal("Failed Messages: 1", AppHarness.Get<AppKit.NSTextField>(vc, "FailedMsg").StringValue);
+            string report = Report();
+            Assert.Contains("| Total Message Count: 3 | Converted Message Count: 2 | Failed Message Count: 1", report);
+            Assert.Contains("1 - file: " + inputs[0] + ", folder: in/Inbox, subject: Same, date: 01 Jan 2024 10:00:01, sender: carol@e.com", report);
+        }
+    }
+}
