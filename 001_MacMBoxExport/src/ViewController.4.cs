@@ -915,7 +915,8 @@ namespace MacMBoxExport
             }
 
             // More than one endpoint, so a block on one of them does not read as "no internet".
-            string[] probes =
+            // MBX_PROBE_URLS (addresses separated by spaces) points the probe at other servers.
+            string[] probes = Environment.GetEnvironmentVariable("MBX_PROBE_URLS")?.Split(' ', StringSplitOptions.RemoveEmptyEntries) ?? new[]
             {
                 "https://www.google.com/generate_204",
                 "https://login.microsoftonline.com/common/v2.0/.well-known/openid-configuration",
