@@ -327,27 +327,27 @@ namespace MacMBoxExport
 		private bool GetTab31Filters()
 		{
 			MboxMessageFilter filter = new MboxMessageFilter();
-			filter.T31C = Tab31Check1.State == NSCellStateValue.On;
+			filter.FilterEnabled = Tab31Check1.State == NSCellStateValue.On;
 			bDateFlag = false;
 
 			// With the master checkbox off, an empty filter is stored and no field is validated.
 			// bDateFlag stays false.
-			if (!filter.T31C)
+			if (!filter.FilterEnabled)
 			{
 				mboxFilter = filter;
 				return true;
 			}
 
-			filter.T31C1 = DateRange.State == NSCellStateValue.On;
-			filter.T31C2 = Tab31Check1FromCheck.State == NSCellStateValue.On;
-			filter.T31C3 = Tab31Check1ToCheck.State == NSCellStateValue.On;
-			filter.T31C4 = Tab31Check1CcCheck.State == NSCellStateValue.On;
-			filter.T31C5 = Tab31Check1BccCheck.State == NSCellStateValue.On;
-			filter.T31C6 = Tab31Check1SubCheck.State == NSCellStateValue.On;
-			filter.T31C7 = Tab31Check1ExFolCheck.State == NSCellStateValue.On;
-			filter.T31C8 = Tab31Check1ExEmFolCheck.State == NSCellStateValue.On;
-			filter.T31C9 = Tab31Check1ExAttCheck.State == NSCellStateValue.On;
-			filter.T31C10 = Tab31Check1InAttCheck.State == NSCellStateValue.On;
+			filter.CheckReceivedDate = DateRange.State == NSCellStateValue.On;
+			filter.CheckFrom = Tab31Check1FromCheck.State == NSCellStateValue.On;
+			filter.CheckTo = Tab31Check1ToCheck.State == NSCellStateValue.On;
+			filter.CheckCc = Tab31Check1CcCheck.State == NSCellStateValue.On;
+			filter.CheckBcc = Tab31Check1BccCheck.State == NSCellStateValue.On;
+			filter.CheckSubject = Tab31Check1SubCheck.State == NSCellStateValue.On;
+			filter.CheckFolderExclusion = Tab31Check1ExFolCheck.State == NSCellStateValue.On;
+			filter.ReservedOption = Tab31Check1ExEmFolCheck.State == NSCellStateValue.On;
+			filter.ExcludeWithAttachments = Tab31Check1ExAttCheck.State == NSCellStateValue.On;
+			filter.ExcludeWithoutAttachments = Tab31Check1InAttCheck.State == NSCellStateValue.On;
 			filter.strFromCtrl = Tab31Check1FromText.StringValue.Trim();
 			filter.strToCtrl = Tab31Check1ToText.StringValue.Trim();
 			filter.strCcCtrl = Tab31Check1CcText.StringValue.Trim();
@@ -359,18 +359,18 @@ namespace MacMBoxExport
 
 			// A checked filter with blank text, or an exclusion list that parses to no names, is
 			// rejected. This keeps an empty value from being used as a match.
-			if ((filter.T31C2 && filter.strFromCtrl.Length == 0) ||
-				(filter.T31C3 && filter.strToCtrl.Length == 0) ||
-				(filter.T31C4 && filter.strCcCtrl.Length == 0) ||
-				(filter.T31C5 && filter.strBccCtrl.Length == 0) ||
-				(filter.T31C6 && filter.strSubCtrl.Length == 0) ||
-				(filter.T31C7 && filter.ExcludeFolderList.Count == 0))
+			if ((filter.CheckFrom && filter.strFromCtrl.Length == 0) ||
+				(filter.CheckTo && filter.strToCtrl.Length == 0) ||
+				(filter.CheckCc && filter.strCcCtrl.Length == 0) ||
+				(filter.CheckBcc && filter.strBccCtrl.Length == 0) ||
+				(filter.CheckSubject && filter.strSubCtrl.Length == 0) ||
+				(filter.CheckFolderExclusion && filter.ExcludeFolderList.Count == 0))
 			{
 				ShowTab31Alert("Data Missing", "A filter is selected but its text box is empty. Enter a value or clear the checkbox.");
 				return false;
 			}
 
-			if (filter.T31C1)
+			if (filter.CheckReceivedDate)
 			{
 				try
 				{
@@ -416,7 +416,7 @@ namespace MacMBoxExport
 
 			// With no folder-exclusion filter and no empty-file filter, the selected inputs are
 			// used as they are.
-			if (!mboxFilter.T31C || (!mboxFilter.T31C7 && !mboxFilter.T31C8))
+			if (!mboxFilter.FilterEnabled || (!mboxFilter.CheckFolderExclusion && !mboxFilter.ReservedOption))
 			{
 				return true;
 			}
@@ -428,9 +428,9 @@ namespace MacMBoxExport
 			{
 				string mboxFile = ConstantsDll.inputListFin[index];
 				// An entry whose inputListFinGTakeFlag is 1 is never dropped by the folder-name
-				// filter. The empty-file filter (T31C8) still applies to it.
-				if ((!(index < inputListFinGTakeFlag.Count && inputListFinGTakeFlag[index] == 1) && mboxFilter.T31C7 && IsFolderExcludedByFilter(mboxFile)) ||
-					(mboxFilter.T31C8 && IsMboxFileEmpty(mboxFile)))
+				// filter. The empty-file filter (ReservedOption) still applies to it.
+				if ((!(index < inputListFinGTakeFlag.Count && inputListFinGTakeFlag[index] == 1) && mboxFilter.CheckFolderExclusion && IsFolderExcludedByFilter(mboxFile)) ||
+					(mboxFilter.ReservedOption && IsMboxFileEmpty(mboxFile)))
 				{
 					LogDll.WriteLog("Skipped by filter: " + mboxFile);
 					ConstantsDll.inputListFin.RemoveAt(index);
@@ -441,7 +441,7 @@ namespace MacMBoxExport
 				}
 			}
 
-			if (mboxFilter.T31C7)
+			if (mboxFilter.CheckFolderExclusion)
 			{
 				// Directory labels are pruned with the same rule so the exported folder list
 				// matches the remaining files.
@@ -498,7 +498,7 @@ namespace MacMBoxExport
 
 		private bool ShouldSkipMessage(MailMessage message)
 		{
-			if (message == null || !mboxFilter.T31C)
+			if (message == null || !mboxFilter.FilterEnabled)
 			{
 				return false;
 			}

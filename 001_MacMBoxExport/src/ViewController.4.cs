@@ -659,7 +659,7 @@ namespace MacMBoxExport
             // total 100, converted 90 and failed 4 give 6 skipped by filter.
             int skippedByFilter = total - converted - Math.Max(0, failed);
 
-            if (mboxFilter.T31C && total > 0 && skippedByFilter > 0)
+            if (mboxFilter.FilterEnabled && total > 0 && skippedByFilter > 0)
             {
                 line += " | Skipped by Filter: " + skippedByFilter;
             }
@@ -733,7 +733,7 @@ namespace MacMBoxExport
                     Row("Google OAuth Authentication", gmailOAuthActive ? "Yes" : "No");
                 }
 
-                bool filters = mboxFilter.T31C;
+                bool filters = mboxFilter.FilterEnabled;
 
                 string Filter(bool selected, string value)
                 {
@@ -747,19 +747,19 @@ namespace MacMBoxExport
 
                 Row("Advance Settings for Selective Saving", filters ? "Selected" : "Not Selected");
                 Row("Date Filter",
-                    (filters && mboxFilter.T31C1)
+                    (filters && mboxFilter.CheckReceivedDate)
                         ? "Selected - " + (mboxFilter.iDateType == 2 ? "Sent" : "Received") + " date from " +
                           mboxFilter.nsDate1.ToString("dd MMM yyyy") + " to " + mboxFilter.nsDate2.ToString("dd MMM yyyy")
                         : "Not Selected");
-                Row("From Filter", Filter(mboxFilter.T31C2, mboxFilter.strFromCtrl));
-                Row("To Filter", Filter(mboxFilter.T31C3, mboxFilter.strToCtrl));
-                Row("Cc Filter", Filter(mboxFilter.T31C4, mboxFilter.strCcCtrl));
-                Row("Bcc Filter", Filter(mboxFilter.T31C5, mboxFilter.strBccCtrl));
-                Row("Subject Filter", Filter(mboxFilter.T31C6, mboxFilter.strSubCtrl));
-                Row("Exclude Folders", Filter(mboxFilter.T31C7, string.Join(", ", mboxFilter.ExcludeFolderList ?? new List<string>())));
-                Row("Exclude Empty Folders", Filter(mboxFilter.T31C8, null));
-                Row("Exclude Email with Attachment(s)", Filter(mboxFilter.T31C9, null));
-                Row("Include Only Email with Attachment(s)", Filter(mboxFilter.T31C10, null));
+                Row("From Filter", Filter(mboxFilter.CheckFrom, mboxFilter.strFromCtrl));
+                Row("To Filter", Filter(mboxFilter.CheckTo, mboxFilter.strToCtrl));
+                Row("Cc Filter", Filter(mboxFilter.CheckCc, mboxFilter.strCcCtrl));
+                Row("Bcc Filter", Filter(mboxFilter.CheckBcc, mboxFilter.strBccCtrl));
+                Row("Subject Filter", Filter(mboxFilter.CheckSubject, mboxFilter.strSubCtrl));
+                Row("Exclude Folders", Filter(mboxFilter.CheckFolderExclusion, string.Join(", ", mboxFilter.ExcludeFolderList ?? new List<string>())));
+                Row("Exclude Empty Folders", Filter(mboxFilter.ReservedOption, null));
+                Row("Exclude Email with Attachment(s)", Filter(mboxFilter.ExcludeWithAttachments, null));
+                Row("Include Only Email with Attachment(s)", Filter(mboxFilter.ExcludeWithoutAttachments, null));
 
                 bool namingApplies = !cloudSaving && PopupNameCon != null && PopupNameCon.Enabled;
                 Row("File Naming", namingApplies ? (PopupNameCon.TitleOfSelectedItem ?? string.Empty) : "Not Applicable");
@@ -874,7 +874,7 @@ namespace MacMBoxExport
                 LogDll.WriteReportField("Messages Converted", converted + "/" + found);
                 LogDll.WriteReportField("Messages Failed", failed);
 
-                if (mboxFilter.T31C)
+                if (mboxFilter.FilterEnabled)
                 {
                     // The same "left over" count as the per-folder lines; it is clamped to zero so
                     // a report never shows a negative number.

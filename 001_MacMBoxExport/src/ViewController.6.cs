@@ -873,6 +873,10 @@ namespace MacMBoxExport
                     // of the current date format list. The form of that entry follows the current
                     // culture.
                     strDestFilePath = $"{strDestFilePathTab3}/{ConstantsDll.PRODUCTROOTDIR}_{dt[15]}";
+                    // Thunderbird's MBOX files go straight into its local mail folder, which the
+                    // completion alert and Finish then name.
+                    if (iExportType == 11 || iExportType == 18)
+                        strDestFilePath = strDestFilePathTab3;
 
                     // Account uploads and export types 11 and 18 create no timestamped folder
                     // here.

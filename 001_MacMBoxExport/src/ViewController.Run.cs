@@ -34,10 +34,11 @@ namespace MacMBoxExport
 		// The file formats' codes are not written in the code (their titles are hidden values): they
 		// take the codes GetExportTypeString leaves without a named type (1-5, 14, 15, 17) in the
 		// order the savers stand: 1 MSG onetwo, 2 EML onethree, 3 EMLX onefour, 4 HTML onefive +
-		// onesix, 5 MHTML oneseven. oneone has no extension case for EMLX and MHTML (type 0, its
-		// case that reads hidden values), so their numbered duplicate names get none.
-		static readonly string[] FileExtensions = { ".pst", ".msg", ".eml", ".emlx", ".html", ".mhtml" };
-		static readonly int[] OneOneFileTypes = { 9, 3, 5, 0, 6, 0 };
+		// onesix, 5 MHTML oneseven; PDF (10) takes index 6. oneone has no extension case for EMLX,
+		// MHTML and PDF (type 0, its case that reads hidden values), so their numbered duplicate
+		// names get none.
+		static readonly string[] FileExtensions = { ".pst", ".msg", ".eml", ".emlx", ".html", ".mhtml", ".pdf" };
+		static readonly int[] OneOneFileTypes = { 9, 3, 5, 0, 6, 0, 0 };
 
 		void ThreadRunFunc ()
 		{
@@ -160,7 +161,7 @@ namespace MacMBoxExport
 							exporter.GetCSVStringFromEmail (mapi, msg, strRoot + "/" + name));
 						return true;
 					}
-					int type = iExportType == 10 ? 4 : iExportType;
+					int type = iExportType == 10 ? 6 : iExportType;
 					string strFileSavingName = exporter.GetSavingName (mapi, msg, iMsgNo, SelectedNamingCon);
 					string strActualFileName = dir + "/" + strFileSavingName + FileExtensions [type];
 					exporter.oneone (ref strActualFileName, dir, strFileSavingName, strDestFilePath, strRoot + "/" + name, dir, OneOneFileTypes [type]);
@@ -177,11 +178,12 @@ namespace MacMBoxExport
 					case 5:
 						return exporter.oneseven (strActualFileName);
 					}
-					// PDF: the HTML page with its header table, converted, then its attachments.
-					string strPDFFileName = "";
-					bool ok = exporter.onefive (strActualFileName) && exporter.onesix (mapi, strActualFileName, strPathAttachement, ref bdy, ref strAttachement)
-						&& exporter.CreatePDFFromStringFileName (ref strPDFFileName, strActualFileName) && exporter.HtmltoPdf_itext7 (strActualFileName, strPDFFileName);
-					File.Delete (strActualFileName);
+					// PDF: the HTML page named after the PDF, with its header table, converted, then
+					// its attachments.
+					string strPDFFileName = "", strHtmlFileName = strPathAttachement + FileExtensions [4];
+					bool ok = exporter.onefive (strHtmlFileName) && exporter.onesix (mapi, strHtmlFileName, strPathAttachement, ref bdy, ref strAttachement)
+						&& exporter.CreatePDFFromStringFileName (ref strPDFFileName, strHtmlFileName) && exporter.HtmltoPdf_itext7 (strHtmlFileName, strPDFFileName);
+					File.Delete (strHtmlFileName);
 					if (ok)
 						HandlePdfAttachments (strPDFFileName, strPDFFileName + ".tmp", strPathAttachement);
 					return ok;
@@ -242,7 +244,7 @@ namespace MacMBoxExport
 					bool skip = iExportType == ExchangeExportType && !SelectExchangeMailboxForFile (item);
 					strRoot = inputListFinRoot [i];
 					name = Path.GetFileNameWithoutExtension (item);
-					strPathCreate = (iExportType == 11 || iExportType == 18 ? strDestFilePathTab3 : strDestFilePath) + "/" + strRoot + "/" + name;
+					strPathCreate = strDestFilePath + "/" + strRoot + "/" + name;
 					if (cloud) {
 						exporter.onenine (bDefaultFolder, name, Path.GetExtension (item), ref strCloudPath, strRoot, strDateTime, delimiter);
 						skip |= CloudFolder (strCloudPath) == null;
@@ -266,7 +268,7 @@ namespace MacMBoxExport
 					} else if (iExportType == 11 || iExportType == 18) {
 						Directory.CreateDirectory (strPathCreate);
 						strMboxFile = strPathCreate + "/" + name + ".mbox";
-						exporter.oneone (ref strMboxFile, strPathCreate, name, strDestFilePathTab3, strRoot + "/" + name, strPathCreate, 1);
+						exporter.oneone (ref strMboxFile, strPathCreate, name, strDestFilePath, strRoot + "/" + name, strPathCreate, 1);
 					}
 
 					int failedBefore = Volatile.Read (ref _savingMessagesFailed);

@@ -49,20 +49,35 @@ namespace MacMBoxExport
         }
 
         /// <summary>
-        /// Returns the newest Thunderbird profile folder under the home folder (~/.thunderbird, or
-        /// ~/Library/Thunderbird/Profiles on a Mac) with installFlag 0, or "Not Found" with installFlag 1.
+        /// Returns the local mail folder ("Mail/Local Folders") of Thunderbird's default profile, as
+        /// profiles.ini under the home folder (~/.thunderbird, or ~/Library/Thunderbird on a Mac)
+        /// lists it, with installFlag 0, or "Not Found" with installFlag 1.
         /// </summary>
         public string FindThunderbirdPath(ref int installFlag)
         {
             string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            foreach (string root in new[] { Path.Combine(home, ".thunderbird"), Path.Combine(home, "Library", "Thunderbird", "Profiles") })
+            foreach (string root in new[] { Path.Combine(home, ".thunderbird"), Path.Combine(home, "Library", "Thunderbird") })
             {
-                // Profile folders are named "<salt>.<name>", e.g. "x1y2z3.default-release".
-                string profile = Directory.Exists(root) ? Directory.GetDirectories(root).Where(d => Path.GetFileName(d).Contains('.')).OrderByDescending(Directory.GetLastWriteTimeUtc).FirstOrDefault() : null;
+                string ini = Path.Combine(root, "profiles.ini");
+                if (!File.Exists(ini))
+                    continue;
+                var sections = new List<(string Name, Dictionary<string, string> Keys)>();
+                foreach (string line in File.ReadAllLines(ini).Select(l => l.Trim()))
+                {
+                    if (line.StartsWith("[") && line.EndsWith("]"))
+                        sections.Add((line.Substring(1, line.Length - 2), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)));
+                    else if (sections.Count > 0 && line.Contains('='))
+                        sections[sections.Count - 1].Keys[line.Substring(0, line.IndexOf('='))] = line.Substring(line.IndexOf('=') + 1);
+                }
+                // The default is the one an [Install...] section names, else the profile marked
+                // Default=1, else the first; a relative Path is under root.
+                List<Dictionary<string, string>> profiles = sections.Where(s => s.Name.StartsWith("Profile") && s.Keys.ContainsKey("Path")).Select(s => s.Keys).ToList();
+                string profile = sections.Where(s => s.Name.StartsWith("Install")).Select(s => s.Keys.GetValueOrDefault("Default")).FirstOrDefault(p => !string.IsNullOrEmpty(p))
+                    ?? (profiles.FirstOrDefault(p => p.GetValueOrDefault("Default") == "1") ?? profiles.FirstOrDefault())?["Path"];
                 if (profile != null)
                 {
                     installFlag = 0;
-                    return profile;
+                    return Path.Combine(root, profile, "Mail", "Local Folders");
                 }
             }
             installFlag = 1;

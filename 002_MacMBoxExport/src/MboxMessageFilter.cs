@@ -10,27 +10,27 @@ namespace MacMBoxExport
     
     public sealed class MboxMessageFilter
     {
-        public bool T31C; // filter enabled
+        public bool FilterEnabled;
         
-        public bool T31C1; // check date
+        public bool CheckReceivedDate;
         
-        public bool T31C2; // check From
+        public bool CheckFrom;
         
-        public bool T31C3; // check To
+        public bool CheckTo;
         
-        public bool T31C4; // check Cc
+        public bool CheckCc;
         
-        public bool T31C5; // check Bcc
+        public bool CheckBcc;
         
-        public bool T31C6; // check Subject
+        public bool CheckSubject;
         
-        public bool T31C7; // exclude folders
+        public bool CheckFolderExclusion;
         
-        public bool T31C8; // exclude empty folders
+        public bool ReservedOption;
         
-        public bool T31C9; // exclude messages with attachments
+        public bool ExcludeWithAttachments;
         
-        public bool T31C10; // include only messages with attachments
+        public bool ExcludeWithoutAttachments;
         
         public int iDateType = 0;
         
@@ -50,17 +50,17 @@ namespace MacMBoxExport
         
         public List<string> ExcludeFolderList = new List<string>();
         
-        public bool HasMessageFilters => T31C && (T31C1 || T31C2 || T31C3 || T31C4 || T31C5 || T31C6 || T31C9 || T31C10);
+        public bool HasMessageFilters => FilterEnabled && (CheckReceivedDate || CheckFrom || CheckTo || CheckCc || CheckBcc || CheckSubject || ExcludeWithAttachments || ExcludeWithoutAttachments);
 
         
         public bool CheckMessageSave(MailMessage mailMessage)
         {
-            if (!T31C || mailMessage == null)
+            if (!FilterEnabled || mailMessage == null)
             {
                 return false;
             }
 
-            if (T31C9 || T31C10)
+            if (ExcludeWithAttachments || ExcludeWithoutAttachments)
             {
                 bool hasAttachment = false;
                 try
@@ -71,12 +71,12 @@ namespace MacMBoxExport
                 {
                 }
 
-                if (T31C9 && hasAttachment)
+                if (ExcludeWithAttachments && hasAttachment)
                 {
                     return false;
                 }
 
-                if (T31C10 && !hasAttachment)
+                if (ExcludeWithoutAttachments && !hasAttachment)
                 {
                     return false;
                 }
@@ -85,7 +85,7 @@ namespace MacMBoxExport
             int activeCount = 0;
             int matchCount = 0;
 
-            if (T31C6)
+            if (CheckSubject)
             {
                 activeCount++;
                 string subject = null;
@@ -103,7 +103,7 @@ namespace MacMBoxExport
                 }
             }
 
-            if (T31C2)
+            if (CheckFrom)
             {
                 activeCount++;
                 string from = null;
@@ -121,7 +121,7 @@ namespace MacMBoxExport
                 }
             }
 
-            if (T31C3)
+            if (CheckTo)
             {
                 activeCount++;
                 if (AnyRecipientMatches(GetRecipients(() => mailMessage.To), strToCtrl))
@@ -130,7 +130,7 @@ namespace MacMBoxExport
                 }
             }
 
-            if (T31C4)
+            if (CheckCc)
             {
                 activeCount++;
                 if (AnyRecipientMatches(GetRecipients(() => mailMessage.CC), strCcCtrl))
@@ -139,7 +139,7 @@ namespace MacMBoxExport
                 }
             }
 
-            if (T31C5)
+            if (CheckBcc)
             {
                 activeCount++;
                 if (AnyRecipientMatches(GetRecipients(() => mailMessage.Bcc), strBccCtrl))
@@ -148,12 +148,12 @@ namespace MacMBoxExport
                 }
             }
 
-            if (T31C1)
+            if (CheckReceivedDate)
             {
                 activeCount++;
 
                 DateTime messageDate;
-                if (iDateType == 1)
+                if (iDateType == 2)
                 {
                     messageDate = GetSentDate(mailMessage);
                 }
@@ -181,7 +181,7 @@ namespace MacMBoxExport
         
         public bool IsFolderExcluded(string folderPath)
         {
-            if (!T31C || !T31C7 || string.IsNullOrEmpty(folderPath) || ExcludeFolderList == null)
+            if (!FilterEnabled || !CheckFolderExclusion || string.IsNullOrEmpty(folderPath) || ExcludeFolderList == null)
             {
                 return false;
             }

@@ -54,11 +54,11 @@ namespace MacMBoxExport
         public static int Seven(string strActualPDFName, string strAttPath)
         {
             string strOrignalPDFName = strActualPDFName;
-            // Drops the last four characters, assumed to be the extension, and appends ".pdf". For
-            // example, "msg.PDF" gives "msg.pdf". The merged result is written to this path and
-            // then moved back onto strActualPDFName.
+            // Drops the last four characters, assumed to be the extension, and appends ".merged.pdf".
+            // For example, "msg.pdf" gives "msg.merged.pdf". The merged result is written to this
+            // path and then moved back onto strActualPDFName.
             strOrignalPDFName = strOrignalPDFName.Remove(strOrignalPDFName.Length - 4);
-            strOrignalPDFName = strOrignalPDFName + ".pdf";
+            strOrignalPDFName = strOrignalPDFName + ".merged.pdf";
 
             try
             {

@@ -50,10 +50,12 @@ namespace iText.Html2pdf
 		/// <summary>
 		/// Adds the HTML's body to doc. The head, style and script blocks and comments are left out,
 		/// so their text is not printed; an image that loadImage cannot give (null or error) is left out.
+		/// Empty attributes (border="") are dropped, as HtmlWorker fails on their missing numbers.
 		/// </summary>
 		internal static void AddHtml(Document doc, string html, Func<string, Image> loadImage)
 		{
 			html = Regex.Replace(html, @"<(head|style|script|title)\b.*?</\1\s*>|<!--.*?-->", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+			html = Regex.Replace(html, "<[^>]+>", tag => Regex.Replace(tag.Value, @"\s[\w:-]+=""""", ""));
 			new Worker(doc, loadImage).Parse(new StringReader(html));
 		}
 
@@ -111,6 +113,10 @@ namespace iText.Html2pdf
 						return;
 					Fit(image, doc);
 				}
+				// A table wider than the writing area is fitted to it (HtmlWorker would drop it).
+				else if (string.Equals(tag, "table", StringComparison.OrdinalIgnoreCase) && float.TryParse(h["width"], out float width)
+					&& width > doc.PageSize.Width - doc.LeftMargin - doc.RightMargin)
+					h["width"] = "100%";
 				base.StartElement(tag, h);
 			}
 

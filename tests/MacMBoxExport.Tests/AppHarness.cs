@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using AppKit;
+using HarmonyLib;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -41,6 +42,25 @@ namespace MacMBoxExport.Tests
             }
             controller = NSApplication.SharedApplication.MainWindow?.ContentViewController as ViewController;
             return output.ToString();
+        }
+
+        static int forcedType = -1;
+        static Harmony harmony;
+
+        static void ForceType(ref int __result) { if (forcedType >= 0) __result = forcedType; }
+
+        // Run, with MailExporter.GetSelectedExportType answering type for the menu's titles (hidden
+        // values, so that every title gives PST otherwise).
+        internal static string RunAsType(int type, string commands, out ViewController controller)
+        {
+            if (harmony == null)
+            {
+                harmony = new Harmony("MacMBoxExport.Tests");
+                harmony.Patch(AccessTools.Method(typeof(MailExporter), nameof(MailExporter.GetSelectedExportType)), postfix: new HarmonyMethod(typeof(AppHarness), nameof(ForceType)));
+            }
+            forcedType = type;
+            try { return Run(commands, out controller); }
+            finally { forcedType = -1; }
         }
 
         // The controller's outlets and fields are private, as the designer makes them.

@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using Aspose.Email;
 using Xunit;
@@ -192,6 +193,81 @@ namespace MacMBoxExport.Tests
             string report = Report();
             Assert.Contains("| Total Message Count: 3 | Converted Message Count: 2 | Failed Message Count: 1", report);
             Assert.Contains("1 - file: " + inputs[0] + ", folder: in/Inbox, subject: Same, date: 01 Jan 2024 10:00:01, sender: carol@e.com", report);
+        }
+
+        // The page's text operators and the names of the embedded files of a PDF.
+        static (string Text, string[] Embedded) ReadPdf(string path)
+        {
+            var reader = new iTextSharp.text.pdf.PdfReader(path);
+            var names = reader.Catalog.GetAsDict(iTextSharp.text.pdf.PdfName.Names)?.GetAsDict(iTextSharp.text.pdf.PdfName.Embeddedfiles)?.GetAsArray(iTextSharp.text.pdf.PdfName.Names);
+            string[] embedded = names == null ? new string[0] : names.ArrayList.OfType<iTextSharp.text.pdf.PdfString>().Select(n => n.ToUnicodeString()).ToArray();
+            return (Encoding.Latin1.GetString(reader.GetPageContent(1)), embedded);
+        }
+
+        // PDF (10): the HTML page with its header table, body and attachment list converted; with
+        // "PDF attachments" the attachment is embedded into the PDF, else it stays in a folder beside it.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void PdfPagesHoldTheMessageAndItsAttachmentIsEmbeddedOrLeftBeside(bool merge)
+        {
+            string[] inputs = Inputs(out string dir);
+            Export(10, dir, inputs.Take(1).ToArray(), out ViewController vc, ("bPdfAttMerge", merge));
+            string folder = Path.Combine(dir, "out", "in", "Inbox");
+            Assert.Equal(new[] { 3 }, AppHarness.Get<List<int>>(vc, "TotExportedCountList"));
+            Assert.Equal(new[] { "Same01012024.pdf", "Same010120241.pdf", "With file01012024.pdf" }, Names(folder));
+            var (text, embedded) = ReadPdf(Path.Combine(folder, "With file01012024.pdf"));
+            Assert.Contains("(With file)", text);
+            Assert.Contains("(Body of With file)", text);
+            Assert.Contains("(notes.txt", text);
+            Assert.Equal(merge ? new[] { "notes.txt" } : new string[0], embedded);
+            string beside = Path.Combine(folder, "With file01012024", "With file01012024", "notes.txt");
+            Assert.Equal(!merge, File.Exists(beside));
+            Assert.Equal(!merge, Directory.Exists(Path.Combine(folder, "With file01012024")));
+        }
+
+        // CSV (6): a CSV per MBOX beside its folder, or one for the whole run with "Single CSV".
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CsvIsWrittenPerMboxOrOnceForTheRun(bool single)
+        {
+            string[] inputs = Inputs(out string dir);
+            Export(6, dir, inputs, out _, ("bSingleCSV", single));
+            string output = Path.Combine(dir, "out");
+            string[] files = Directory.GetFiles(output, "*.csv", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(output, f)).OrderBy(f => f, StringComparer.Ordinal).ToArray();
+            Assert.Equal(single ? new[] { "MacMBoxExport.csv" } : new[] { "in/Inbox/Inbox.csv", "in/Sent/Sent.csv" }, files);
+            string all = string.Concat(files.Select(f => File.ReadAllText(Path.Combine(output, f))));
+            foreach (string subject in new[] { "Same", "With file", "Sent one" })
+                Assert.Contains(subject, all);
+            Assert.Equal(3, all.Split("Same").Length);
+        }
+
+        // Thunderbird (11) from the window: the destination is the default profile's local mail
+        // folder as profiles.ini names it, where the MBOX is written and which the alert names.
+        [Fact]
+        public void ThunderbirdWritesIntoTheDefaultProfilesLocalFoldersAndTheAlertNamesThem()
+        {
+            string[] inputs = Inputs(out string dir);
+            string root = Path.Combine(AppHarness.Home, ".thunderbird");
+            Directory.CreateDirectory(Path.Combine(root, "b2.newer"));
+            File.WriteAllText(Path.Combine(root, "profiles.ini"), "[Profile1]\nName=newer\nIsRelative=1\nPath=b2.newer\n\n" +
+                "[Profile0]\nName=default\nIsRelative=1\nPath=a1.default\nDefault=1\n\n[General]\nStartWithLastProfile=1\n");
+            try
+            {
+                string local = Path.Combine(root, "a1.default", "Mail", "Local Folders");
+                string output = AppHarness.RunAsType(11, $"choose {inputs[0]}\nclick Tab1AddFiles\nclick NextButton\nwait Tab2WaitMessage2 complete\nclick NextButton\n" +
+                    "pick PopupExportType Thunderbird\nshow DestPathField\nclick NextButton\nclick NextButton\nwait StopButton Finish\n", out _);
+                Assert.Contains("DestPathField: value=" + local + " ", output);
+                Assert.Contains("| Export Completed | Export completed. Items are saved in: " + local + " |", output);
+                string mbox = File.ReadAllText(Path.Combine(local, "in", "Inbox", "Inbox.mbox"));
+                Assert.Equal(3, mbox.Split("\nFrom - ").Length + (mbox.StartsWith("From - ") ? 0 : -1));
+                Assert.Contains("filename=\"notes.txt\"", mbox);
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
         }
     }
 }

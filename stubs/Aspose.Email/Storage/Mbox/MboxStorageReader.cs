@@ -35,9 +35,9 @@ namespace Aspose.Email.Storage.Mbox
 			{
 				return _parser.IsEndOfStream ? null : new MailMessage(Unescape(_parser.ParseMessage()));
 			}
-			catch (FormatException) when (_parser.IsEndOfStream)
+			catch (FormatException)
 			{
-				return null; // no further "From " line: the file holds no more messages
+				return null; // no further "From " line (MimeParser's only error in MBOX mode): no more messages
 			}
 		}
 
