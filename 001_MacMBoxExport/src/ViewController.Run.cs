@@ -127,9 +127,15 @@ namespace MacMBoxExport
 							GmailAppendAlert ();
 							saved = exporter.twoone (ref imapClient, folder);
 						}
-					} else if (graph)
-						saved = GraphSaveWithNetworkRetry (msg, MboxFolderMapping.MapToDefault (name, out _) == DefaultMailFolder.Drafts, folder) != null;
-					else
+					} else if (graph) {
+						// The Graph calls throw what the service refused (ME.4): a failed save like any other.
+						try {
+							saved = GraphSaveWithNetworkRetry (msg, MboxFolderMapping.MapToDefault (name, out _) == DefaultMailFolder.Drafts, folder) != null;
+						} catch (Exception e) {
+							LogDll.WriteErrorLog (" " + string.Format (ConstantsDll.One, e) + " in VC.TRF.004");
+							saved = false;
+						}
+					} else
 						saved = AppendToExchangeServer (folder, msg);
 					if (!saved)
 						PreserveFailedCloudMessage (msg, path);

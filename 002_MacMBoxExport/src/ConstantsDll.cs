@@ -49,9 +49,10 @@ namespace MacMBoxExport
 		public const string ABOUTUS_COPYRIGHT = "Copyright (c) MacMBoxExport";
 
 		// Secrets of the original maker are not in the code: neutral values
-		public const string DT = "00000000-0000-0000-0000-000000000000";	// Azure tenant
-		public const string DC = "00000000-0000-0000-0000-000000000000";	// Azure client (MSAL wants a Guid shape)
-		public const string TC = "";	// Azure client secret
+		// The Azure tenant, client (MSAL wants a Guid shape) and client secret are settings, read at each use.
+		public static string DT => Environment.GetEnvironmentVariable("MBX_TENANT") ?? "00000000-0000-0000-0000-000000000000";
+		public static string DC => Environment.GetEnvironmentVariable("MBX_CLIENT_ID") ?? "00000000-0000-0000-0000-000000000000";
+		public static string TC => Environment.GetEnvironmentVariable("MBX_CLIENT_SECRET") ?? "";
 		public const string GCID = "";	// Google client id
 		public const string GCS = "";	// Google client secret
 		public const string ENC_DEC_KEY = "";

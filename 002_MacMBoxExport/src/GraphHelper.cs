@@ -30,7 +30,10 @@ namespace MacMBoxExport
             _pca = PublicClientApplicationBuilder
                 .Create(accessParams.ClientId)
                 .WithRedirectUri("http://localhost")
-                .WithAuthority(AzureCloudInstance.AzurePublic, "YOUR_TENANT_ID", true)
+                // The authority is the one of the settings (MSAL refuses validation with a discovery
+                // address of one's own); its instance discovery is asked at that authority.
+                .WithAuthority(accessParams.Authority.ToString(), accessParams.TenantId, false)
+                .WithInstanceDiscoveryMetadata(new Uri(accessParams.Authority, "common/discovery/instance"))
                 .Build();
 
             // The Graph base address is stored as the only scope. The silent calls in this class
@@ -214,13 +217,13 @@ namespace MacMBoxExport
         /// </summary>
         public string UserId { get; set; }
         /// <summary>
-        /// Gets the Azure public cloud authority URI.
+        /// Gets the authority URI: MBX_AUTHORITY, the Azure public cloud's by default.
         /// </summary>
-        public Uri Authority => new Uri("https://login.microsoftonline.com/");
+        public Uri Authority => new Uri(Environment.GetEnvironmentVariable("MBX_AUTHORITY") ?? "https://login.microsoftonline.com/");
         /// <summary>
-        /// Gets the Microsoft Graph API endpoint URL.
+        /// Gets the Microsoft Graph API endpoint URL: MBX_GRAPH_URL, the public one by default.
         /// </summary>
-        public string ApiUrl => "https://graph.microsoft.com";
+        public string ApiUrl => Environment.GetEnvironmentVariable("MBX_GRAPH_URL") ?? "https://graph.microsoft.com";
     }
 
 

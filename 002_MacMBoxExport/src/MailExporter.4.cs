@@ -300,10 +300,6 @@ namespace MacMBoxExport
 				// Failures are wrapped with code 515 and the login email. The message includes the
 				// inner exception's message and stack trace when present.
 				throw new MSgraphGlobalException{cdl = 515, ap = areUserOAuth2Cred.LoginEmail, exmsg = exMsg};
-			} finally {
-				// Disposes the caller's MailMessage on every path, including success, so the
-				// caller must not use it after this call.
-				mailMessage.Dispose();
 			}
         }
         

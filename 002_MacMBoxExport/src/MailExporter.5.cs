@@ -323,7 +323,10 @@ namespace MacMBoxExport
                 // The 20-minute timeout allows for large message uploads that would exceed the
                 // default HTTP timeout.
                 httpClient.Timeout = TimeSpan.FromMinutes(20);
-                ConstantsDll.graphClientTar = new GraphServiceClient(httpClient, new RefreshingTokenCredentialTar());
+                // The token goes only to the allowed host: the Graph address of the settings.
+                string apiUrl = new AccessParameters().ApiUrl;
+                ConstantsDll.graphClientTar = new GraphServiceClient(httpClient, new Microsoft.Graph.Authentication.AzureIdentityAuthenticationProvider(
+                    new RefreshingTokenCredentialTar(), new[] { new Uri(apiUrl).Host }, null, true), apiUrl + "/v1.0");
             }
             catch (Exception oEx)
             {

@@ -15,13 +15,13 @@ namespace MacMBoxExport.Tests
     public class ExportTests
     {
         const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-        const string Attached = "From bob@e.com Mon Jan  1 10:00:09 2024\nFrom: Bob <bob@e.com>\nTo: someone@example.com\n" +
+        internal const string Attached = "From bob@e.com Mon Jan  1 10:00:09 2024\nFrom: Bob <bob@e.com>\nTo: someone@example.com\n" +
             "Subject: With file\nDate: Mon, 1 Jan 2024 10:00:09 +0000\nMIME-Version: 1.0\nContent-Type: multipart/mixed; boundary=\"B\"\n\n" +
             "--B\nContent-Type: text/plain\n\nBody of With file\n--B\nContent-Type: text/plain; name=\"notes.txt\"\n" +
             "Content-Disposition: attachment; filename=\"notes.txt\"\n\nattached text\n--B--\n\n";
 
         // <dir>/in/Inbox.mbox: two "Same" messages of one day, then one with an attachment; <dir>/in/Sent.mbox: one.
-        static string[] Inputs(out string dir)
+        internal static string[] Inputs(out string dir)
         {
             dir = Path.Combine(Path.GetTempPath(), "mbx-export-" + Path.GetRandomFileName());
             string inbox = MboxReadTests.WriteMbox(Path.Combine(dir, "in"), "Inbox.mbox", ("alice@e.com", "Same", null), ("carol@e.com", "Same", null));
@@ -31,13 +31,13 @@ namespace MacMBoxExport.Tests
 
         static volatile ViewController running;
 
-        // The state Export on Tab31 leaves for the thread (destination <dir>/out, root "in"), then the
-        // real ThreadRunFunc; returns what the host printed.
-        static string Export(int type, string dir, string[] inputs, out ViewController vc, params (string, object)[] fields)
+        // The state Export on Tab31 leaves for the thread (destination <dir>/out unless the fields say
+        // otherwise, root "in"), then the real ThreadRunFunc; returns what the host printed.
+        internal static string Export(int type, string dir, string[] inputs, out ViewController vc, params (string, object)[] fields)
         {
             AppHarness.Run("", out vc);
             Directory.CreateDirectory(Path.Combine(dir, "out"));
-            foreach (var (name, value) in fields.Concat(new (string, object)[] { ("iExportType", type), ("strDestFilePath", Path.Combine(dir, "out")), ("strDestFilePathTab3", dir) }))
+            foreach (var (name, value) in new (string, object)[] { ("iExportType", type), ("strDestFilePath", Path.Combine(dir, "out")), ("strDestFilePathTab3", dir) }.Concat(fields))
                 typeof(ViewController).GetField(name, Private).SetValue(vc, value);
             ConstantsDll.inputListFin.Clear();
             ConstantsDll.inputListFin.AddRange(inputs);
