@@ -132,7 +132,7 @@ namespace MacMBoxExport
 						try {
 							saved = GraphSaveWithNetworkRetry (msg, MboxFolderMapping.MapToDefault (name, out _) == DefaultMailFolder.Drafts, folder) != null;
 						} catch (Exception e) {
-							LogDll.WriteErrorLog (" " + string.Format (ConstantsDll.One, e) + " in VC.TRF.004");
+							LogDll.WriteErrorLog (" " + string.Format (ConstantsDll.One, e) + " in VC.TRF.005");
 							saved = false;
 						}
 					} else

@@ -74,7 +74,8 @@ static class Graph
 			SaveMessage(root, Path.GetDirectoryName(file), message, 200);
 			return Results.Json(body, statusCode: 201);
 		case "POST move":
-			string to = FindFolder(root, body?["destinationId"]?.ToString() ?? "");
+			// Graph takes property names in any case; Microsoft Graph's client writes "DestinationId".
+			string to = FindFolder(root, body?.FirstOrDefault(p => p.Key.Equals("destinationId", StringComparison.OrdinalIgnoreCase)).Value?.ToString() ?? "");
 			if (to == null)
 				return NotFound();
 			// A moved message gets a new id, as in Graph.

@@ -69,7 +69,8 @@ namespace MacMBoxExport.Tests
             string dir = Path.Combine(Path.GetTempPath(), "mbx-graph-" + Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(dir, "in"));
             File.WriteAllText(Path.Combine(dir, "in", "Drafts.mbox"), ExportTests.Attached);
-            Export(12, dir, new[] { Path.Combine(dir, "in", "Drafts.mbox") }, out _);
+            Export(12, dir, new[] { Path.Combine(dir, "in", "Drafts.mbox") }, out ViewController vc);
+            Assert.Equal(new[] { 1 }, AppHarness.Get<System.Collections.Generic.List<int>>(vc, "TotExportedCountList"));
             JsonObject draft = Messages(Path.GetFileName(dir), "in", "Drafts").Single();
             Assert.Equal("With file", draft["subject"].ToString());
             Assert.Equal("notes.txt", draft["attachments"].AsArray().Single()["name"].ToString());
