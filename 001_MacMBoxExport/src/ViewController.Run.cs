@@ -202,7 +202,7 @@ namespace MacMBoxExport
 				} else if (imap) {
 					// 1 is signed in. oneeight: 2 no connection, 3 secure connection, 4 server
 					// identification, 5 and 6 no client; ConnectImapClient: -5 invalid account,
-					// -6 no user name, -1 other; ReLoginImap: 0 signed in.
+					// -6 no user name, -1 other; ReLoginImap: 0 the client is built.
 					int ret = iExportType == 7 ? exporter.oneeight (IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref imapClient)
 						: iExportType == 9 ? exporter.ConnectImapClient (IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref imapClient)
 						: exporter.ReLoginImap (IMAPEmail, IMAPPass, IMAPHost, IMAPPort, "", ref imapClient) == 0 ? 1 : -1;
@@ -211,7 +211,12 @@ namespace MacMBoxExport
 						RunOnMain (restore);
 						return;
 					}
-					delimiter = imapClient.Delimiter;
+					// ReLoginImap signs in on first use: a refused login ends at the folder creation.
+					try {
+						delimiter = imapClient.Delimiter;
+					} catch (Exception e) {
+						LogDll.WriteErrorLog (" " + string.Format (ConstantsDll.One, e) + " in VC.TRF.004");
+					}
 				} else if (graph) {
 					if (dlgDM_000_IAN_002 ().GetAwaiter ().GetResult () != 0) {
 						RunOnMain (OnimapLogined);

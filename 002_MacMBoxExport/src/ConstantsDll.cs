@@ -102,12 +102,12 @@ namespace MacMBoxExport
 		public const string FourEight = "Outlook.com";	// 8
 		public const string TAB3_TB_HELP_TEXT = "Thunderbird was not found on this Mac. Install and open Thunderbird once, or choose the destination folder with Browse.";
 
-		// Mail servers
-		public const string GMAIL_HOST = "imap.gmail.com";
-		public const string GMAIL_PORT = "993";
+		// Mail servers; MBX_GMAIL_HOST/PORT and MBX_YAHOO_HOST/PORT point Gmail and Yahoo at another server
+		public static readonly string GMAIL_HOST = Environment.GetEnvironmentVariable("MBX_GMAIL_HOST") ?? "imap.gmail.com";
+		public static readonly string GMAIL_PORT = Environment.GetEnvironmentVariable("MBX_GMAIL_PORT") ?? "993";
 		public const string GMAIL_DOMAIN = "@gmail.com";
-		public const string YAHOO_HOST = "imap.mail.yahoo.com";
-		public const string YAHOO_PORT = "993";
+		public static readonly string YAHOO_HOST = Environment.GetEnvironmentVariable("MBX_YAHOO_HOST") ?? "imap.mail.yahoo.com";
+		public static readonly string YAHOO_PORT = Environment.GetEnvironmentVariable("MBX_YAHOO_PORT") ?? "993";
 		public const string YAHOO_DOMAIN = "@yahoo.com";
 		public const string OUTLOOK_HOST = "outlook.office365.com";
 		public const string OUTLOOK_PORT = "993";

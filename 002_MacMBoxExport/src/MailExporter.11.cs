@@ -231,7 +231,7 @@ namespace MacMBoxExport
         {
             try
             {
-                if (ConstantsDll.inputListFin.Count > 2)
+                if (ConstantsDll.inputListFin.Count > 0)
                 {
                     int intPort = 0;
                     intPort = int.Parse(IMAPPort);

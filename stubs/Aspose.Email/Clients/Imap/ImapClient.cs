@@ -1,7 +1,12 @@
 // Stand-in for Aspose.Email.Clients.Imap (ImapClient, ImapFolderInfo): hands on to MailKit's
-// ImapClient. The constructor only keeps the account; the connection is opened (with the
-// SecurityOptions and Timeout set by then) and authenticated on first use.
+// ImapClient. The constructor only keeps the account; setting SecurityOptions (the callers set it
+// last, after Timeout) opens the connection in that mode, and the account signs in on first use
+// (CurrentConnection or any command). Auto speaks TLS at once where the server does, else STARTTLS
+// when offered. A self-signed server certificate is accepted only with MBX_IMAP_ACCEPT_SELF_SIGNED=1.
+// A failed TLS start is reported as the callers look for it: a refused certificate as "server
+// identification", anything else as "secure connection".
 using System;
+using System.Net.Security;
 using MailKit;
 using MailKit.Security;
 
@@ -22,6 +27,7 @@ namespace Aspose.Email.Clients.Imap
 		private readonly string _user;
 		private readonly string _password;
 		private IMailFolder _current;
+		private SecurityOptions _security;
 
 		private sealed class Connection : IConnection
 		{
@@ -37,7 +43,16 @@ namespace Aspose.Email.Clients.Imap
 
 		/// <summary>Milliseconds.</summary>
 		public int Timeout { get => _imap.Timeout; set => _imap.Timeout = value; }
-		public SecurityOptions SecurityOptions { get; set; }
+		public SecurityOptions SecurityOptions
+		{
+			get => _security;
+			set
+			{
+				_security = value;
+				if (!_imap.IsConnected)
+					Open();
+			}
+		}
 		/// <summary>OAuth 2 access token; when set it is used instead of the password.</summary>
 		public string AccessToken { get; set; }
 
@@ -96,8 +111,7 @@ namespace Aspose.Email.Clients.Imap
 		private MailKit.Net.Imap.ImapClient Connected()
 		{
 			if (!_imap.IsConnected)
-				_imap.Connect(_host, _port, SecurityOptions == SecurityOptions.SSLImplicit ? SecureSocketOptions.SslOnConnect
-					: SecurityOptions == SecurityOptions.SSLExplicit ? SecureSocketOptions.StartTls : SecureSocketOptions.Auto);
+				Open();
 			if (!_imap.IsAuthenticated)
 			{
 				if (string.IsNullOrEmpty(AccessToken))
@@ -106,6 +120,40 @@ namespace Aspose.Email.Clients.Imap
 					_imap.Authenticate(new SaslMechanismOAuth2(_user, AccessToken));
 			}
 			return _imap;
+		}
+
+		private void Open()
+		{
+			bool seen = false;
+			SslPolicyErrors refused = SslPolicyErrors.None;
+			_imap.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+			{
+				seen = true;
+				bool selfSigned = errors == SslPolicyErrors.RemoteCertificateChainErrors && certificate.Subject == certificate.Issuer
+					&& Environment.GetEnvironmentVariable("MBX_IMAP_ACCEPT_SELF_SIGNED") == "1";
+				refused = selfSigned ? SslPolicyErrors.None : errors;
+				return refused == SslPolicyErrors.None;
+			};
+			try
+			{
+				try
+				{
+					_imap.Connect(_host, _port, _security == SecurityOptions.SSLExplicit ? SecureSocketOptions.StartTls : SecureSocketOptions.SslOnConnect);
+				}
+				catch (SslHandshakeException) when (_security == SecurityOptions.Auto && !seen)
+				{
+					// No TLS at once on this port: a plain one.
+					_imap.Connect(_host, _port, SecureSocketOptions.StartTlsWhenAvailable);
+				}
+			}
+			catch (SslHandshakeException e) when (refused != SslPolicyErrors.None)
+			{
+				throw new System.Security.Authentication.AuthenticationException("Server identification failed: its certificate was not accepted (" + refused + ").", e);
+			}
+			catch (Exception e) when (e is SslHandshakeException || e is NotSupportedException)
+			{
+				throw new System.Security.Authentication.AuthenticationException("A secure connection could not be established: " + e.Message, e);
+			}
 		}
 	}
 }
