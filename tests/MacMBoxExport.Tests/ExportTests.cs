@@ -21,7 +21,7 @@ namespace MacMBoxExport.Tests
             "Content-Disposition: attachment; filename=\"notes.txt\"\n\nattached text\n--B--\n\n";
 
         // <dir>/in/Inbox.mbox: two "Same" messages of one day, then one with an attachment; <dir>/in/Sent.mbox: one.
-        static string[] Inputs(out string dir)
+        internal static string[] Inputs(out string dir)
         {
             dir = Path.Combine(Path.GetTempPath(), "mbx-export-" + Path.GetRandomFileName());
             string inbox = MboxReadTests.WriteMbox(Path.Combine(dir, "in"), "Inbox.mbox", ("alice@e.com", "Same", null), ("carol@e.com", "Same", null));
@@ -29,15 +29,15 @@ namespace MacMBoxExport.Tests
             return new[] { inbox, MboxReadTests.WriteMbox(Path.Combine(dir, "in"), "Sent.mbox", ("me@e.com", "Sent one", null)) };
         }
 
-        static volatile ViewController running;
+        internal static volatile ViewController running;
 
-        // The state Export on Tab31 leaves for the thread (destination <dir>/out, root "in"), then the
-        // real ThreadRunFunc; returns what the host printed.
-        static string Export(int type, string dir, string[] inputs, out ViewController vc, params (string, object)[] fields)
+        // The state Export on Tab31 leaves for the thread (destination <dir>/out unless a field says
+        // otherwise, root "in"), then the real ThreadRunFunc; returns what the host printed.
+        internal static string Export(int type, string dir, string[] inputs, out ViewController vc, params (string, object)[] fields)
         {
             AppHarness.Run("", out vc);
             Directory.CreateDirectory(Path.Combine(dir, "out"));
-            foreach (var (name, value) in fields.Concat(new (string, object)[] { ("iExportType", type), ("strDestFilePath", Path.Combine(dir, "out")), ("strDestFilePathTab3", dir) }))
+            foreach (var (name, value) in new (string, object)[] { ("iExportType", type), ("strDestFilePath", Path.Combine(dir, "out")), ("strDestFilePathTab3", dir) }.Concat(fields))
                 typeof(ViewController).GetField(name, Private).SetValue(vc, value);
             ConstantsDll.inputListFin.Clear();
             ConstantsDll.inputListFin.AddRange(inputs);
@@ -53,12 +53,12 @@ namespace MacMBoxExport.Tests
             return output.ToString();
         }
 
-        static void Call(ViewController vc, string method, params object[] args) => typeof(ViewController).GetMethod(method, Private).Invoke(vc, args);
+        internal static void Call(ViewController vc, string method, params object[] args) => typeof(ViewController).GetMethod(method, Private).Invoke(vc, args);
 
         static string[] Names(string folder) => Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
 
         // The last run's part of the saving report.
-        static string Report()
+        internal static string Report()
         {
             string log = File.ReadAllText(Path.Combine(AppHarness.Home, "Desktop", "MacMBoxExport", "MacMBoxExport", "SavingLog.txt"));
             return log.Substring(log.LastIndexOf("OUTPUT CONVERSION"));
