@@ -30,7 +30,7 @@ namespace MacMBoxExport.Tests
             return new[] { inbox, MboxReadTests.WriteMbox(Path.Combine(dir, "in"), "Sent.mbox", ("me@e.com", "Sent one", null)) };
         }
 
-        static volatile ViewController running;
+        internal static volatile ViewController running;
 
         // The state Export on Tab31 leaves for the thread (destination <dir>/out unless the fields say
         // otherwise, root "in"), then the real ThreadRunFunc; returns what the host printed.
@@ -54,12 +54,12 @@ namespace MacMBoxExport.Tests
             return output.ToString();
         }
 
-        static void Call(ViewController vc, string method, params object[] args) => typeof(ViewController).GetMethod(method, Private).Invoke(vc, args);
+        internal static void Call(ViewController vc, string method, params object[] args) => typeof(ViewController).GetMethod(method, Private).Invoke(vc, args);
 
         static string[] Names(string folder) => Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
 
         // The last run's part of the saving report.
-        static string Report()
+        internal static string Report()
         {
             string log = File.ReadAllText(Path.Combine(AppHarness.Home, "Desktop", "MacMBoxExport", "MacMBoxExport", "SavingLog.txt"));
             return log.Substring(log.LastIndexOf("OUTPUT CONVERSION"));
