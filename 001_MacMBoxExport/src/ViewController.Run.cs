@@ -208,14 +208,16 @@ namespace MacMBoxExport
 						return;
 					}
 				} else if (imap) {
-					// 1 is signed in. oneeight: 2 no connection, 3 secure connection, 4 server
-					// identification, 5 and 6 no client; ConnectImapClient: -5 invalid account,
-					// -6 no user name, -1 other; ReLoginImap: 0 the client is built.
+					// 1 is signed in. The client connects when its SecurityOptions is set and signs in
+					// at CurrentConnection: oneeight's 2 is a refused sign-in, 3 and 5 a failed
+					// connection, 4 a server not identified, 6 no client; ConnectImapClient's -5 an
+					// invalid account, -6 no user name, -1 a refused sign-in or connection;
+					// ReLoginImap only builds the client (5: it could not connect).
 					int ret = iExportType == 7 ? exporter.oneeight (IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref imapClient)
 						: iExportType == 9 ? exporter.ConnectImapClient (IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref imapClient)
-						: exporter.ReLoginImap (IMAPEmail, IMAPPass, IMAPHost, IMAPPort, "", ref imapClient) == 0 ? 1 : -1;
+						: exporter.ReLoginImap (IMAPEmail, IMAPPass, IMAPHost, IMAPPort, "", ref imapClient) == 0 ? 1 : 5;
 					if (ret != 1) {
-						RunOnMain (ret == 4 ? OnimapLogined3 : ret == 5 || ret == 6 || ret <= -5 ? OnimapLogined : (Action)OnimapLogined4);
+						RunOnMain (ret == 4 ? OnimapLogined3 : ret == 2 || ret < 0 ? OnimapLogined : (Action)OnimapLogined4);
 						RunOnMain (restore);
 						return;
 					}

@@ -11,21 +11,23 @@ using Xunit;
 namespace MacMBoxExport.Tests
 {
     // Uploads (issue 10): IMAP, Gmail by IMAP and Yahoo into the dovecot server .ci/imap-server starts
-    // (its settings come in the environment), with the internet check probing a server of the tests.
-    public class UploadTests
+    // (its settings come in the environment), with the internet check probing a server of the tests
+    // while they run.
+    public class UploadTests : IDisposable
     {
         const string Password = "secret";
         static readonly string Conf = Environment.GetEnvironmentVariable("MBX_TEST_DOVECOT")
             ?? throw new InvalidOperationException("Start the IMAP server first: eval \"$(.ci/imap-server)\"");
         static readonly string ImapPort = Environment.GetEnvironmentVariable("MBX_TEST_IMAP_PORT");
-        static readonly string ProbeUrl = Environment.GetEnvironmentVariable("MBX_PROBE_URLS") ?? "http://127.0.0.1:10080/";
+        const string ProbeUrl = "http://127.0.0.1:10080/";
         static HttpListener probe;
+        readonly string otherProbes = Environment.GetEnvironmentVariable("MBX_PROBE_URLS");
 
-        static UploadTests()
-        {
-            Environment.SetEnvironmentVariable("MBX_PROBE_URLS", ProbeUrl);
-            Probe(true);
-        }
+        static UploadTests() => Probe(true);
+
+        public UploadTests() => Environment.SetEnvironmentVariable("MBX_PROBE_URLS", ProbeUrl);
+
+        public void Dispose() => Environment.SetEnvironmentVariable("MBX_PROBE_URLS", otherProbes);
 
         // The probed server: up, it answers every request; down, its port refuses connections.
         static void Probe(bool up)
@@ -95,11 +97,11 @@ namespace MacMBoxExport.Tests
             Assert.Equal(new[] { 3 }, AppHarness.Get<List<int>>(vc, "TotExportedCountList"));
         }
 
-        // Gmail and Yahoo are refused at the sign-in; ReLoginImap only builds the client, so an IMAP
-        // run is refused at the folder creation. Each alert gives the Back button back.
+        // Gmail and Yahoo are refused at the sign-in, with the login alert; ReLoginImap only builds the
+        // client, so an IMAP run is refused at the folder creation. Each alert gives the Back button back.
         [Theory]
-        [InlineData(7, "| Authentication failed | Please check your internet connection or Gmail host address. |")]
-        [InlineData(9, "| Authentication failed | Please check your internet connection or Yahoo mail host address. |")]
+        [InlineData(7, "| Authentication failed | Email or password is wrong. Please enter valid Gmail Address or Password. |")]
+        [InlineData(9, "| Authentication failed | Email or password is wrong. Please enter valid Yahoo mail Address or Password. |")]
         [InlineData(13, "| Failed | Create folder failed. Error code: ErrorFolderNotFound |")]
         public void AWrongPasswordGivesTheAlertOfTheStepTheServerRefusesIt(int type, string alert)
         {
