@@ -323,10 +323,12 @@ namespace MacMBoxExport
 					RunOnMain (UpdateProgressBar, UpdateExportStatus);
 				}
 
-				// C. End: stores and clients closed, then the completion on the main thread.
+				// C. End: stores and clients closed, Google signed out, then the completion on the main thread.
 				PSObj?.Dispose ();
 				imapClient?.Dispose ();
 				imapClient = null;
+				if (gmailOAuthActive)
+					GmailOAuthHelper.LogoutAsync ().GetAwaiter ().GetResult ();
 				if (iExportType == ExchangeExportType)
 					ResetExchangeServer ();
 				RunOnMain (OnExportFinished, OnExportFinished1, OnExportFinished2);

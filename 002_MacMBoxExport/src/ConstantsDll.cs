@@ -53,8 +53,8 @@ namespace MacMBoxExport
 		public static string DT => Environment.GetEnvironmentVariable("MBX_TENANT") ?? "00000000-0000-0000-0000-000000000000";
 		public static string DC => Environment.GetEnvironmentVariable("MBX_CLIENT_ID") ?? "00000000-0000-0000-0000-000000000000";
 		public static string TC => Environment.GetEnvironmentVariable("MBX_CLIENT_SECRET") ?? "";
-		public const string GCID = "";	// Google client id
-		public const string GCS = "";	// Google client secret
+		public static string GCID => Environment.GetEnvironmentVariable("MBX_GOOGLE_CLIENT_ID") ?? "";	// Google client id, a setting
+		public static string GCS => Environment.GetEnvironmentVariable("MBX_GOOGLE_CLIENT_SECRET") ?? "";	// Google client secret, a setting
 		public const string ENC_DEC_KEY = "";
 		public const string SECURITY_KEY = "";
 		public const int HASHCODE1 = 0;

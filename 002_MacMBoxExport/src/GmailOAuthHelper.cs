@@ -89,6 +89,20 @@ namespace MacMBoxExport
             };
 
         /// <summary>
+        /// The flow's initializer with Google's authorization, token and revocation addresses, unless
+        /// the settings MBX_GOOGLE_AUTH_URL, MBX_GOOGLE_TOKEN_URL and MBX_GOOGLE_REVOKE_URL give others.
+        /// </summary>
+        private class SettingsFlowInitializer : GoogleAuthorizationCodeFlow.Initializer
+        {
+            public SettingsFlowInitializer() : base(
+                Environment.GetEnvironmentVariable("MBX_GOOGLE_AUTH_URL") ?? GoogleAuthConsts.OidcAuthorizationUrl,
+                Environment.GetEnvironmentVariable("MBX_GOOGLE_TOKEN_URL") ?? GoogleAuthConsts.OidcTokenUrl,
+                Environment.GetEnvironmentVariable("MBX_GOOGLE_REVOKE_URL") ?? GoogleAuthConsts.RevokeTokenUrl)
+            {
+            }
+        }
+
+        /// <summary>
         /// Gets the GmailService instance used to interact with the Gmail API.
         /// </summary>
         public static GmailService GmailService
@@ -197,7 +211,7 @@ namespace MacMBoxExport
                     await clearGmailTokenCache(activeTokenUserKey);
                 }
 
-                var flowInitializer = new GoogleAuthorizationCodeFlow.Initializer
+                var flowInitializer = new SettingsFlowInitializer
                 {
                     ClientSecrets = clientSecrets,
                     Scopes = scopes,
@@ -222,7 +236,9 @@ namespace MacMBoxExport
                 gmailService = new GmailService(new BaseClientService.Initializer()
                 {
                     HttpClientInitializer = userCredential,
-                    ApplicationName = ConstantsDll.PRODUCTNAMEFORIMAGE1
+                    ApplicationName = ConstantsDll.PRODUCTNAMEFORIMAGE1,
+                    // The Gmail API's address: the setting's, else the service's own.
+                    BaseUri = Environment.GetEnvironmentVariable("MBX_GMAIL_URL")
                 });
 
                 // "me" is the Gmail API alias for the account behind the credential, so the
@@ -261,8 +277,12 @@ namespace MacMBoxExport
         {
             EnsureLoggedInForServiceUsage();
 
-            // A create request is always sent. The label cache is not consulted first to find an
-            // existing label of the same name.
+            // A label the cache already holds is returned as it is: Gmail refuses a second label of
+            // the same name.
+            lock (labelCache)
+                if (labelCache.TryGetValue(folderName, out Label known))
+                    return known;
+
             Label newLabel = await gmailService.Users.Labels.Create(
                 new Label
                 {
@@ -373,7 +393,7 @@ namespace MacMBoxExport
                 return stripped.Length == 0 ? null : stripped;
             }
 
-            // Any name that is not under the prefix is sent to Gmail as a new label.
+            // Any name that is not under the prefix is a label, created unless it is known.
             var label = await CreateFolderAsync(folderName, cancellationToken);
             return label?.Id;
         }

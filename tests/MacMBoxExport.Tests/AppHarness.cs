@@ -19,6 +19,7 @@ namespace MacMBoxExport.Tests
             string home = Path.Combine(Path.GetTempPath(), "mbx-home-" + Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(home, "Documents"));
             Directory.CreateDirectory(Path.Combine(home, "Desktop"));
+            Directory.CreateDirectory(Path.Combine(home, ".config"));
             Environment.SetEnvironmentVariable("HOME", home);
             return home;
         }
