@@ -2,7 +2,7 @@
 // profile; labels (Gmail's system labels and the user's own: list, and create, where a name already
 // taken is refused as Gmail refuses it); messages insert, the raw RFC 822 message sent by resumable
 // upload (upload/gmail/v1/...) with its label ids, its internal date from its Date header when asked;
-// and messages modify (labels added or removed). It answers the bearer tokens that GoogleSignIn
+// and messages modify (labels added). It answers the bearer tokens that GoogleSignIn
 // issued. Each account's mailbox is a directory of the store: labels.json holds the user's labels,
 // messages/<id>.json each message in Gmail's raw format (id, labelIds, internalDate, raw).
 using System.Collections.Concurrent;
@@ -42,11 +42,10 @@ static class Gmail
 						return Error(404, "NOT_FOUND", "Requested entity was not found.");
 					JsonObject message = JsonNode.Parse(File.ReadAllText(file)).AsObject();
 					var ids = new List<string>(Ids(message["labelIds"]));
-					string invalid = Ids(body?["addLabelIds"]).Concat(Ids(body?["removeLabelIds"])).FirstOrDefault(id => !LabelExists(root, id));
+					string invalid = Ids(body?["addLabelIds"]).FirstOrDefault(id => !LabelExists(root, id));
 					if (invalid != null)
 						return Error(400, "INVALID_ARGUMENT", "Invalid label: " + invalid);
 					ids.AddRange(Ids(body?["addLabelIds"]).Where(id => !ids.Contains(id)));
-					ids.RemoveAll(Ids(body?["removeLabelIds"]).Contains);
 					message["labelIds"] = new JsonArray(ids.Select(id => (JsonNode)id).ToArray());
 					File.WriteAllText(file, message.ToJsonString());
 					return Results.Json(Summary(message));
