@@ -253,7 +253,7 @@ namespace MacMBoxExport
 					strPathCreate = strDestFilePath + "/" + strRoot + "/" + name;
 					if (cloud) {
 						exporter.onenine (bDefaultFolder, name, Path.GetExtension (item), ref strCloudPath, strRoot, strDateTime, delimiter);
-						skip |= CloudFolder (strCloudPath) == null;
+						skip = skip || CloudFolder (strCloudPath) == null;
 					} else if (iExportType == 0) {
 						// One PST for the run, or one per MBOX with Separate PST (its folder is the
 						// MBOX's); in the one PST each MBOX gets the folder <root>\<name>.

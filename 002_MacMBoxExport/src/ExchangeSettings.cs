@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace MacMBoxExport
 {
@@ -34,8 +35,9 @@ namespace MacMBoxExport
             }
         }
 
-        // "mail.example.com" -> "https://mail.example.com/EWS/Exchange.asmx": https is added when
-        // no scheme is given, the EWS path when no path is.
+        // "mail.example.com" or "https://mail.example.com/owa" -> "https://mail.example.com/EWS/Exchange.asmx":
+        // https is added when no scheme is given; the server's address, or its OWA or ECP address,
+        // becomes its EWS address.
         public static string NormalizeUrl(string url)
         {
             string text = (url ?? string.Empty).Trim();
@@ -44,8 +46,9 @@ namespace MacMBoxExport
             if (text.IndexOf("://", StringComparison.Ordinal) < 0)
                 text = "https://" + text;
             Uri uri;
-            if (Uri.TryCreate(text, UriKind.Absolute, out uri) && uri.AbsolutePath == "/")
-                text = text.TrimEnd('/') + "/EWS/Exchange.asmx";
+            if (Uri.TryCreate(text, UriKind.Absolute, out uri) && (uri.AbsolutePath == "/" ||
+                uri.Segments.Length > 1 && new[] { "owa", "ecp" }.Contains(uri.Segments[1].TrimEnd('/').ToLowerInvariant())))
+                text = uri.GetLeftPart(UriPartial.Authority) + "/EWS/Exchange.asmx";
             return text;
         }
 

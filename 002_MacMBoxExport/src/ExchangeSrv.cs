@@ -236,8 +236,12 @@ namespace MacMBoxExport
             }
             finally
             {
-                ReleaseCertificateCallback();
-                RestoreTlsPolicy();
+                // A signed-in connection keeps its certificate callback and TLS policy.
+                if (!IsSignedIn)
+                {
+                    ReleaseCertificateCallback();
+                    RestoreTlsPolicy();
+                }
             }
         }
 

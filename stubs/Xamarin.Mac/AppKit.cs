@@ -478,9 +478,12 @@ namespace AppKit
 			var names = buttons.Count == 0 ? new List<string> { "OK" } : buttons;
 			return $"{kind} {AlertStyle} | {MessageText} | {InformativeText} | [{string.Join (", ", names)}]".Replace ("\r", "").Replace ("\n", "\\n");
 		}
-		/// <summary>Prints the alert and returns the button queued by `answer` (1000 + n - 1), else the first (1000).</summary>
+		/// <summary>Prints the alert and returns the button queued by `answer` (1000 + n - 1), else the first (1000);
+		/// an alert with an accessory view takes the user's commands until `answer` (NSApplication.RunModalForm).</summary>
 		public nint RunModal ()
 		{
+			if (AccessoryView != null)
+				return NSApplication.RunModalForm (this);
 			nint result = 1000 + (NSApplication.TakeAnswer () ?? 1) - 1;
 			NSApplication.Print (Describe ("ALERT") + " -> " + result);
 			return result;

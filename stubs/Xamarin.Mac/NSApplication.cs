@@ -27,6 +27,7 @@ namespace AppKit
 		static Storyboard board;
 		static NSViewController mainController;
 		static Action<int> pendingSheet;
+		static NSAlert form;
 
 		public static NSApplication SharedApplication { get; } = new NSApplication ();
 		public NSApplicationDelegate Delegate { get; set; }
@@ -185,6 +186,29 @@ namespace AppKit
 				return answers.Count > 0 ? answers.Dequeue () : (int?)null;
 		}
 
+		/// <summary>An alert with an accessory view (a form): printed, then the user's commands run, the form's
+		/// fields named by the label before them, until `answer` gives its button (else the first, at the end of
+		/// input or off the main loop).</summary>
+		internal static nint RunModalForm (NSAlert alert)
+		{
+			Print (alert.Describe ("ALERT"));
+			int? answer;
+			form = alert;
+			try {
+				while ((answer = TakeAnswer ()) == null && Thread.CurrentThread == mainThread && active && !ended) {
+					lock (gate)
+						if (inputEnded && lines.Count == 0)
+							break;
+					RunOne (true, 100);
+				}
+			} finally {
+				form = null;
+			}
+			nint result = 1000 + (answer ?? 1) - 1;
+			Print ("ALERT -> " + result);
+			return result;
+		}
+
 		internal static void BeginSheet (NSAlert alert, Action<nint> onEnded)
 		{
 			Print (alert.Describe ("SHEET"));
@@ -258,10 +282,12 @@ namespace AppKit
 			return i < 0 ? (s, "") : (s.Substring (0, i), s.Substring (i + 1));
 		}
 
-		/// <summary>An outlet of the shown dialog, then of the main controller; then a button or menu item with
-		/// that title; then a storyboard id.</summary>
+		/// <summary>A field of the form being answered, by its label; an outlet of the shown dialog, then of the
+		/// main controller; then a button or menu item with that title; then a storyboard id.</summary>
 		static NSObject Find (string name, bool quiet = false)
 		{
+			if (form != null && Labelled (form.AccessoryView, name) is NSControl field)
+				return field;
 			foreach (var vc in Controllers ())
 				if (Storyboard.Property (vc.GetType (), name)?.GetValue (vc) is NSObject o)
 					return o;
@@ -275,6 +301,14 @@ namespace AppKit
 			if (found == null && !quiet)
 				Print ("NOT FOUND " + name);
 			return found;
+		}
+
+		/// <summary>The control just after the label (a text field that cannot be edited) showing the text.</summary>
+		static NSControl Labelled (NSView v, string text)
+		{
+			var subviews = v.Subviews;
+			int i = Array.FindIndex (subviews, s => s is NSTextField t && !t.Editable && t.StringValue == text);
+			return i >= 0 && i + 1 < subviews.Length ? subviews [i + 1] as NSControl : subviews.Select (s => Labelled (s, text)).FirstOrDefault (x => x != null);
 		}
 
 		static NSButton Titled (NSView v, string title) =>

@@ -1,10 +1,12 @@
 // Stand-in for Aspose.Email.Mapi's MapiMessage and its parts: the MAPI view of a MailMessage
 // (subject, bodies, sender, recipients, dates, attachments with the inline ones marked). It
-// keeps the MailMessage it came from, which is what a store (PersonalStorage) writes.
+// keeps the MailMessage it came from, which is what a store (PersonalStorage) writes, and what the
+// Exchange client sends as MIME, less the attachments taken out of Attachments.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using MimeKit;
 
 namespace Aspose.Email.Mapi
 {
@@ -73,6 +75,35 @@ namespace Aspose.Email.Mapi
 
 		/// <summary>The typed item of this message; a converted mail message is its own item.</summary>
 		public MapiMessageItemBase ToMapiMessageItem() => this;
+
+		/// <summary>Writes the message as MIME: the MailMessage it came from, less the attachments taken
+		/// out of Attachments.</summary>
+		internal void WriteMime(Stream stream)
+		{
+			HashSet<MimeEntity> dropped = Source.Attachments.Concat<AttachmentBase>(Source.LinkedResources).Select(a => a.Entity)
+				.Except(Attachments.Select(a => a._attachment.Entity)).ToHashSet();
+			if (dropped.Count == 0)
+			{
+				Source.Message.WriteTo(stream);
+				return;
+			}
+			MimeMessage copy = new MimeMessage();
+			copy.Headers.Clear();
+			foreach (Header header in Source.Message.Headers.Where(h => !h.Field.StartsWith("Content-", StringComparison.OrdinalIgnoreCase)))
+				copy.Headers.Add(header.Clone());
+			copy.Body = Without(Source.Message.Body, dropped);
+			copy.WriteTo(stream);
+		}
+
+		private static MimeEntity Without(MimeEntity entity, HashSet<MimeEntity> dropped)
+		{
+			if (!(entity is Multipart multipart))
+				return entity;
+			Multipart copy = new Multipart(multipart.ContentType.MediaSubtype);
+			foreach (MimeEntity part in multipart.Where(p => !dropped.Contains(p)))
+				copy.Add(Without(part, dropped));
+			return copy;
+		}
 	}
 
 	public class MapiRecipient
@@ -88,7 +119,7 @@ namespace Aspose.Email.Mapi
 	/// <summary>An attachment of the message; the HTML body's linked resources are inline attachments.</summary>
 	public class MapiAttachment
 	{
-		private readonly AttachmentBase _attachment;
+		internal readonly AttachmentBase _attachment;
 
 		internal MapiAttachment(AttachmentBase attachment, bool isInline)
 		{
