@@ -67,7 +67,7 @@ namespace MacMBoxExport
                 // Loops until a path not already on disk is found, with temp counting up from 0.
                 while (File.Exists(filePath))
                 {
-                    filePath = MessPath + @"\" + strSubject + @"\\" + temp + ".eml";
+                    filePath = MessPath + @"\" + strSubject + "_" + temp + ".eml";
                     temp = temp + 1;
                 }
                 // Save EML file
@@ -129,7 +129,7 @@ namespace MacMBoxExport
 
                 while (File.Exists(filePath))
                 {
-                    filePath = MessPath + @"\" + strSubject + @"\\" + temp + ".eml";
+                    filePath = MessPath + @"\" + strSubject + "_" + temp + ".eml";
                     temp = temp + 1;
                 }
                 // Save EML file
@@ -239,15 +239,15 @@ namespace MacMBoxExport
                 if (strPDFFileName.Length > 254)
                 {
                     string tmpPDFFileName = "";
-                    // Keeps only the last 250 characters of the source name, extension included,
-                    // so with ".pdf" the result is 254 characters.
-                    tmpPDFFileName = strActualFileName.Remove(0, (strActualFileName.Length - 250));
+                    // Keeps only the first 250 characters of the source name, so with ".pdf" the
+                    // result is 254 characters.
+                    tmpPDFFileName = strActualFileName.Remove(250);
                     strPDFFileName = tmpPDFFileName;
                     strPDFFileName = strPDFFileName + ".pdf";
                     int TempCounter = 1;
                     while (File.Exists(strPDFFileName))
                     {
-                        strPDFFileName = tmpPDFFileName + @"\" + TempCounter.ToString() + ".pdf";
+                        strPDFFileName = tmpPDFFileName + "_" + TempCounter.ToString() + ".pdf";
                         TempCounter = TempCounter + 1;
 
                     }
@@ -286,8 +286,8 @@ namespace MacMBoxExport
                 //Create PDF from HTML File
 
                 var converterProperties = new iText.Html2pdf.ConverterProperties();
-                FileStream f1 = new FileStream(strActualFileName, FileMode.Open, FileAccess.Read);
-                FileStream f2 = new FileStream(strPDFFileName, FileMode.Create, FileAccess.Write);
+                using FileStream f1 = new FileStream(strActualFileName, FileMode.Open, FileAccess.Read);
+                using FileStream f2 = new FileStream(strPDFFileName, FileMode.Create, FileAccess.Write);
                 iText.Html2pdf.HtmlConverter.ConvertToPdf(f1, f2, converterProperties);
               
             }
@@ -330,7 +330,7 @@ namespace MacMBoxExport
                     // The result goes to a temporary file, because the source PDF stays open for
                     // reading until Close.
                     PdfWriter writer = new PdfWriter(strTempFile, new WriterProperties().SetPdfVersion(PdfVersion.PDF_2_0));
-                    PdfDocument pdf = new PdfDocument(reader, writer);
+                    using PdfDocument pdf = new PdfDocument(reader, writer);
                     iText.Layout.Document document = new iText.Layout.Document(pdf);
                     // Every file under strTmpFolder, subfolders included, is embedded under its
                     // bare file name with no folder part.
@@ -368,7 +368,7 @@ namespace MacMBoxExport
 
             // Nothing here catches exceptions, so a failure reaches the caller and can leave the
             // "_nir" file behind.
-            PdfDocument pdfDoc = new PdfDocument(new PdfReader(strFile), new PdfWriter(strFileDest));
+            using PdfDocument pdfDoc = new PdfDocument(new PdfReader(strFile), new PdfWriter(strFileDest));
 
             PdfCanvas canvas = new PdfCanvas(pdfDoc.GetFirstPage().NewContentStreamBefore(), new PdfResources(), pdfDoc);
             PdfFont font = PdfFontFactory.CreateFont(FontProgramFactory.CreateFont("Helvetica"));

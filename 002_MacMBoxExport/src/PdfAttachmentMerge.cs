@@ -68,6 +68,7 @@ namespace MacMBoxExport
                 // The message PDF is merged first, so its pages come before every attachment page
                 // in the output.
                 Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, fileStream);
+                fileStream.Close();
 
                 // Every file under strAttPath is visited, including subfolders, so nested
                 // attachments are merged too. The order of pages follows the enumeration order.
@@ -82,8 +83,8 @@ namespace MacMBoxExport
                         try
                         {
                             Syncfusion.DocIORenderer.DocIORenderer render = new Syncfusion.DocIORenderer.DocIORenderer();
-                            FileStream inputStream = new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite);
-                            Syncfusion.DocIO.DLS.WordDocument wordDocument = new Syncfusion.DocIO.DLS.WordDocument(inputStream, Syncfusion.DocIO.FormatType.Word2013);
+                            using FileStream inputStream = new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite);
+                            Syncfusion.DocIO.DLS.WordDocument wordDocument = new Syncfusion.DocIO.DLS.WordDocument(inputStream, Syncfusion.DocIO.FormatType.Automatic);
 
                             //Convert Word document to PDF.
                             Syncfusion.Pdf.PdfDocument pdfDocument = render.ConvertToPDF(wordDocument);
@@ -108,6 +109,7 @@ namespace MacMBoxExport
                             // the merge throws, the attachment stays on disk and the fallback path
                             // runs.
                             Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            convertedpdfFileStream.Close();
                             File.Delete(attfilename);
                             // A failure to remove the temporary PDF is logged and skipped. It does
                             // not undo the merge or stop the loop.
@@ -137,10 +139,13 @@ namespace MacMBoxExport
                                     // Output goes to the same "<name>.pdf" path as the first
                                     // attempt, so a partial file left by that attempt is
                                     // overwritten.
-                                    Aspose.Words.Saving.SaveOutputParameters saveOutputParameters = new Aspose.Words.Document(new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite), loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
+                                    Aspose.Words.Saving.SaveOutputParameters saveOutputParameters;
+                                    using (FileStream sourceStream = new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite))
+                                        saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
                                     
                                     FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
                                     Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                                    convertedpdfFileStream.Close();
 
                                     File.Delete(attfilename);
                                     try
@@ -188,6 +193,7 @@ namespace MacMBoxExport
 
                             FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            convertedpdfFileStream.Close();
 
                             // Deleted only after a successful merge, so a failed workbook remains
                             // for inspection.
@@ -230,6 +236,7 @@ namespace MacMBoxExport
                             // stream must be closed before this.
                             FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            convertedpdfFileStream.Close();
 
                             File.Delete(attfilename);
                             try
@@ -254,10 +261,13 @@ namespace MacMBoxExport
                         try
                         {
                             Aspose.Words.Loading.LoadOptions loadOptions = new Aspose.Words.Loading.LoadOptions();
-                            Aspose.Words.Saving.SaveOutputParameters saveOutputParameters = new Aspose.Words.Document(new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite), loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
+                            Aspose.Words.Saving.SaveOutputParameters saveOutputParameters;
+                            using (FileStream sourceStream = new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite))
+                                saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
                             FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            convertedpdfFileStream.Close();
 
                             File.Delete(attfilename);
                             try
@@ -308,6 +318,7 @@ namespace MacMBoxExport
                             }
                             FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            convertedpdfFileStream.Close();
 
                             File.Delete(attfilename);
                             try
@@ -332,10 +343,13 @@ namespace MacMBoxExport
                         try
                         {
                             Aspose.Words.Loading.LoadOptions loadOptions = new Aspose.Words.Loading.LoadOptions();
-                            Aspose.Words.Saving.SaveOutputParameters saveOutputParameters = new Aspose.Words.Document(new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite), loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
+                            Aspose.Words.Saving.SaveOutputParameters saveOutputParameters;
+                            using (FileStream sourceStream = new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite))
+                                saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
                             FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            convertedpdfFileStream.Close();
 
                             File.Delete(attfilename);
                             try
@@ -368,10 +382,13 @@ namespace MacMBoxExport
                             File.Move(attfilename, newpptxname);
 
                             Aspose.Words.Loading.LoadOptions loadOptions = new Aspose.Words.Loading.LoadOptions();
-                            Aspose.Words.Saving.SaveOutputParameters saveOutputParameters = new Aspose.Words.Document(new FileStream(newpptxname, FileMode.Open, FileAccess.ReadWrite), loadOptions).Save(newpptxname + ".pdf", Aspose.Words.SaveFormat.Pdf);
+                            Aspose.Words.Saving.SaveOutputParameters saveOutputParameters;
+                            using (FileStream sourceStream = new FileStream(newpptxname, FileMode.Open, FileAccess.ReadWrite))
+                                saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(newpptxname + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
                             FileStream convertedpdfFileStream = new FileStream(newpptxname + ".pdf", FileMode.Open, FileAccess.Read);
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            convertedpdfFileStream.Close();
 
                             // The renamed file is deleted, not the name that was enumerated.
                             File.Delete(newpptxname);
@@ -422,6 +439,7 @@ namespace MacMBoxExport
 
                             FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            convertedpdfFileStream.Close();
 
                             File.Delete(attfilename);
                             try
@@ -449,6 +467,7 @@ namespace MacMBoxExport
                         {
                             FileStream convertedpdfFileStream = new FileStream(attfilename, FileMode.Open, FileAccess.Read);
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            convertedpdfFileStream.Close();
 
                             // Only reached after the merge succeeded.
                             File.Delete(attfilename);

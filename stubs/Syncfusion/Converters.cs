@@ -7,7 +7,7 @@ using System.IO;
 
 namespace Syncfusion.DocIO
 {
-	public enum FormatType { Word2013 }
+	public enum FormatType { Word2013, Automatic }
 }
 
 namespace Syncfusion.DocIO.DLS

@@ -47,9 +47,10 @@ namespace iText.Kernel.Pdf
 	}
 
 	/// <summary>A PDF opened from a reader and written to a writer: a stamper over the read file.</summary>
-	public class PdfDocument
+	public class PdfDocument : System.IDisposable
 	{
 		internal readonly S.PdfStamper Stamper;
+		private bool closed;
 
 		public PdfDocument(PdfReader reader, PdfWriter writer)
 		{
@@ -67,12 +68,17 @@ namespace iText.Kernel.Pdf
 
 		public void AddFileAttachment(string key, Filespec.PdfFileSpec fs) => Stamper.AddFileAttachment(key, fs.Inner);
 
-		/// <summary>Writes the result, closes the output file and releases the source file.</summary>
+		/// <summary>Writes the result, closes the output file and releases the source file; once only.</summary>
 		public void Close()
 		{
+			if (closed)
+				return;
+			closed = true;
 			Stamper.Close();
 			Stamper.Reader.Close();
 		}
+
+		public void Dispose() => Close();
 	}
 
 	public class PdfPage

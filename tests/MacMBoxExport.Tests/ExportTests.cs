@@ -226,6 +226,55 @@ namespace MacMBoxExport.Tests
             Assert.Equal(!merge, Directory.Exists(Path.Combine(folder, "With file01012024")));
         }
 
+        // PDF (10) with "PDF attachments": a subject too long for the path gives a shortened name in
+        // the message's folder; a Word attachment (converted by the fallback) is merged as pages and
+        // removed, and no file of the run stays open.
+        [Fact]
+        public void PdfOfALongSubjectIsShortenedInItsFolderAndAWordAttachmentIsMergedAndReleased()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mbx-export-" + Path.GetRandomFileName()), subject = "Long " + new string('x', 230);
+            string inbox = MboxReadTests.WriteMbox(Path.Combine(dir, "in"), "Inbox.mbox", ("alice@e.com", subject, null));
+            File.AppendAllText(inbox, Attached.Replace("With file", "Word").Replace("notes.txt", "letter.doc").Replace("attached text", "Text of the letter"));
+            Export(10, dir, new[] { inbox }, out ViewController vc, ("bPdfAttMerge", true));
+            string folder = Path.Combine(dir, "out", "in", "Inbox");
+            Assert.Equal(new[] { 2 }, AppHarness.Get<List<int>>(vc, "TotExportedCountList"));
+            string[] names = Names(folder);
+            Assert.Equal(2, names.Length);
+            Assert.StartsWith(subject.Substring(0, 100), names[0]);
+            Assert.Equal("Word01012024.pdf", names[1]);
+            var reader = new iTextSharp.text.pdf.PdfReader(Path.Combine(folder, names[1]));
+            Assert.Equal(2, reader.NumberOfPages);
+            Assert.Contains("(Text of the letter", Encoding.Latin1.GetString(reader.GetPageContent(2)));
+            Assert.Empty(ReadPdf(Path.Combine(folder, names[1])).Embedded);
+            Assert.False(Directory.Exists(Path.Combine(folder, "Word01012024")));
+            Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget), target => target != null && target.StartsWith(dir));
+        }
+
+        // Saving an IMAP message as EML: a second message of the same subject is numbered beside the
+        // first, not put in a folder named after the subject. These paths are built with "\" as the
+        // separator, which here makes them names in the current folder.
+        [Fact]
+        public void ASecondEmlOfTheSameSubjectIsSavedBesideTheFirst()
+        {
+            string cwd = Directory.GetCurrentDirectory(), work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mbx-export-" + Path.GetRandomFileName())).FullName, saved = "", live = "";
+            File.WriteAllText(Path.Combine(work, "m.eml"), "From: a@e.com\nTo: b@e.com\nSubject: Same\n\nBody\n");
+            ConstantsDll.mailMessageObj = MailMessage.Load(Path.Combine(work, "m.eml"));
+            var exporter = new MailExporter();
+            Directory.SetCurrentDirectory(work);
+            try
+            {
+                Assert.True(exporter.elementEMLFile("Inbox", ref saved) && exporter.elementEMLFile("Inbox", ref saved));
+                Assert.True(exporter.LiveMigration("Live", ConstantsDll.mailMessageObj, ref live) && exporter.LiveMigration("Live", ConstantsDll.mailMessageObj, ref live));
+            }
+            finally { Directory.SetCurrentDirectory(cwd); }
+            foreach (string folder in new[] { saved, live })
+            {
+                string[] files = Names(work).Where(n => n.StartsWith(folder + @"\")).Select(n => n.Substring(folder.Length + 1)).ToArray();
+                Assert.Equal(2, files.Length);
+                Assert.DoesNotContain(files, name => name.Contains('\\'));
+            }
+        }
+
         // CSV (6): a CSV per MBOX beside its folder, or one for the whole run with "Single CSV".
         [Theory]
         [InlineData(false)]
