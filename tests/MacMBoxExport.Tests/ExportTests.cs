@@ -251,27 +251,22 @@ namespace MacMBoxExport.Tests
         }
 
         // Saving an IMAP message as EML: a second message of the same subject is numbered beside the
-        // first, not put in a folder named after the subject. These paths are built with "\" as the
-        // separator, which here makes them names in the current folder.
+        // first, not put in a folder named after the subject.
         [Fact]
         public void ASecondEmlOfTheSameSubjectIsSavedBesideTheFirst()
         {
-            string cwd = Directory.GetCurrentDirectory(), work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mbx-export-" + Path.GetRandomFileName())).FullName, saved = "", live = "";
+            string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mbx-export-" + Path.GetRandomFileName())).FullName, saved = "", live = "";
             File.WriteAllText(Path.Combine(work, "m.eml"), "From: a@e.com\nTo: b@e.com\nSubject: Same\n\nBody\n");
             ConstantsDll.mailMessageObj = MailMessage.Load(Path.Combine(work, "m.eml"));
             var exporter = new MailExporter();
-            Directory.SetCurrentDirectory(work);
-            try
+            string folder = "mbx-" + Path.GetFileName(work);
+            Assert.True(exporter.elementEMLFile(folder, ref saved) && exporter.elementEMLFile(folder, ref saved));
+            Assert.True(exporter.LiveMigration(folder + "-live", ConstantsDll.mailMessageObj, ref live) && exporter.LiveMigration(folder + "-live", ConstantsDll.mailMessageObj, ref live));
+            foreach (string path in new[] { saved, live })
             {
-                Assert.True(exporter.elementEMLFile("Inbox", ref saved) && exporter.elementEMLFile("Inbox", ref saved));
-                Assert.True(exporter.LiveMigration("Live", ConstantsDll.mailMessageObj, ref live) && exporter.LiveMigration("Live", ConstantsDll.mailMessageObj, ref live));
-            }
-            finally { Directory.SetCurrentDirectory(cwd); }
-            foreach (string folder in new[] { saved, live })
-            {
-                string[] files = Names(work).Where(n => n.StartsWith(folder + @"\")).Select(n => n.Substring(folder.Length + 1)).ToArray();
-                Assert.Equal(2, files.Length);
-                Assert.DoesNotContain(files, name => name.Contains('\\'));
+                Assert.True(File.Exists(path + @"\Same.eml") && File.Exists(path + @"\Same_0.eml"));
+                File.Delete(path + @"\Same.eml");
+                File.Delete(path + @"\Same_0.eml");
             }
         }
 
