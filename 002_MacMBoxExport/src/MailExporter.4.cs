@@ -17,7 +17,7 @@ namespace MacMBoxExport
         /// <summary>
         /// Parses six text fields into a start and an end date. Both refs are first reset to the
         /// current local time, so a parse failure leaves them at "now" or leaves SD already parsed.
-        /// Errors are logged and never rethrown.
+        /// Errors are logged and rethrown, so the caller refuses the range.
         /// </summary>
         public void GetTab3Date(ref DateTime SD, ref DateTime ED, string SYearTitle, string SMonthTitle, string SDateTitle, string EYearTitle, string EMonthTitle, string EDateTitle)
         {
@@ -68,8 +68,8 @@ namespace MacMBoxExport
                         break;
                 }
                 int SD1 = Int32.Parse(SDateTitle);
-                // Throws, and is caught below, when the day is out of range for the month. For
-                // example, year 2023, month 2 and day 30 leaves SD at the reset value.
+                // Throws, and is logged and rethrown below, when the day is out of range for the
+                // month. For example, year 2023, month 2 and day 30.
                 SD = new DateTime(SY, SM, SD1);
                 int EY = Int32.Parse(EYearTitle);
                 int EM = 1;
@@ -117,6 +117,7 @@ namespace MacMBoxExport
             catch (Exception ex) {
                 string str = string.Format(ConstantsDll.One, ex);
                 bool flag1 = LogDll.WriteErrorLog("GetTab3Date:" + str + " -- " + "Error \n");
+                throw;
             }
         }
         
@@ -141,11 +142,11 @@ namespace MacMBoxExport
                 message.From = MailExporter.BuildRecipient(mailMessage.From);
                 List<Microsoft.Graph.Models.Attachment> attachmentList = new List<Microsoft.Graph.Models.Attachment>();
                 Dictionary<string, object> extensionData = new Dictionary<string, object>();
-                // The hasAttachments flag is written only when the message has file attachments.
-                // Its value is true only if there are also linked resources and the body is HTML,
-                // so a message with files alone sends false.
-                if (mailMessage.Attachments.Count > 0) {
-                    bool hasAttachments = mailMessage.LinkedResources.Count > 0 && mailMessage.IsBodyHtml;
+                // The hasAttachments flag is written when the message has file attachments or
+                // linked resources. Its value is true for file attachments, and for linked
+                // resources with an HTML body.
+                if (mailMessage.Attachments.Count > 0 || mailMessage.LinkedResources.Count > 0) {
+                    bool hasAttachments = mailMessage.Attachments.Count > 0 || (mailMessage.LinkedResources.Count > 0 && mailMessage.IsBodyHtml);
                     extensionData.Add("hasAttachments", hasAttachments);
                     foreach (Aspose.Email.Attachment mimeAttachment in mailMessage.Attachments) {
                         if (mimeAttachment != null) {
@@ -156,9 +157,7 @@ namespace MacMBoxExport
                             }
                         }
                     }
-                    // Linked resources are collected only inside the file-attachment branch. A
-                    // message with inline images but no file attachments is posted without those
-                    // images.
+                    // Linked resources (inline images) are posted as inline attachments.
                     if (mailMessage.LinkedResources.Count > 0) {
                         foreach (Aspose.Email.LinkedResource lr in mailMessage.LinkedResources) {
                             if (lr != null) {
@@ -240,10 +239,9 @@ namespace MacMBoxExport
                             }
 							else {
 								mimeAttachment.Dispose();
-								// A null stream stops processing of all remaining attachments and
-								// linked resources. The created message is returned without the
-								// patch or the move.
-								return msgEml;
+								// An attachment without a stream is skipped; the remaining
+								// attachments, linked resources, the patch and the move go on.
+								continue;
 							}
                         }
                     }
@@ -431,9 +429,8 @@ namespace MacMBoxExport
             fileAttachment.ContentType = string.IsNullOrEmpty(contentType) ? "application/octet-stream" : contentType;
             fileAttachment.IsInline = isInline;
             fileAttachment.Size = contentBytes.Length;
-            // This check always holds for a DateTime, so MinValue callers still get
-            // LastModifiedDateTime set to year 1, tagged UTC.
-            if (lastModified.Year >= 1) {
+            // A MinValue date (none known) leaves LastModifiedDateTime unset.
+            if (lastModified != DateTime.MinValue) {
                 fileAttachment.LastModifiedDateTime = DateTime.SpecifyKind(lastModified, DateTimeKind.Utc);
             }
             return fileAttachment;

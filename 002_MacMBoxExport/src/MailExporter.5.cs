@@ -184,10 +184,10 @@ namespace MacMBoxExport
             catch (Exception oEx)
             {
                 string strMessage = string.Format(ConstantsDll.One, oEx);
-                // Only this exact layout of the formatted exception text is treated as a missing
-                // user; it returns empty without falling back to a folder search.
-                if (strMessage.IndexOf(" user with ID ", StringComparison.OrdinalIgnoreCase) == 1926
-                    && strMessage.IndexOf("was not found.", StringComparison.OrdinalIgnoreCase) == 2137)
+                // An exception text that tells of a user not found is treated as a missing user;
+                // it returns empty without falling back to a folder search.
+                if (strMessage.IndexOf(" user with ID ", StringComparison.OrdinalIgnoreCase) != -1
+                    && strMessage.IndexOf("was not found.", StringComparison.OrdinalIgnoreCase) != -1)
                 {
                     LogDll.WriteErrorLog("Error# " + strMessage + " - CreateChildFolderOut : So mail will be send to top level folder");
                     return (string.Empty);
@@ -356,6 +356,7 @@ namespace MacMBoxExport
             {
                 string strMessage = string.Format(ConstantsDll.One, oEx);
                 LogDll.WriteErrorLog("Error# " + strMessage + " - GetTotalMailsCount - Intitialization Error");
+                oFileStream?.Close();
                 ConstantsDll.iTotalMailCount = 0;
                 return;
             }

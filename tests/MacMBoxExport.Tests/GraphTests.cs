@@ -76,6 +76,22 @@ namespace MacMBoxExport.Tests
             Assert.Equal("notes.txt", draft["attachments"].AsArray().Single()["name"].ToString());
         }
 
+        // An HTML message whose only part besides the body is an inline image: the image is posted with
+        // it as an inline attachment under its Content-ID.
+        [Fact]
+        public void AnInlineImageIsPostedWithItsMessage()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mbx-graph-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(dir, "in"));
+            File.WriteAllText(Path.Combine(dir, "in", "Inbox.mbox"), "From ann@e.com Mon Jan  1 10:00:00 2024\nFrom: ann@e.com\nSubject: Picture\n" +
+                "Date: Mon, 1 Jan 2024 10:00:00 +0000\nMIME-Version: 1.0\nContent-Type: multipart/related; boundary=\"R\"\n\n--R\nContent-Type: text/html\n\n" +
+                "<img src=\"cid:pic@e.com\">\n--R\nContent-Type: image/png; name=\"pic.png\"\nContent-ID: <pic@e.com>\nContent-Disposition: inline\n\npixels\n--R--\n\n");
+            Export(12, dir, new[] { Path.Combine(dir, "in", "Inbox.mbox") }, out _);
+            JsonNode image = Messages(Path.GetFileName(dir), "in", "Inbox").Single()["attachments"].AsArray().Single();
+            Assert.Equal(("pic.png", "pic@e.com", true, "pixels"), (image["name"].ToString(), image["contentId"].ToString(), (bool)image["isInline"],
+                Encoding.UTF8.GetString(Convert.FromBase64String(image["contentBytes"].ToString())).Trim()));
+        }
+
         // With "Default folders" Inbox goes to the well-known inbox, Sent to Sent Items and an MBOX with
         // another name to a folder of its name at the top.
         [Fact]
