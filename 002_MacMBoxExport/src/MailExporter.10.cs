@@ -30,15 +30,12 @@ namespace MacMBoxExport
             {
                 // Converts with Unicode format, so non-ASCII text keeps its characters inside the
                 // PST.
-                Aspose.Email.Mapi.MapiMessage MapiMessageObj = Aspose.Email.Mapi.MapiMessage.FromMailMessage(ConstantsDll.mailMessageObj, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat);
+                // The MAPI copy is only needed until AddMessage has stored it, and is released
+                // when it throws too.
+                using Aspose.Email.Mapi.MapiMessage MapiMessageObj = Aspose.Email.Mapi.MapiMessage.FromMailMessage(ConstantsDll.mailMessageObj, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat);
 
                 //AddMessage return message unique identifier
                 string mailEntryID = folderInfo.AddMessage(MapiMessageObj);
-
-                // The MAPI copy is only needed until AddMessage has stored it. If AddMessage
-                // throws, this line is skipped.
-                if (MapiMessageObj != null)
-                    MapiMessageObj.Dispose();
             }
             catch (Exception ex)
             {
@@ -248,9 +245,9 @@ namespace MacMBoxExport
 
         public bool onefour(string strActualFileName, string strPathCreate, string strFileSavingName)
         {
+            string temp = "";
             try
             {
-                string temp = "";
                 // EMLX is produced indirectly. The message is first saved as a MSG next to the
                 // output, reloaded from that file, and then saved as EMLX.
                 temp = strPathCreate + @"\" + strFileSavingName + ".msg";
@@ -271,6 +268,10 @@ namespace MacMBoxExport
             }
             catch (Exception ex)
             {
+                if (System.IO.File.Exists(temp))
+                {
+                    System.IO.File.Delete(temp);
+                }
                 return false;
             }
             return true;

@@ -74,6 +74,9 @@ namespace MacMBoxExport
                             fileName1 = fileName1.Replace(';', '_');
                             fileName1 = fileName1.Replace('\'', '_');
                             string attachedFileName = strPathAttachement + "/" + fileName1;
+                            // A name already saved for this message gets a number, "name(1).ext".
+                            for (int n = 1; File.Exists(attachedFileName); n++)
+                                attachedFileName = strPathAttachement + "/" + Path.GetFileNameWithoutExtension(fileName1) + "(" + n + ")" + Path.GetExtension(fileName1);
 
                             try
                             {
@@ -87,7 +90,16 @@ namespace MacMBoxExport
                                 string str1 = string.Format(ConstantsDll.One, Exp);
                                 LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Seventeen);
                             }
-                            mapiAttachment.Save(attachedFileName);
+                            // A failed save is only logged, and the next attachment is saved.
+                            try
+                            {
+                                mapiAttachment.Save(attachedFileName);
+                            }
+                            catch (Exception Exp)
+                            {
+                                string str1 = string.Format(ConstantsDll.One, Exp);
+                                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Eighteen);
+                            }
                         }
                     }
                 }
@@ -212,6 +224,7 @@ namespace MacMBoxExport
             {
                 string str1 = string.Format(ConstantsDll.One, Expr);
                 bool bbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.TwentyFive);
+                return false;
             }
             return true;
         }
@@ -223,7 +236,7 @@ namespace MacMBoxExport
             }
             catch
             {
-                return true;
+                return false;
             }
             return true;
         }

@@ -123,7 +123,7 @@ public async Task<Message?> ExportMessageAsync(string FilePath, MailMessage Sour
             });
             extendedProperties.Add(new SingleValueLegacyExtendedProperty
             {
-                Id = "Integer 0x0E07",
+                Id = "SystemTime 0x0E06",
                 Value = sentDateValue
             });
         }

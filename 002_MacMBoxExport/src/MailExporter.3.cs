@@ -31,8 +31,8 @@ namespace MacMBoxExport
                 {
                     strSubject = mailMessages.Subject.ToString();
                     // Characters that Windows forbids in file names are replaced with '_', and so
-                    // are '~' and '\n'. '\r' and other control characters are not replaced, and
-                    // there is no length limit.
+                    // are '~' and control characters such as '\n', '\r' and tab. There is no
+                    // length limit.
                     strSubject = strSubject.Replace('/', '_');
                     strSubject = strSubject.Replace('\\', '_');
                     strSubject = strSubject.Replace(':', '_');
@@ -44,6 +44,7 @@ namespace MacMBoxExport
                     strSubject = strSubject.Replace('|', '_');
                     strSubject = strSubject.Replace('~', '_');
                     strSubject = strSubject.Replace('\n', '_');
+                    strSubject = System.Text.RegularExpressions.Regex.Replace(strSubject, @"\p{Cc}", "_");
                 }
 
             }
@@ -72,6 +73,7 @@ namespace MacMBoxExport
                     strFrom = strFrom.Replace('|', '_');
                     strFrom = strFrom.Replace('~', '_');
                     strFrom = strFrom.Replace('\n', '_');
+                    strFrom = System.Text.RegularExpressions.Regex.Replace(strFrom, @"\p{Cc}", "_");
                 }
             }
             catch (Exception ex)

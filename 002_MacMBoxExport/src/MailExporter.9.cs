@@ -136,6 +136,8 @@ public partial class MailExporter
                     {
                         strTempEmailID = recipientMap.EmailAddress;
                         strTempEmailID += StringTable.GetString(10676);
+                        // The bodies are searched lowercased, so the address is too.
+                        strTempEmailID = strTempEmailID.ToLower();
                         iSubIndex = IntConstants.GetInt(2273);
                         if ((int)mapiMessageObj.BodyType == IntConstants.GetInt(2277))
                         {
@@ -429,7 +431,7 @@ public partial class MailExporter
                                 // saved under.
                                 strTempEmailID += strFileName;
                                 strTempEmailID += StringTable.GetString(10866);
-                                strFileName.Trim();
+                                strFileName = strFileName.Trim();
 
                                 // These single-character replacements run in order, so a later
                                 // pair also acts on characters written by an earlier one.
@@ -446,9 +448,12 @@ public partial class MailExporter
                                 strFileName = strFileName.Replace((char)IntConstants.GetInt(2637), (char)IntConstants.GetInt(2641));
                                 // A failed save is only logged. The loop goes on to the next
                                 // attachment, and the failed attachment's name stays in the list.
+                                // A name already saved in the folder gets a number, "name(1).ext".
                                 try
                                 {
                                     string attachFilePath = strFolderPath + StringTable.GetString(2879) + strFileName;
+                                    for (int n = 1; System.IO.File.Exists(attachFilePath); n++)
+                                        attachFilePath = strFolderPath + StringTable.GetString(2879) + System.IO.Path.GetFileNameWithoutExtension(strFileName) + "(" + n + ")" + System.IO.Path.GetExtension(strFileName);
                                     currentAttachment.Save(attachFilePath);
                                 }
                                 catch (Exception er)

@@ -127,6 +127,23 @@ namespace MacMBoxExport.Tests
             Assert.Equal(new[] { 3 }, AppHarness.Get<List<int>>(vc, "TotExportedCountList"));
         }
 
+        // HTML (4): a tab in the subject becomes '_' in the file name; two attachments of one name
+        // are both kept beside the page.
+        [Fact]
+        public void ControlCharactersLeaveTheNameAndAttachmentsOfOneNameAreAllKept()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mbx-export-" + Path.GetRandomFileName());
+            string inbox = MboxReadTests.WriteMbox(Path.Combine(dir, "in"), "Inbox.mbox", ("ann@e.com", "Tab\there", null));
+            File.AppendAllText(inbox, Attached.Replace("--B--", "--B\nContent-Type: text/plain; name=\"notes.txt\"\n" +
+                "Content-Disposition: attachment; filename=\"notes.txt\"\n\nsecond text\n--B--"));
+            Export(4, dir, new[] { inbox }, out _);
+            string folder = Path.Combine(dir, "out", "in", "Inbox");
+            Assert.Equal(new[] { "Tab_here01012024.html", "With file01012024.html" }, Names(folder));
+            string attachments = Path.Combine(folder, "With file01012024");
+            Assert.Equal(new[] { "notes(1).txt: second text", "notes.txt: attached text" },
+                Names(attachments).Select(n => n + ": " + File.ReadAllText(Path.Combine(attachments, n)).Trim()));
+        }
+
         [Theory]
         [InlineData(3, "01012024Bob _bob@e.com_With file.eml|01012024alice@e.comSame.eml|01012024carol@e.comSame.eml")]
         [InlineData(5, "202401011000.eml|2024010110001.eml|2024010110002.eml")]
