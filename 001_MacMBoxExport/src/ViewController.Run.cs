@@ -164,7 +164,7 @@ namespace MacMBoxExport
 				using (MapiMessage mapi = MapiMessage.FromMailMessage (msg, MapiConversionOptions.UnicodeFormat)) {
 					if (iExportType == 6) {
 						File.AppendAllText (bSingleCSV ? strDestFilePath + "/" + ConstantsDll.PRODUCTROOTDIR + ".csv" : dir + "/" + name + ".csv",
-							exporter.GetCSVStringFromEmail (mapi, msg, strRoot + "/" + name));
+							exporter.GetCSVStringFromEmail (mapi, msg, dir));
 						return true;
 					}
 					int type = iExportType == 10 ? 6 : iExportType;

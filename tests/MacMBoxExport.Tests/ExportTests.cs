@@ -302,6 +302,8 @@ namespace MacMBoxExport.Tests
             foreach (string subject in new[] { "Same", "With file", "Sent one" })
                 Assert.Contains(subject, all);
             Assert.Equal(3, all.Split("Same").Length);
+            // The attachment is saved beside the CSV, under the output folder.
+            Assert.Equal("attached text", File.ReadAllText(Directory.GetFiles(output, "*notes.txt", SearchOption.AllDirectories).Single()).Trim());
         }
 
         // Thunderbird (11) from the window: the destination is the default profile's local mail
