@@ -177,8 +177,9 @@ namespace MacMBoxExport
 
 		private void StopNetworkWatch ()
 		{
-			// The thread is not joined. It exits the next time its loop checks the flag, which may
-			// be after a pending sleep or a WaitForInternet call.
+			// The thread is not joined. It exits the next time its loop checks the flag and finds
+			// it off or another thread started as the watch, which may be after a pending sleep or
+			// a WaitForInternet call.
 			_networkWatchRunning = false;
 			_networkWatchThread = null;
 		}
@@ -190,7 +191,7 @@ namespace MacMBoxExport
 			// drops do not flood the log.
 			int DEBOUNCE_POLLS = 2;
 			int consecutiveSameState = 0;
-			while (_networkWatchRunning) {
+			while (_networkWatchRunning && _networkWatchThread == System.Threading.Thread.CurrentThread) {
 				try {
 					// With 3-second polls and two failed checks needed, a loss is logged after
 					// about 6 seconds of downtime.
@@ -200,7 +201,7 @@ namespace MacMBoxExport
 						_networkWatchRunning = false;
 						break;
 					}
-					if (_networkWatchRunning && !StopFlag) {
+					if (_networkWatchRunning && _networkWatchThread == System.Threading.Thread.CurrentThread && !StopFlag) {
 						bool up = IsInternetAvailable ();
 						if (up) {
 							// Any successful check resets the count, so only back-to-back failures

@@ -891,7 +891,8 @@ namespace MacMBoxExport
                         {
                             string err = string.Format(ConstantsDll.One, e);
                             // If the folder cannot be created, output goes straight into the
-                            // chosen destination path instead, and no error is shown.
+                            // chosen destination path instead, and the error is logged.
+                            LogDll.WriteErrorLog(" " + err + " in VC.NBC.010102");
                             strDestFilePath = strDestFilePathTab3;
                         }
                     }

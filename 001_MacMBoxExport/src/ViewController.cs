@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using AppKit;
 using Aspose.Email.Storage.Mbox;
@@ -130,12 +131,12 @@ namespace MacMBoxExport
                                 // This throws for full paths shorter than 10 characters. The outer
                                 // per-file catch would then log the error and skip the file.
                                 string inputStr2 = inputStr.Substring(inputStr.Length - 10);
-                                Node root3 = nodeTree;
+                                Node root3 = root1;
                                 int foundLevel = 0;
-                                // FindNode looks for the deepest existing node that matches the
-                                // file's relative directory parts. foundLevel reports how many
-                                // leading parts already exist, so only the missing ones are
-                                // created below.
+                                // FindNode looks, below this folder's own node, for the deepest
+                                // existing node that matches the file's relative directory parts.
+                                // foundLevel reports how many leading parts already exist, so only
+                                // the missing ones are created below.
                                 int found = FindNode(ref root3, folder1, inputStr, ref foundLevel);
 
                                 Node root2 = root1;
@@ -269,11 +270,10 @@ namespace MacMBoxExport
                                     }
                                     // nameStr becomes the file's directory path starting from the
                                     // picked folder's name. For example, for "/a/Mail/x/mbox" with
-                                    // rootDir "Mail", nameStr is "Mail/x". A match is found by
-                                    // text, not by position, so an earlier segment with the same
-                                    // text is never preferred, because LastIndexOf takes the last
-                                    // one.
-                                    int start2 = nameStr.LastIndexOf(rootDir, StringComparison.Ordinal);
+                                    // rootDir "Mail", nameStr is "Mail/x". The name is taken at its
+                                    // position in the picked folder's path, which the file's path
+                                    // starts with.
+                                    int start2 = previousFolder1.Length - rootDir.Length;
                                     int length;
                                     length = nameStr.Length;
                                     nameStr = nameStr.Substring(start2);
@@ -316,7 +316,7 @@ namespace MacMBoxExport
                                 // The duplicate set is per mailbox file, so the same label seen in
                                 // another file still gets its own folder node under that file.
                                 defaultFolderDuplicateCheck.Clear();
-                                FileStream inStream = new FileStream(taskitem, FileMode.Open, FileAccess.Read);
+                                using FileStream inStream = new FileStream(taskitem, FileMode.Open, FileAccess.Read);
                                 BinaryReader binaryreader = new BinaryReader(inStream);
 
 
@@ -497,13 +497,12 @@ namespace MacMBoxExport
                                         }
                                         else
                                         {
-                                            // A message without the label header marks the whole
-                                            // file as not label-based. When this happens on the
-                                            // first message, reading the rest of the file stops
-                                            // right away.
-                                            root.GFlag = 0;
+                                            // A first message without the label header marks the
+                                            // whole file as not label-based, and reading the rest
+                                            // of the file stops right away.
                                             if (counts == 0)
                                             {
+                                                root.GFlag = 0;
                                                 break;
                                             }
                                         }
@@ -521,8 +520,7 @@ namespace MacMBoxExport
                                         {
                                             // If reading fails, one more read is tried. When that
                                             // one also throws, the exception leaves this message's
-                                            // catch below and the next loop pass reuses the same
-                                            // message object.
+                                            // catch below, which ends the reading of this file.
                                             messageObject = reader.ReadNextMessage();
                                         }
                                         catch (Exception Ex)
@@ -536,6 +534,7 @@ namespace MacMBoxExport
                                     {
                                         string errStr = string.Format(ConstantsDll.One, Ex);
                                         LogDll.WriteErrorLog(" " + errStr + " in VC.FDFT2.011");
+                                        messageObject = null;
                                     }
                                 }
                             }
@@ -603,7 +602,7 @@ namespace MacMBoxExport
                             }
                         );
                         defaultFolderDuplicateCheck.Clear();
-                        FileStream inStream = new FileStream(changeStr, FileMode.Open, FileAccess.Read);
+                        using FileStream inStream = new FileStream(changeStr, FileMode.Open, FileAccess.Read);
                         BinaryReader binaryreader = new BinaryReader(inStream);
 
 
@@ -787,6 +786,7 @@ namespace MacMBoxExport
                             {
                                 string errStr = string.Format(ConstantsDll.One, Ex);
                                 LogDll.WriteErrorLog(" " + errStr + " in VC.FDFT2.011");
+                                messageObject = null;
                             }
                         }
                         // GFlag is assumed to start non-zero on a new Node, so only files without
@@ -841,9 +841,10 @@ namespace MacMBoxExport
                         string nameFound1 = item.Substring(nameFound + 1);
                         try
                         {
-                            // If the deepest matched node already carries the label's last
-                            // segment, the label is present and nothing is added.
-                            if (nameFound1 == root.Name)
+                            // If every parent segment matched and the node found (the mailbox
+                            // node for a top-level label) already has a child named as the
+                            // label's last segment, the label is present and nothing is added.
+                            if (foundLevel == getSubDirInfo(newStr, item).Length - 1 && root.leaf.Any(x => x.Name == nameFound1))
                             {
                                 return 1;
                             }
@@ -876,10 +877,9 @@ namespace MacMBoxExport
                     for (int i = foundLevel; i < subStr.Length - 1; i++)
                     {
                         int nameFound = -1;
-                        // filePath is the label path cut just after this segment. LastIndexOf
-                        // picks the last occurrence, so a repeated segment name points to the
-                        // later position.
-                        nameFound = item.LastIndexOf(subStr[i]);
+                        // filePath is the label path cut just after this segment, which starts
+                        // after the path of the node it goes under.
+                        nameFound = root2.SubDir.Length + 1;
                         string filePath = item.Substring(0, nameFound + subStr[i].Length);
 
                         // Label folder nodes all use 11 as both their own number and their parent
@@ -906,12 +906,12 @@ namespace MacMBoxExport
                     {
                         // Stops before the label's last segment, which is added as the leaf node
                         // below.
-                        if (item1 == LName)
+                        if (item1 == LName && (root2 == tempObj ? newStr : root2.SubDir) + "/" + item1 == item)
                         {
                             break;
                         }
                         int nameFound = -1;
-                        nameFound = item.LastIndexOf(item1);
+                        nameFound = (root2 == tempObj ? newStr : root2.SubDir).Length + 1;
                         string filePath = item.Substring(0, nameFound + item1.Length);
 
                         root1 = new Node(item1, newStr, strRootG, 11, 11,
@@ -1048,9 +1048,9 @@ namespace MacMBoxExport
 
         /// <summary>
         /// Walks the parts of folder relative to root, except the last one, which is the file or
-        /// leaf. Each part is searched depth-first from the previous match, and the method returns
-        /// 1 with node set to the deepest match when at least one part matched. On a miss, node is
-        /// left null but foundLevel still counts the earlier matches.
+        /// leaf. Each part is searched among the direct children of the previous match, and the
+        /// method returns 1 with node set to the deepest match when at least one part matched. On a
+        /// miss, node is left null but foundLevel still counts the earlier matches.
         /// </summary>
         public int FindNode(ref Node node, string root, string folder, ref int foundLevel)
         {
@@ -1066,9 +1066,9 @@ namespace MacMBoxExport
                 for (; j < (arrayLength - 1); ++j)
                 {
                     found = 0;
-                    // searchFolder searches the whole subtree, not just direct children, so a
-                    // matching name deeper down can be taken as the next level.
-                    node = searchFolder(node, array[j], ref found);
+                    // Only the direct children are searched, so a same-named node deeper down
+                    // (another folder's, or a label's) is not taken as the next level.
+                    node = node.leaf.FirstOrDefault(x => x.Name == array[j]);
                     if (node == null)
                     {
                         found = 0;

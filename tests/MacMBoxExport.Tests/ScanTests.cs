@@ -92,6 +92,27 @@ namespace MacMBoxExport.Tests
             var top = AppHarness.Get<Node>(vc, "nodeTree").NodeList;
             Assert.Equal((0, 1), (top[0].GFlag, top[1].GFlag));
             Assert.Equal(dir + "/Takeout.mbox/Work/Projects", top[1].NodeList[0].NodeList[0].SubDir);
+            // Every mailbox the scan read is closed again.
+            Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => new FileInfo(fd).LinkTarget?.StartsWith(dir) == true);
+        }
+
+        // A folder's subfolders hang under that folder, not under a same-named folder or label
+        // found before them; a label that came first as the parent of a nested label is not repeated.
+        [Fact]
+        public void ScanKeepsSameNamedFoldersAndLabelsApart()
+        {
+            string dir = NewDir();
+            MboxReadTests.WriteMbox(dir, "Labels.mbox", ("a@e.com", "l1", "X-Gmail-Labels: Work/Projects,Sub"), ("b@e.com", "l2", "X-Gmail-Labels: Work"));
+            MboxReadTests.WriteMbox(Path.Combine(dir, "A", "Sub"), "mbox", ("a@e.com", "a", null));
+            MboxReadTests.WriteMbox(Path.Combine(dir, "A", "Sub", "Deep"), "mbox", ("a@e.com", "d", null));
+            MboxReadTests.WriteMbox(Path.Combine(dir, "B"), "Gm.mbox", ("a@e.com", "g", "X-Gmail-Labels: Sub"));
+            MboxReadTests.WriteMbox(Path.Combine(dir, "B", "Sub"), "mbox", ("a@e.com", "b", null));
+            string output = AppHarness.Run($"choose {dir}/Labels.mbox\nclick Tab1AddFiles\nchoose {dir}/A\nclick Tab1AddFolder\nchoose {dir}/B\nclick Tab1AddFolder\n" +
+                "click NextButton\nwait Tab2WaitMessage2 complete\nrows Tab2Table\n", out _);
+            Assert.Contains(new StringBuilder("Tab2Table: 15 rows\n  [x] MBOX Files\n")
+                .Append($"    [x] {dir}/Labels.mbox\n      [x] Work\n        [x] Projects\n      [x] Sub\n")
+                .Append($"    [x] {dir}/A\n      [x] Sub\n        [x] mbox\n        [x] Deep\n          [x] mbox\n")
+                .Append($"    [x] {dir}/B\n      [x] Gm.mbox\n        [x] Sub\n      [x] Sub\n        [x] mbox\n").ToString(), output);
         }
 
         [Fact]
