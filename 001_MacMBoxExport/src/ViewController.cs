@@ -904,14 +904,16 @@ namespace MacMBoxExport
                     root2 = tempObj;
                     foreach (var item1 in subStr)
                     {
+                        // The path of the node this segment goes under.
+                        string parentPath = root2 == tempObj ? newStr : root2.SubDir;
                         // Stops before the label's last segment, which is added as the leaf node
                         // below.
-                        if (item1 == LName && (root2 == tempObj ? newStr : root2.SubDir) + "/" + item1 == item)
+                        if (item1 == LName && parentPath + "/" + item1 == item)
                         {
                             break;
                         }
                         int nameFound = -1;
-                        nameFound = (root2 == tempObj ? newStr : root2.SubDir).Length + 1;
+                        nameFound = parentPath.Length + 1;
                         string filePath = item.Substring(0, nameFound + item1.Length);
 
                         root1 = new Node(item1, newStr, strRootG, 11, 11,

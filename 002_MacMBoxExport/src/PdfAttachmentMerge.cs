@@ -63,12 +63,13 @@ namespace MacMBoxExport
             try
             {
                 Syncfusion.Pdf.PdfDocument mergedPDFDocument = new Syncfusion.Pdf.PdfDocument();
-                FileStream fileStream = new FileStream(strActualPDFName, FileMode.Open, FileAccess.Read);
+                // The message PDF and each converted PDF are read into memory: the merge may read its
+                // sources until the save, and no file stays open to block the deletes below.
+                MemoryStream fileStream = new MemoryStream(File.ReadAllBytes(strActualPDFName));
 
                 // The message PDF is merged first, so its pages come before every attachment page
                 // in the output.
                 Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, fileStream);
-                fileStream.Close();
 
                 // Every file under strAttPath is visited, including subfolders, so nested
                 // attachments are merged too. The order of pages follows the enumeration order.
@@ -104,12 +105,11 @@ namespace MacMBoxExport
                             inputStream.Close();
                             outputFileStream.Close();
 
-                            FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
+                            MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
                             // The source attachment is deleted only after its pages are merged. If
                             // the merge throws, the attachment stays on disk and the fallback path
                             // runs.
                             Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
-                            convertedpdfFileStream.Close();
                             File.Delete(attfilename);
                             // A failure to remove the temporary PDF is logged and skipped. It does
                             // not undo the merge or stop the loop.
@@ -143,9 +143,8 @@ namespace MacMBoxExport
                                     using (FileStream sourceStream = new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite))
                                         saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
                                     
-                                    FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
+                                    MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
                                     Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
-                                    convertedpdfFileStream.Close();
 
                                     File.Delete(attfilename);
                                     try
@@ -191,9 +190,8 @@ namespace MacMBoxExport
                             excelStream.Close();
                             outputFileStream.Close();
 
-                            FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
+                            MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
-                            convertedpdfFileStream.Close();
 
                             // Deleted only after a successful merge, so a failed workbook remains
                             // for inspection.
@@ -232,11 +230,10 @@ namespace MacMBoxExport
 
                             outputFileStream.Close();
 
-                            // The saved PDF is reopened read-only for the merge, and its output
-                            // stream must be closed before this.
-                            FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
+                            // The saved PDF is read back for the merge; its output stream must be
+                            // closed before this.
+                            MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
-                            convertedpdfFileStream.Close();
 
                             File.Delete(attfilename);
                             try
@@ -265,9 +262,8 @@ namespace MacMBoxExport
                             using (FileStream sourceStream = new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite))
                                 saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
-                            FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
+                            MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
-                            convertedpdfFileStream.Close();
 
                             File.Delete(attfilename);
                             try
@@ -316,9 +312,8 @@ namespace MacMBoxExport
                                 string err = String.Format(ConstantsDll.One, ex);
                                 bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t with Aspose");
                             }
-                            FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
+                            MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
-                            convertedpdfFileStream.Close();
 
                             File.Delete(attfilename);
                             try
@@ -347,9 +342,8 @@ namespace MacMBoxExport
                             using (FileStream sourceStream = new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite))
                                 saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
-                            FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
+                            MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
-                            convertedpdfFileStream.Close();
 
                             File.Delete(attfilename);
                             try
@@ -386,9 +380,8 @@ namespace MacMBoxExport
                             using (FileStream sourceStream = new FileStream(newpptxname, FileMode.Open, FileAccess.ReadWrite))
                                 saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(newpptxname + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
-                            FileStream convertedpdfFileStream = new FileStream(newpptxname + ".pdf", FileMode.Open, FileAccess.Read);
+                            MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(newpptxname + ".pdf"));
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
-                            convertedpdfFileStream.Close();
 
                             // The renamed file is deleted, not the name that was enumerated.
                             File.Delete(newpptxname);
@@ -437,9 +430,8 @@ namespace MacMBoxExport
                                 bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting Image\t");
                             }
 
-                            FileStream convertedpdfFileStream = new FileStream(attfilename + ".pdf", FileMode.Open, FileAccess.Read);
+                            MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
-                            convertedpdfFileStream.Close();
 
                             File.Delete(attfilename);
                             try
@@ -465,9 +457,8 @@ namespace MacMBoxExport
                         // attachment is then deleted.
                         try
                         {
-                            FileStream convertedpdfFileStream = new FileStream(attfilename, FileMode.Open, FileAccess.Read);
+                            MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename));
                             Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
-                            convertedpdfFileStream.Close();
 
                             // Only reached after the merge succeeded.
                             File.Delete(attfilename);
