@@ -129,7 +129,7 @@ namespace MacMBoxExport
 							saved = exporter.twoone (ref imapClient, folder);
 						}
 					} else if (graph) {
-						// The Graph calls throw what the service refused (ME.4): a failed save like any other.
+						// The Graph calls throw what the service refused (MailExporter.GraphMessage.cs): a failed save like any other.
 						try {
 							saved = GraphSaveWithNetworkRetry (msg, MboxFolderMapping.MapToDefault (name, out _) == DefaultMailFolder.Drafts, folder) != null;
 						} catch (Exception e) {

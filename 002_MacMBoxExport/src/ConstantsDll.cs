@@ -32,8 +32,8 @@ namespace MacMBoxExport
 		public static readonly string efl = Path.Combine(AppContext.BaseDirectory, "msapp");	// licence helper beside the program
 
 		// Brand names: the finish button colour and the IMAP folder name follow PRODUCTROOTDIR.
-		// TenOne is this build's brand. Nine is also a log format (ME.4) and Ten the Gmail label
-		// header (ME.6), which those values follow.
+		// TenOne is this build's brand. Nine is also a log format (MailExporter.GraphMessage.cs) and
+		// Ten the Gmail label header (MailExporter.PstStore.cs), which those values follow.
 		public const string Nine = "{0}";
 		public const string Ten = "X-Gmail-Labels";
 		public const string TenOne = PRODUCTROOTDIR;
@@ -81,8 +81,8 @@ namespace MacMBoxExport
 		public const string TENTHREESIX = "The activation code was installed. MacMBoxExport is now activated.";
 
 		// Product types ("1" demo .. "4" as strProdTypeG). Three is also the suffix of a retried
-		// IMAP folder name and a log tail (ME.12, ME.6). Six is also the Graph message class
-		// (ME.16), which its value follows.
+		// IMAP folder name and a log tail (MailExporter.Imap.cs, MailExporter.PstStore.cs). Six is
+		// also the Graph message class (MailExporter.GraphExport.cs), which its value follows.
 		public const string Three = "1";
 		public const string Four = "2";
 		public const string Five = "3";
@@ -112,7 +112,7 @@ namespace MacMBoxExport
 		public const string YAHOO_DOMAIN = "@yahoo.com";
 		public const string OUTLOOK_HOST = "outlook.office365.com";
 		public const string OUTLOOK_PORT = "993";
-		public const string Zero = "inbox";	// Graph folder the message is created in (ME.16)
+		public const string Zero = "inbox";	// Graph folder the message is created in (MailExporter.GraphExport.cs)
 		public const string Secureconnection = "secure connection";	// looked for in an ImapClient error
 		public const string Srverroridentification = "server identification";
 

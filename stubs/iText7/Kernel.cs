@@ -1,5 +1,5 @@
 // Stand-in for iText 7's kernel (iText.Kernel.Pdf and its Canvas, Extgstate and Filespec parts):
-// the members MailExporter.13.cs calls to read a PDF, stamp it, draw on its pages and embed
+// the members MailExporter.EmlAndPdf.cs calls to read a PDF, stamp it, draw on its pages and embed
 // files in it. All of it hands on to iTextSharp.LGPLv2.Core (PdfReader, PdfStamper,
 // PdfContentByte, PdfGState, PdfFileSpecification).
 using System.IO;

@@ -1,6 +1,6 @@
 // Stand-in for iText 7's layout part (iText.Layout and its Element and Properties parts): the
 // document root and the canvas that places one paragraph of text at a point, at an angle, as
-// MailExporter.13.cs's watermark does. Drawing hands on to iTextSharp.LGPLv2.Core's PdfContentByte.
+// MailExporter.EmlAndPdf.cs's watermark does. Drawing hands on to iTextSharp.LGPLv2.Core's PdfContentByte.
 using System;
 using iText.Kernel.Font;
 using iText.Kernel.Pdf;

@@ -175,7 +175,7 @@ namespace MacMBoxExport
 			private System.Runtime.CompilerServices.TaskAwaiter<bool> resultAwaiter;
 
 			/// <summary>
-			/// Runs the upload through UploadAttachmentAsync (MailExporter.15.cs) and completes Builder
+			/// Runs the upload through UploadAttachmentAsync (MailExporter.GraphAttachmentUpload.cs) and completes Builder
 			/// with its result: the first call starts it, the call after an incomplete await resumes it.
 			/// </summary>
 			public void MoveNext()
