@@ -518,13 +518,13 @@ namespace MacMBoxExport
 
 		private bool SkipFilteredMessages()
 		{
-			// Advance past every message the filter rejects. If eight() leaves the same object in
+			// Advance past every message the filter rejects. If ReadNextMessage() leaves the same object in
 			// place, the slot is cleared so the loop cannot spin forever on one message. The
 			// result is true only when an accepted message is current.
 			while (ConstantsDll.mailMessageObj != null && ShouldSkipMessage(ConstantsDll.mailMessageObj))
 			{
 				MailMessage currentMessage = ConstantsDll.mailMessageObj;
-				Constants.class1Obj.eight();
+				Constants.class1Obj.ReadNextMessage();
 				if (ReferenceEquals(currentMessage, ConstantsDll.mailMessageObj))
 				{
 					ConstantsDll.mailMessageObj = null;
@@ -536,13 +536,13 @@ namespace MacMBoxExport
 
 		private bool SkipFilteredMessages(ref MailMessage message)
 		{
-			// Same skipping rule as the parameterless overload, but it advances through twofive on
+			// Same skipping rule as the parameterless overload, but it advances through ReadNextMessage(ref MailMessage) on
 			// the caller's variable. An unchanged reference means the source produced nothing new,
 			// so the message is set to null to end the loop.
 			while (message != null && ShouldSkipMessage(message))
 			{
 				MailMessage currentMessage = message;
-				Constants.class1Obj.twofive(ref message);
+				Constants.class1Obj.ReadNextMessage(ref message);
 				if (ReferenceEquals(currentMessage, message))
 				{
 					message = null;
@@ -834,7 +834,7 @@ namespace MacMBoxExport
 
 			// A false result from the IMAP append is turned into an exception so callers handle
 			// both transports through one failure path.
-			if (!Constants.class1Obj.twoone(ref imapClient, folderPath))
+			if (!Constants.class1Obj.AppendMessageToImapFolder(ref imapClient, folderPath))
 			{
 				throw new InvalidOperationException("IMAP append failed for folder " + folderPath);
 			}

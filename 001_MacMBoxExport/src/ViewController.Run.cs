@@ -33,10 +33,10 @@ namespace MacMBoxExport
 
 		// The file formats' codes are not written in the code (their titles are hidden values): they
 		// take the codes GetExportTypeString leaves without a named type (1-5, 14, 15, 17) in the
-		// order the savers stand: 1 MSG onetwo, 2 EML onethree, 3 EMLX onefour, 4 HTML onefive +
-		// onesix, 5 MHTML oneseven; PDF (10) takes index 6. oneone has no extension case for EMLX,
-		// MHTML and PDF (type 0, its case that reads hidden values), so their numbered duplicate
-		// names get none.
+		// order the savers stand: 1 MSG SaveAsMsg, 2 EML SaveAsEml, 3 EMLX SaveAsEmlx, 4 HTML
+		// SaveAsHtml + AddHtmlHeaderAndSaveAttachments, 5 MHTML SaveAsMhtml; PDF (10) takes index 6.
+		// ResolveUniqueFileName has no extension case for EMLX, MHTML and PDF (type 0, its case that
+		// reads hidden values), so their numbered duplicate names get none.
 		static readonly string[] FileExtensions = { ".pst", ".msg", ".eml", ".emlx", ".html", ".mhtml", ".pdf" };
 		static readonly int[] OneOneFileTypes = { 9, 3, 5, 0, 6, 0, 0 };
 
@@ -120,13 +120,13 @@ namespace MacMBoxExport
 						} catch (Exception e) {
 							LogDll.WriteErrorLog (" " + string.Format (ConstantsDll.One, e) + " in VC.TRF.002");
 							GmailAppendAlert ();
-							saved = gmailOAuthActive ? GmailOAuthSaveMessage (GmailOAuthFolderFor (folder), msg) : exporter.twoone (ref imapClient, folder);
+							saved = gmailOAuthActive ? GmailOAuthSaveMessage (GmailOAuthFolderFor (folder), msg) : exporter.AppendMessageToImapFolder (ref imapClient, folder);
 						}
 					} else if (imap) {
-						saved = exporter.twoone (ref imapClient, folder);
+						saved = exporter.AppendMessageToImapFolder (ref imapClient, folder);
 						if (!saved) {
 							GmailAppendAlert ();
-							saved = exporter.twoone (ref imapClient, folder);
+							saved = exporter.AppendMessageToImapFolder (ref imapClient, folder);
 						}
 					} else if (graph) {
 						// The Graph calls throw what the service refused (MailExporter.GraphMessage.cs): a failed save like any other.
@@ -148,7 +148,7 @@ namespace MacMBoxExport
 						SplitPst ();
 					FolderInfo labelFolder = folderInfo;
 					if (label.Length > 0)
-						exporter.three (ref labelFolder, label.Replace ('/', ConstantsDll.backSlash));
+						exporter.EnsurePstFolderPath (ref labelFolder, label.Replace ('/', ConstantsDll.backSlash));
 					return exporter.AddToPstFolder (ref labelFolder);
 				}
 				if (iExportType == 11 || iExportType == 18) {
@@ -170,24 +170,24 @@ namespace MacMBoxExport
 					int type = iExportType == 10 ? 6 : iExportType;
 					string strFileSavingName = exporter.GetSavingName (mapi, msg, iMsgNo, SelectedNamingCon);
 					string strActualFileName = dir + "/" + strFileSavingName + FileExtensions [type];
-					exporter.oneone (ref strActualFileName, dir, strFileSavingName, strDestFilePath, strRoot + "/" + name, dir, OneOneFileTypes [type]);
+					exporter.ResolveUniqueFileName (ref strActualFileName, dir, strFileSavingName, strDestFilePath, strRoot + "/" + name, dir, OneOneFileTypes [type]);
 					string bdy = "", strAttachement = "", strPathAttachement = Path.ChangeExtension (strActualFileName, null);
 					switch (iExportType) {
 					case 1:
-						return exporter.onetwo (strActualFileName);
+						return exporter.SaveAsMsg (strActualFileName);
 					case 2:
-						return exporter.onethree (strActualFileName);
+						return exporter.SaveAsEml (strActualFileName);
 					case 3:
-						return exporter.onefour (strActualFileName, dir, strFileSavingName);
+						return exporter.SaveAsEmlx (strActualFileName, dir, strFileSavingName);
 					case 4:
-						return exporter.onefive (strActualFileName) && exporter.onesix (mapi, strActualFileName, strPathAttachement, ref bdy, ref strAttachement);
+						return exporter.SaveAsHtml (strActualFileName) && exporter.AddHtmlHeaderAndSaveAttachments (mapi, strActualFileName, strPathAttachement, ref bdy, ref strAttachement);
 					case 5:
-						return exporter.oneseven (strActualFileName);
+						return exporter.SaveAsMhtml (strActualFileName);
 					}
 					// PDF: the HTML page named after the PDF, with its header table, converted, then
 					// its attachments.
 					string strPDFFileName = "", strHtmlFileName = strPathAttachement + FileExtensions [4];
-					bool ok = exporter.onefive (strHtmlFileName) && exporter.onesix (mapi, strHtmlFileName, strPathAttachement, ref bdy, ref strAttachement)
+					bool ok = exporter.SaveAsHtml (strHtmlFileName) && exporter.AddHtmlHeaderAndSaveAttachments (mapi, strHtmlFileName, strPathAttachement, ref bdy, ref strAttachement)
 						&& exporter.CreatePDFFromStringFileName (ref strPDFFileName, strHtmlFileName) && exporter.HtmltoPdf_itext7 (strHtmlFileName, strPDFFileName);
 					File.Delete (strHtmlFileName);
 					if (ok)
@@ -209,11 +209,11 @@ namespace MacMBoxExport
 					}
 				} else if (imap) {
 					// 1 is signed in. The client connects when its SecurityOptions is set and signs in
-					// at CurrentConnection: oneeight's 2 is a refused sign-in, 3 and 5 a failed
-					// connection, 4 a server not identified, 6 no client; ConnectImapClient's -5 an
+					// at CurrentConnection: ConnectGmailImapClient's 2 is a refused sign-in, 3 and 5 a
+					// failed connection, 4 a server not identified, 6 no client; ConnectImapClient's -5 an
 					// invalid account, -6 no user name, -1 a refused sign-in or connection;
 					// ReLoginImap only builds the client (5: it could not connect).
-					int ret = iExportType == 7 ? exporter.oneeight (IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref imapClient)
+					int ret = iExportType == 7 ? exporter.ConnectGmailImapClient (IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref imapClient)
 						: iExportType == 9 ? exporter.ConnectImapClient (IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref imapClient)
 						: exporter.ReLoginImap (IMAPEmail, IMAPPass, IMAPHost, IMAPPort, "", ref imapClient) == 0 ? 1 : 5;
 					if (ret != 1) {
@@ -252,14 +252,14 @@ namespace MacMBoxExport
 					iFileCountForDispaly++;
 					ConstantsDll.IntermediateProgress = 0;
 					RunOnMain (UpdateExportStatus);
-					exporter.seven (item);
+					exporter.OpenMboxReader (item);
 					exporter.GetTotalMailsCount ();
 					bool skip = iExportType == ExchangeExportType && !SelectExchangeMailboxForFile (item);
 					strRoot = inputListFinRoot [i];
 					name = Path.GetFileNameWithoutExtension (item);
 					strPathCreate = strDestFilePath + "/" + strRoot + "/" + name;
 					if (cloud) {
-						exporter.onenine (bDefaultFolder, name, Path.GetExtension (item), ref strCloudPath, strRoot, strDateTime, delimiter);
+						exporter.BuildCloudFolderPath (bDefaultFolder, name, Path.GetExtension (item), ref strCloudPath, strRoot, strDateTime, delimiter);
 						skip = skip || CloudFolder (strCloudPath) == null;
 					} else if (iExportType == 0) {
 						// One PST for the run, or one per MBOX with Separate PST (its folder is the
@@ -276,17 +276,17 @@ namespace MacMBoxExport
 						}
 						if (!bSelectedChcekBox1Val) {
 							folderInfo = PSObj.RootFolder;
-							exporter.three (ref folderInfo, (strRoot + "/" + name).Replace ('/', ConstantsDll.backSlash));
+							exporter.EnsurePstFolderPath (ref folderInfo, (strRoot + "/" + name).Replace ('/', ConstantsDll.backSlash));
 						}
 					} else if (iExportType == 11 || iExportType == 18) {
 						Directory.CreateDirectory (strPathCreate);
 						strMboxFile = strPathCreate + "/" + name + ".mbox";
-						exporter.oneone (ref strMboxFile, strPathCreate, name, strDestFilePath, strRoot + "/" + name, strPathCreate, 1);
+						exporter.ResolveUniqueFileName (ref strMboxFile, strPathCreate, name, strDestFilePath, strRoot + "/" + name, strPathCreate, 1);
 					}
 
 					int failedBefore = Volatile.Read (ref _savingMessagesFailed);
 					iMsgNo = 0;
-					while (!skip && !StopFlag && exporter.eight () && SkipFilteredMessages ()) {
+					while (!skip && !StopFlag && exporter.ReadNextMessage () && SkipFilteredMessages ()) {
 						iMsgNo++;
 						// Gmail label files: the message goes into each of its selected labels.
 						List<string> labels = new List<string> { "" };

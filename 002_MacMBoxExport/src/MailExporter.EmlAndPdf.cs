@@ -16,7 +16,7 @@ namespace MacMBoxExport
     
     public partial class MailExporter
     {
-        public bool elementEMLFile(string IMAPDestPath, ref string MessPath)
+        public bool SaveEmlToDesktop(string IMAPDestPath, ref string MessPath)
         {
             string strSubject = "";
 

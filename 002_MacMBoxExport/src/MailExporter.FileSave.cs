@@ -9,7 +9,7 @@ namespace MacMBoxExport
         /// Advances the MBOX reader by one message into the shared mailMessageObj. It returns false
         /// if reading throws, and the caller then stops reading.
         /// </summary>
-        public bool eight()
+        public bool ReadNextMessage()
         {
             try
             {
@@ -45,8 +45,8 @@ namespace MacMBoxExport
         }
 
         /// <summary>
-        /// Works like oneone, but the extensions, length limit, separators and counter steps come
-        /// from the constant tables. It also always returns true.
+        /// Works like ResolveUniqueFileName, but the extensions, length limit, separators and counter
+        /// steps come from the constant tables. It also always returns true.
         /// </summary>
         public bool PrepareUniqueFileName(ref string strActualFileName, string strPathCreate, string strFileSavingName, string strDestFilePath, string strMBoxFileName, int fileType)
         {
@@ -131,7 +131,7 @@ namespace MacMBoxExport
         /// always returns true, so callers cannot tell from the result that a fallback name was
         /// used. If fileType matches none of the cases, the extension stays empty.
         /// </summary>
-        public bool oneone(ref string strActualFileName, string strPathCreate, string strFileSavingName, string strDestFilePath, string strMBoxFileName, string temp, int fileType)
+        public bool ResolveUniqueFileName(ref string strActualFileName, string strPathCreate, string strFileSavingName, string strDestFilePath, string strMBoxFileName, string temp, int fileType)
         {
             int k = 1;
             string extension = string.Empty;
@@ -215,7 +215,7 @@ namespace MacMBoxExport
             return true;
         }
 
-        public bool onetwo(string strActualFileName)
+        public bool SaveAsMsg(string strActualFileName)
         {
             try
             {
@@ -230,7 +230,7 @@ namespace MacMBoxExport
             return true;
         }
 
-        public bool onethree(string strActualFileName)
+        public bool SaveAsEml(string strActualFileName)
         {
             try
             {
@@ -243,7 +243,7 @@ namespace MacMBoxExport
             return true;
         }
 
-        public bool onefour(string strActualFileName, string strPathCreate, string strFileSavingName)
+        public bool SaveAsEmlx(string strActualFileName, string strPathCreate, string strFileSavingName)
         {
             string temp = "";
             try
@@ -277,7 +277,7 @@ namespace MacMBoxExport
             return true;
         }
 
-        public bool onefive(string strActualFileName)
+        public bool SaveAsHtml(string strActualFileName)
         {
             try
             {

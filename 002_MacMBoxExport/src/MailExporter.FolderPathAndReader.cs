@@ -67,7 +67,7 @@ namespace MacMBoxExport
                 return false;
             }
         }
-        public bool seven(string item)
+        public bool OpenMboxReader(string item)
         {
             // The stream and reader go into shared fields, and both counters restart for each
             // file.

@@ -9,7 +9,7 @@ namespace MacMBoxExport
 {
     public partial class MailExporter
     {
-        public bool onesix(MapiMessage mapiMessageObj, string strActualFileName, string strPathAttachement, ref string bdy, ref string strAttachement)
+        public bool AddHtmlHeaderAndSaveAttachments(MapiMessage mapiMessageObj, string strActualFileName, string strPathAttachement, ref string bdy, ref string strAttachement)
         {
             byte[] data;
             data = File.ReadAllBytes(strActualFileName);
@@ -228,7 +228,7 @@ namespace MacMBoxExport
             }
             return true;
         }
-        public bool oneseven(string strActualFileName)
+        public bool SaveAsMhtml(string strActualFileName)
         {
             try
             {
@@ -240,7 +240,7 @@ namespace MacMBoxExport
             }
             return true;
         }
-        public int oneeight(string IMAPEmail, string IMAPPass, string IMAPHost, string IMAPPort, ref ImapClient imapClient)
+        public int ConnectGmailImapClient(string IMAPEmail, string IMAPPass, string IMAPHost, string IMAPPort, ref ImapClient imapClient)
         {
             try
             {
@@ -287,7 +287,7 @@ namespace MacMBoxExport
             }
             return 1;
         }
-        public bool onenine(bool bDefaultFolder, string fName, string ext, ref string strPathCreate, string strRootFolder, string strDateTime, string imapDelimeter)
+        public bool BuildCloudFolderPath(bool bDefaultFolder, string fName, string ext, ref string strPathCreate, string strRootFolder, string strDateTime, string imapDelimeter)
         {
             try
             {

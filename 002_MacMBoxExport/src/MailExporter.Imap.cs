@@ -201,7 +201,7 @@ namespace MacMBoxExport
         /// Serializes the shared ConstantsDll.mailMessageObj to memory as EML. Returns false only
         /// when nothing was written. An exception is logged but still returns true.
         /// </summary>
-        public bool twozero()
+        public bool CheckEmlNotEmpty()
         {
             try
             {
@@ -223,7 +223,7 @@ namespace MacMBoxExport
         /// Appends the shared ConstantsDll.mailMessageObj to the folder strPathCreate. Returns
         /// false on any exception, and the result of the append is not inspected.
         /// </summary>
-        public bool twoone(ref ImapClient imapClient, string strPathCreate)
+        public bool AppendMessageToImapFolder(ref ImapClient imapClient, string strPathCreate)
         {
             try
             {
@@ -305,7 +305,7 @@ namespace MacMBoxExport
         /// Does the same as SaveDefaultMessageToDisk, but for the message passed in rather than the
         /// shared one.
         /// </summary>
-        public bool twothree(string IMAPDestPath, MailMessage objMMessages, ref string MessPath)
+        public bool SaveMessageToDisk(string IMAPDestPath, MailMessage objMMessages, ref string MessPath)
         {
             try
             {
@@ -358,7 +358,7 @@ namespace MacMBoxExport
         /// Checks that objMMessages serializes to a non-empty EML stream. An exception is logged
         /// and still counts as true.
         /// </summary>
-        public bool twofour(MailMessage objMMessages)
+        public bool CheckEmlNotEmpty(MailMessage objMMessages)
         {
             try
             {
@@ -382,7 +382,7 @@ namespace MacMBoxExport
         /// Each call advances the reader. Any exception, including one from setting the encoding,
         /// returns false.
         /// </summary>
-        public bool twofive(ref MailMessage objMMessages)
+        public bool ReadNextMessage(ref MailMessage objMMessages)
         {
             try
             {

@@ -15,7 +15,7 @@ namespace MacMBoxExport
         /// Walks a backslash-separated path below folderInfo. Existing subfolders are reused and
         /// missing ones are created. For "A\B\C", folderInfo ends at C.
         /// </summary>
-        public bool three(ref Aspose.Email.Storage.Pst.FolderInfo folderInfo, string strRoot)
+        public bool EnsurePstFolderPath(ref Aspose.Email.Storage.Pst.FolderInfo folderInfo, string strRoot)
         {
             try
             {

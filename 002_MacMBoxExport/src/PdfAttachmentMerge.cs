@@ -44,14 +44,14 @@ namespace MacMBoxExport
             }
 
             // The return value is not used.
-            int i = PdfAttachmentMerge.Seven(strActualPDFName, strAttPath);
+            int i = PdfAttachmentMerge.MergeConvertedAttachments(strActualPDFName, strAttPath);
         }
 
         /// <summary>
         /// Merges the message PDF at strActualPDFName with every convertible attachment under
         /// strAttPath and overwrites strActualPDFName with the result.
         /// </summary>
-        public static int Seven(string strActualPDFName, string strAttPath)
+        public static int MergeConvertedAttachments(string strActualPDFName, string strAttPath)
         {
             string strOrignalPDFName = strActualPDFName;
             // Drops the last four characters, assumed to be the extension, and appends ".merged.pdf".

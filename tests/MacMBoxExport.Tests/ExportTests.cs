@@ -95,7 +95,7 @@ namespace MacMBoxExport.Tests
         }
 
         // Codes 1-5 in the savers' order; the second "Same" gets a numbered name (without an
-        // extension where oneone has no case for it).
+        // extension where ResolveUniqueFileName has no case for it).
         [Theory]
         [InlineData(1, ".msg", ".msg")]
         [InlineData(2, ".eml", ".eml")]
@@ -277,7 +277,7 @@ namespace MacMBoxExport.Tests
             ConstantsDll.mailMessageObj = MailMessage.Load(Path.Combine(work, "m.eml"));
             var exporter = new MailExporter();
             string folder = "mbx-" + Path.GetFileName(work);
-            Assert.True(exporter.elementEMLFile(folder, ref saved) && exporter.elementEMLFile(folder, ref saved));
+            Assert.True(exporter.SaveEmlToDesktop(folder, ref saved) && exporter.SaveEmlToDesktop(folder, ref saved));
             Assert.True(exporter.LiveMigration(folder + "-live", ConstantsDll.mailMessageObj, ref live) && exporter.LiveMigration(folder + "-live", ConstantsDll.mailMessageObj, ref live));
             foreach (string path in new[] { saved, live })
             {

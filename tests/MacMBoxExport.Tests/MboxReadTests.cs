@@ -38,9 +38,9 @@ namespace MacMBoxExport.Tests
             string mbox = WriteMbox(dir, "Inbox.mbox", ("alice@example.com", "First note", null), ("bob@example.com", "Second note", null));
             ConstantsDll.mboxLoadOptions = new Aspose.Email.Storage.Mbox.MboxLoadOptions();
             var exporter = new MailExporter();
-            Assert.True(exporter.seven(mbox));
+            Assert.True(exporter.OpenMboxReader(mbox));
             var read = new List<(string, string)>();
-            while (exporter.eight())
+            while (exporter.ReadNextMessage())
                 read.Add((ConstantsDll.mailMessageObj.Subject, ConstantsDll.mailMessageObj.From.Address));
             ConstantsDll.MBoxSRObj.Dispose();
             ConstantsDll.fileStreamObj.Close();
