@@ -13,7 +13,7 @@ namespace MacMBoxExport
         private readonly string[] _scopes;
         private string _accessToken;
 
-        public string[] scope1 = new string[]
+        public string[] graphScopes = new string[]
         {
             "Files.Read",
             "Files.ReadWrite",
@@ -37,7 +37,7 @@ namespace MacMBoxExport
                 .Build();
 
             // The Graph base address is stored as the only scope. The silent calls in this class
-            // use scope1 instead.
+            // use graphScopes instead.
             _scopes = new[] { accessParams.ApiUrl };
         }
 
@@ -71,15 +71,15 @@ namespace MacMBoxExport
 
         /// <summary>
         /// Returns a valid access token: the shared one or its silent renewal (GetValidTokenAsync),
-        /// else a sign-in through the browser for scope1 (the scopes the silent renewals ask for; the
-        /// bare Graph address in _scopes is no valid scope), whose result becomes the shared result.
+        /// else a sign-in through the browser for graphScopes (the scopes the silent renewals ask for;
+        /// the bare Graph address in _scopes is no valid scope), whose result becomes the shared result.
         /// </summary>
         public async Task<string> GetTokenAsync()
         {
             AuthenticationResult result = await GetValidTokenAsync(CancellationToken.None).ConfigureAwait(false);
             if (result == null || result.ExpiresOn <= DateTimeOffset.UtcNow)
             {
-                result = await _pca.AcquireTokenInteractive(scope1).ExecuteAsync().ConfigureAwait(false);
+                result = await _pca.AcquireTokenInteractive(graphScopes).ExecuteAsync().ConfigureAwait(false);
                 ConstantsDll.resultTar = result;
             }
             _accessToken = result.AccessToken;
@@ -121,9 +121,9 @@ namespace MacMBoxExport
                     {
                         try
                         {
-                            // Silent renewal requests scope1, not _scopes, so the renewed token
+                            // Silent renewal requests graphScopes, not _scopes, so the renewed token
                             // carries the mail and file permissions in that list.
-                            localResult = await _pca.AcquireTokenSilent(scope1, localResult.Account)
+                            localResult = await _pca.AcquireTokenSilent(graphScopes, localResult.Account)
                                 .ExecuteAsync(cancellationToken).ConfigureAwait(false);
 
                             if (localResult != null && !string.IsNullOrEmpty(localResult.AccessToken))
@@ -136,8 +136,8 @@ namespace MacMBoxExport
                         catch (Exception ex)
                         {
                             
-                            string sGuid = string.Format(ConstantsDll.One, ex);
-                            LogDll.WriteErrorLog(ConstantsDll._incoming + sGuid + "--Access GetValidTokenAsync===>");
+                            string strError = string.Format(ConstantsDll.One, ex);
+                            LogDll.WriteErrorLog(ConstantsDll._incoming + strError + "--Access GetValidTokenAsync===>");
                            
                         }
                     }
@@ -162,7 +162,7 @@ namespace MacMBoxExport
                 // Force refresh skips any cached access token and always asks the identity service
                 // for a new one. Blocking on Result means a failure arrives wrapped in an
                 // AggregateException, which the catch below handles.
-                var localResult = _pca.AcquireTokenSilent(scope1, account).WithForceRefresh(true).ExecuteAsync().Result;
+                var localResult = _pca.AcquireTokenSilent(graphScopes, account).WithForceRefresh(true).ExecuteAsync().Result;
 
                 if (localResult != null)
                 {
@@ -174,8 +174,8 @@ namespace MacMBoxExport
             }
             catch (Exception ex)
             {
-                string sGuid = string.Format(ConstantsDll.One, ex);
-                bool bLogfile = LogDll.WriteErrorLog(ConstantsDll._incoming + sGuid + "--During GetRefreshAccessTokenAsync---");
+                string strError = string.Format(ConstantsDll.One, ex);
+                bool bLogfile = LogDll.WriteErrorLog(ConstantsDll._incoming + strError + "--During GetRefreshAccessTokenAsync---");
                 // Only a message containing "validation failed" clears the shared result. Any
                 // other failure keeps the old token, and the method still returns it below.
                 if (ex.Message.Contains("validation failed") == true)

@@ -2,11 +2,11 @@ using System;
 
 namespace MacMBoxExport
 {
-    // A failed Graph call: cdl the code, ap the account, exmsg the failure text (also its Message).
+    // A failed Graph call: its code, the account, and exmsg the failure text (also its Message).
     public class MSgraphGlobalException : Exception
     {
-        public int cdl;
-        public string ap;
+        public int code;
+        public string account;
         public string exmsg;
 
         public override string Message

@@ -24,7 +24,7 @@ public partial class MailExporter
             char strRowSep = Convert.ToChar(IntConstants.GetInt(2201));
 
             int iSubIndex = IntConstants.GetInt(2205);
-            int iIsContainsHtml = IntConstants.GetInt(2213);
+            int iIsContainsRecipient = IntConstants.GetInt(2213);
             int iIsContainsTarget = IntConstants.GetInt(2209);
 
             try
@@ -121,7 +121,7 @@ public partial class MailExporter
                 }
                 if (iSubIndex != IntConstants.GetInt(2265))
                 {
-                    iIsContainsHtml = IntConstants.GetInt(2269);
+                    iIsContainsRecipient = IntConstants.GetInt(2269);
                 }
                 else
                 {
@@ -146,7 +146,7 @@ public partial class MailExporter
                                 iSubIndex = mapiMessageObj.BodyHtml.ToLower().IndexOf(strTempEmailID);
                                 if (iSubIndex != IntConstants.GetInt(2281))
                                 {
-                                    iIsContainsHtml = IntConstants.GetInt(2285);
+                                    iIsContainsRecipient = IntConstants.GetInt(2285);
 
                                 }
                             }
@@ -163,7 +163,7 @@ public partial class MailExporter
                                 iSubIndex = mapiMessageObj.Body.ToLower().IndexOf(strTempEmailID);
                                 if (iSubIndex != IntConstants.GetInt(2289))
                                 {
-                                    iIsContainsHtml = IntConstants.GetInt(2293);
+                                    iIsContainsRecipient = IntConstants.GetInt(2293);
 
                                 }
                             }
@@ -180,7 +180,7 @@ public partial class MailExporter
                                 iSubIndex = mapiMessageObj.BodyRtf.ToLower().IndexOf(strTempEmailID);
                                 if (iSubIndex != IntConstants.GetInt(2297))
                                 {
-                                    iIsContainsHtml = IntConstants.GetInt(2301);
+                                    iIsContainsRecipient = IntConstants.GetInt(2301);
 
                                 }
                             }
@@ -292,18 +292,18 @@ public partial class MailExporter
             }
             try
             {
-                string htmlFilePath = StringTable.GetString(10813);
+                string strMarker = StringTable.GetString(10813);
                 // The marker starts at a default. The recipient flag is checked after the target
                 // flag, so if both are set the recipient marker wins.
                 if (iIsContainsTarget == IntConstants.GetInt(2445))
                 {
-                    htmlFilePath = StringTable.GetString(10830);
+                    strMarker = StringTable.GetString(10830);
                 }
-                if (iIsContainsHtml == IntConstants.GetInt(2449))
+                if (iIsContainsRecipient == IntConstants.GetInt(2449))
                 {
-                    htmlFilePath = StringTable.GetString(10849);
+                    strMarker = StringTable.GetString(10849);
                 }
-                strLine = strLine + strColSep + htmlFilePath + strColSep + strRowSep;
+                strLine = strLine + strColSep + strMarker + strColSep + strRowSep;
             }
             catch
             {

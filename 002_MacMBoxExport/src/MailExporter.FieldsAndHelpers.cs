@@ -25,8 +25,8 @@ namespace MacMBoxExport
         // larger one can only be uploaded to the created message.
         private const int InlineAttachmentLimit = 3 * 1024 * 1024;
 
-        private readonly OAuth2Login areUserOAuth2Cred = new OAuth2Login();
-        private readonly ExportFileInfo lk = new ExportFileInfo();
+        private readonly OAuth2Login graphLogin = new OAuth2Login();
+        private readonly ExportFileInfo exportFileInfo = new ExportFileInfo();
 
         // The signed-in Graph account, whose mailbox the Graph messages are created in.
         private sealed class OAuth2Login
@@ -88,9 +88,9 @@ namespace MacMBoxExport
         /// ExportMessageAsync with its arguments in another order: a draft skips the extended
         /// properties that mark the message as sent.
         /// </summary>
-        private Task<Message> ImportMessageAsync(MailMessage message, bool isDraft, string filePath, bool isRead, string mailboxUser)
+        private Task<Message> ImportMessageAsync(MailMessage message, bool isDraft, string destinationUserId, bool isRead, string mailboxUser)
         {
-            return ExportMessageAsync(filePath, message, mailboxUser, isDraft, isRead);
+            return ExportMessageAsync(destinationUserId, message, mailboxUser, isDraft, isRead);
         }
 
         private List<FileAttachment> BuildFileAttachments(MailMessage message, string user)

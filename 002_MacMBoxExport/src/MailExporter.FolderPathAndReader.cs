@@ -16,30 +16,30 @@ namespace MacMBoxExport
         /// </summary>
         public bool CreateFolderPath(ref FolderInfo folderInfo, ref String strRoot)
         {
-            Int32 i32Temp;
+            Int32 separatorIndex;
             try
             {
 
                 //Initializing loop
                 while (1 == 1)
                 {
-                    i32Temp = strRoot.IndexOf(ConstantsDll.backSlash);
-                    if (i32Temp != -1)
+                    separatorIndex = strRoot.IndexOf(ConstantsDll.backSlash);
+                    if (separatorIndex != -1)
                     {
                         //checking folder info has sub folder based on index
-                        FolderInfo subFolder = folderInfo.GetSubFolder(strRoot.Substring(0, i32Temp), false);
+                        FolderInfo subFolder = folderInfo.GetSubFolder(strRoot.Substring(0, separatorIndex), false);
 
                         //checks sub folder exists or not based on names
                         if (subFolder == null)
                         {
-                            folderInfo = folderInfo.AddSubFolder(strRoot.Substring(0, i32Temp));
+                            folderInfo = folderInfo.AddSubFolder(strRoot.Substring(0, separatorIndex));
                         }
                         else
                         {
                             folderInfo = subFolder;
                         }
                         // Drops the segment and its separator, so "Inbox\Work" becomes "Work".
-                        strRoot = strRoot.Remove(0, i32Temp + 1);
+                        strRoot = strRoot.Remove(0, separatorIndex + 1);
 
                     }
                     else

@@ -82,9 +82,9 @@ namespace MacMBoxExport
             }
         }
 
-        private async Task<Message> CreateMessageAsync(MailMessage mailMessage, bool isDraft, string folderName)
+        private async Task<Message> CreateMessageAsync(MailMessage mailMessage, bool isDraft, string destinationUserId)
         {
-            return await ImportMessageAsync(mailMessage, isDraft, folderName, IntConstants.GetInt(8856) != 0, StringTable.GetString(41017));
+            return await ImportMessageAsync(mailMessage, isDraft, destinationUserId, IntConstants.GetInt(8856) != 0, StringTable.GetString(41017));
         }
     }
 }

@@ -12,10 +12,10 @@ namespace MacMBoxExport
 /// Returns the created Graph message, or null when the destination is empty, creation fails or
 /// building throws; every failure is logged rather than rethrown.
 /// </summary>
-public async Task<Message?> ExportMessageAsync(string FilePath, MailMessage SourceMessage, string MailboxUser, bool SkipExtendedProperties, bool IsRead)
+public async Task<Message?> ExportMessageAsync(string DestinationUserId, MailMessage SourceMessage, string MailboxUser, bool SkipExtendedProperties, bool IsRead)
 {
     //Guard: destination user required
-    if (string.IsNullOrEmpty(FilePath))
+    if (string.IsNullOrEmpty(DestinationUserId))
     {
         var __badDest = LogDll.WriteErrorLog($"{DiagPath}{MailboxUser}: destination user id was empty");
         return null;
@@ -172,7 +172,7 @@ public async Task<Message?> ExportMessageAsync(string FilePath, MailMessage Sour
             // Creation goes through ExecuteWithRetryAsync; an exception that escapes it means the message is
             // skipped.
             createdMessage = await ExecuteWithRetryAsync(
-                () => ConstantsDll.graphClientTar.Users[FilePath].MailFolders[ConstantsDll.Zero].Messages.PostAsync(messageObject)!,
+                () => ConstantsDll.graphClientTar.Users[DestinationUserId].MailFolders[ConstantsDll.Zero].Messages.PostAsync(messageObject)!,
                 "Graph createMessage call for: mbox_files/" + MailboxUser);
         }
         catch (Exception e)

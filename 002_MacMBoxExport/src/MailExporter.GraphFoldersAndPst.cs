@@ -287,11 +287,11 @@ namespace MacMBoxExport
         {
             try
             {
-                var outlookMailReader = new AccessParameters();
-                outlookMailReader.TenantId = ConstantsDll.DT;
-                outlookMailReader.ClientId = ConstantsDll.DC;
-                outlookMailReader.ClientSecret = ConstantsDll.TC;
-                outlookMailReader.UserId = "";
+                var accessParams = new AccessParameters();
+                accessParams.TenantId = ConstantsDll.DT;
+                accessParams.ClientId = ConstantsDll.DC;
+                accessParams.ClientSecret = ConstantsDll.TC;
+                accessParams.UserId = "";
                 string strRet = ConstantsDll.tokenProviderTar.GetRefreshAccessTokenAsync();
 
             }

@@ -175,7 +175,7 @@ namespace MacMBoxExport
                 message.AdditionalData = extensionData;
                 // Everything is sent in one POST, so the attachments are inline in the request
                 // body and count toward a single request's size.
-                return await ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages.PostAsync(message);
+                return await ConstantsDll.graphClientTar.Users[graphLogin.LoginEmail].MailFolders[folderID].Messages.PostAsync(message);
             } catch (Exception) {
 				throw;
 			}
@@ -204,7 +204,7 @@ namespace MacMBoxExport
                 Dictionary<string, object> extensionData = new Dictionary<string, object>();
 				// ApprxmtSize is reset here and then grows by 100000 for each attachment and
 				// linked resource. For example, 3 files plus 2 images gives 500000.
-				var hasAttachments = false; var attchmntsCnt = 0;lk.FileDetails.ApprxmtSize = 0;
+				var hasAttachments = false; var attchmntsCnt = 0;exportFileInfo.FileDetails.ApprxmtSize = 0;
 				if (mailMessage.Attachments.Count > 0) { hasAttachments = true; attchmntsCnt = mailMessage.Attachments.Count; }
 				if (mailMessage.LinkedResources.Count > 0) { 
 					hasAttachments = true; 
@@ -213,15 +213,15 @@ namespace MacMBoxExport
 				if (hasAttachments) { 
 					extensionData.Add("hasAttachments", hasAttachments); 
 					for(var i=1; i <= attchmntsCnt;i++) {
-						lk.FileDetails.ApprxmtSize += 100000;
+						exportFileInfo.FileDetails.ApprxmtSize += 100000;
 					}
 
 				// When there are attachments, the message is first posted with an empty attachment
 				// list. Each attachment is then posted separately to the created message, and the
 				// message is finally patched.
-				var MailMsgEML = ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID];
+				var folderRequest = ConstantsDll.graphClientTar.Users[graphLogin.LoginEmail].MailFolders[folderID];
 					mssg.Attachments = attachmentList;
-					var msgEml =  await MailMsgEML.Messages.PostAsync(mssg);
+					var createdMessage =  await folderRequest.Messages.PostAsync(mssg);
                     foreach (Aspose.Email.Attachment mimeAttachment in mailMessage.Attachments) {
                         if (mimeAttachment != null) {
                             string attachmentName = MailExporter.ResolveFileName(mimeAttachment.Name, mimeAttachment.ContentDisposition, mimeAttachment.ContentType);
@@ -229,12 +229,12 @@ namespace MacMBoxExport
 							// When bit 1 of Status is set, the attachment is disposed right after
 							// its bytes are read. Its ContentId and ContentType are still read
 							// afterwards to build the Graph attachment.
-							if ((lk.FileDetails.Status&1) == 1 )  mimeAttachment.Dispose();
+							if ((exportFileInfo.FileDetails.Status&1) == 1 )  mimeAttachment.Dispose();
                             if (attachmentBytes != null) {
 								var attchment = MailExporter.BuildFileAttachment(attachmentName, mimeAttachment.ContentId, attachmentBytes, mimeAttachment.ContentType?.MediaType, false, mimeAttachment.ContentDisposition?.ModificationDate ?? DateTime.MinValue);
 								// .Result blocks the thread for each upload, so uploads run one at
 								// a time in list order.
-								var result = MailMsgEML.Messages[msgEml.Id].Attachments.PostAsync(attchment).Result;
+								var result = folderRequest.Messages[createdMessage.Id].Attachments.PostAsync(attchment).Result;
                                 attachmentList.Add(result);
                             }
 							else {
@@ -262,7 +262,7 @@ namespace MacMBoxExport
 								var lrBytes = MailExporter.ReadStreamBytes(lr.ContentStream);
                                 if (lrBytes != null) {
                                 	var attchment = MailExporter.BuildFileAttachment(lrName, lr.ContentId, lrBytes, lr.ContentType?.MediaType, true, DateTime.MinValue);
-                                	var result = MailMsgEML.Messages[msgEml.Id].Attachments.PostAsync(attchment).Result;
+                                	var result = folderRequest.Messages[createdMessage.Id].Attachments.PostAsync(attchment).Result;
                                 	attachmentList.Add(result);
 								}
 							}
@@ -274,19 +274,19 @@ namespace MacMBoxExport
 
 				// The patch sends the full message again, including the already-uploaded
 				// attachment results in Attachments.
-				var MailMessage = ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages[msgEml.Id];
-				var uptatedmtMsg = await MailMessage.PatchAsync(mssg);
+				var messageRequest = ConstantsDll.graphClientTar.Users[graphLogin.LoginEmail].MailFolders[folderID].Messages[createdMessage.Id];
+				var updatedMessage = await messageRequest.PatchAsync(mssg);
             	// The message is moved into folderID, the same folder it was created in. .Wait()
             	// blocks until the move completes.
-            	MailMsgEML.Messages[msgEml.Id].Move.PostAsync(new Microsoft.Graph.Users.Item.MailFolders.Item.Messages.Item.Move.MovePostRequestBody {DestinationId=folderID}).Wait();
-            	return uptatedmtMsg;
+            	folderRequest.Messages[createdMessage.Id].Move.PostAsync(new Microsoft.Graph.Users.Item.MailFolders.Item.Messages.Item.Move.MovePostRequestBody {DestinationId=folderID}).Wait();
+            	return updatedMessage;
 			}
             else {
                 // When there are no attachments, the message is posted once with its body, just as
                 // in the non-draft path.
                 mssg.Body = body;
                 mssg.AdditionalData = extensionData;
-                return await ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages.PostAsync(mssg);
+                return await ConstantsDll.graphClientTar.Users[graphLogin.LoginEmail].MailFolders[folderID].Messages.PostAsync(mssg);
             }
             } catch (Exception ex) {
                 // When the export has been aborted, any failure returns null instead of throwing.
@@ -297,7 +297,7 @@ namespace MacMBoxExport
 				}
 				// Failures are wrapped with code 515 and the login email. The message includes the
 				// inner exception's message and stack trace when present.
-				throw new MSgraphGlobalException{cdl = 515, ap = areUserOAuth2Cred.LoginEmail, exmsg = exMsg};
+				throw new MSgraphGlobalException{code = 515, account = graphLogin.LoginEmail, exmsg = exMsg};
 			}
         }
         
@@ -454,7 +454,7 @@ namespace MacMBoxExport
 				string payloadJson = string.Format(ConstantsDll.BigX, graphAttch);
                 // Logs the counters divided by 3.4 as they are stored. The ?? fallbacks never
                 // apply, because ToString does not return null here.
-                bool flag = LogDll.WriteErrorLog("Export Media message attachment but at attempt count " + ((lk.FileDetails.RetryCnt / 3.4).ToString() ?? "") + " and retry sleep:" + ((LogAttachments.msgAttCntReTk / 3.4).ToString() ?? "") + "\r\n" + string.Format(ConstantsDll.Nine, ex) + string.Format(ConstantsDll.Ten, new object[] {
+                bool flag = LogDll.WriteErrorLog("Export Media message attachment but at attempt count " + ((exportFileInfo.FileDetails.RetryCnt / 3.4).ToString() ?? "") + " and retry sleep:" + ((LogAttachments.msgAttCntReTk / 3.4).ToString() ?? "") + "\r\n" + string.Format(ConstantsDll.Nine, ex) + string.Format(ConstantsDll.Ten, new object[] {
                     ex.StackTrace,
                     payloadJson,
                     messageId

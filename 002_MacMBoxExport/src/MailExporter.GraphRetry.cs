@@ -12,9 +12,9 @@ namespace MacMBoxExport
         /// Wraps ImportMessageAsync, passing a boolean and a string read from the Support tables rather
         /// than taking them from the caller.
         /// </summary>
-        private async Task<Message> CreateDraftMessageAsync(MailMessage message, bool flag, string filePath)
+        private async Task<Message> CreateDraftMessageAsync(MailMessage message, bool flag, string destinationUserId)
         {
-            return await ImportMessageAsync(message, flag, filePath, Support.IntConstants.GetInt(9168) != 0, Support.StringTable.GetString(41392));
+            return await ImportMessageAsync(message, flag, destinationUserId, Support.IntConstants.GetInt(9168) != 0, Support.StringTable.GetString(41392));
         }
 
         /// <summary>

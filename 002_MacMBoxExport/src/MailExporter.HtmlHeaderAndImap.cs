@@ -111,11 +111,11 @@ namespace MacMBoxExport
             }
             string strBodyHTML = string.Empty;
             bdy = string.Empty;
-            string k = string.Empty;
-            k = @"</pre></head><body id=""__bodyTag_0"">";
+            string bodyStartTag = string.Empty;
+            bodyStartTag = @"</pre></head><body id=""__bodyTag_0"">";
             bdy = @"<html xmlns:v=""urn:schemas-microsoft-com:vml"" xmlns:o=""urn:schemas-microsoft-com:office:office"" xmlns:w=""urn:schemas-microsoft-com:office:word""
              xmlns:m=""http://schemas.microsoft.com/office/2004/12/omml"" xmlns=""http://www.w3.org/TR/REC-html40""><head>
-            <pre id=""__bodyElement_0"" xmlns=""http://www.w3.org/1999/xhtml"">" + k + @"<div id=""__bodyHeaders_0"">
+            <pre id=""__bodyElement_0"" xmlns=""http://www.w3.org/1999/xhtml"">" + bodyStartTag + @"<div id=""__bodyHeaders_0"">
             <table class=""mce_dummy"" border="""" cellspacing=""2"" cellpadding=""0"" width=""900"">";
             try
             {

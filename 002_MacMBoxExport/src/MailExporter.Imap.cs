@@ -38,7 +38,7 @@ namespace MacMBoxExport
                         {
                             strPath = strCheck;
                         }
-                        ImapFolderInfo nn = imapClient.CurrentFolder;
+                        ImapFolderInfo currentFolder = imapClient.CurrentFolder;
                         //checking folder
                         if (!imapClient.ExistFolder(strPath))
                         {
@@ -183,7 +183,7 @@ namespace MacMBoxExport
             }
             try
             {
-                var cc = imapClient.CurrentConnection;
+                var connection = imapClient.CurrentConnection;
             }
             catch (Exception ex)
             {

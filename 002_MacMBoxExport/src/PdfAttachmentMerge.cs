@@ -53,12 +53,12 @@ namespace MacMBoxExport
         /// </summary>
         public static int MergeConvertedAttachments(string strActualPDFName, string strAttPath)
         {
-            string strOrignalPDFName = strActualPDFName;
+            string strMergedPDFName = strActualPDFName;
             // Drops the last four characters, assumed to be the extension, and appends ".merged.pdf".
             // For example, "msg.pdf" gives "msg.merged.pdf". The merged result is written to this
             // path and then moved back onto strActualPDFName.
-            strOrignalPDFName = strOrignalPDFName.Remove(strOrignalPDFName.Length - 4);
-            strOrignalPDFName = strOrignalPDFName + ".merged.pdf";
+            strMergedPDFName = strMergedPDFName.Remove(strMergedPDFName.Length - 4);
+            strMergedPDFName = strMergedPDFName + ".merged.pdf";
 
             try
             {
@@ -474,11 +474,11 @@ namespace MacMBoxExport
 
                 // Any file already at the output path is removed before the merged document is
                 // written.
-                if (File.Exists(strOrignalPDFName))
+                if (File.Exists(strMergedPDFName))
                 {
-                    File.Delete(strOrignalPDFName);
+                    File.Delete(strMergedPDFName);
                 }
-                FileStream outputFileNamePDF = new FileStream(strOrignalPDFName, FileMode.Create, FileAccess.ReadWrite);
+                FileStream outputFileNamePDF = new FileStream(strMergedPDFName, FileMode.Create, FileAccess.ReadWrite);
                 // All pages gathered in the loop are written out in one save. If any earlier step
                 // outside the per-file catches throws, nothing is written and the error is logged
                 // below.
@@ -494,10 +494,10 @@ namespace MacMBoxExport
                 {
                     File.Delete(strActualPDFName);
                 }
-                File.Move(strOrignalPDFName, strActualPDFName);
+                File.Move(strMergedPDFName, strActualPDFName);
                 // After the move this path normally no longer exists. File.Delete does not throw
                 // for a missing file.
-                File.Delete(strOrignalPDFName);
+                File.Delete(strMergedPDFName);
             }
             catch (Exception pe)
             {
