@@ -293,7 +293,7 @@ namespace MacMBoxExport
 						if (inputListFinGTakeFlag [i] == 1) {
 							List<string> parsed = new List<string> ();
 							exporter.ParseHeaderFolderPaths (ConstantsDll.mailMessageObj, item, ref parsed);
-							string prefix = item + ConstantsDll.threee;
+							string prefix = item + ConstantsDll.LabelPathSeparator;
 							labels = parsed.FindAll (p => !p.StartsWith (prefix, StringComparison.Ordinal) || inputListFullDirPath.Contains (p))
 								.ConvertAll (p => p.StartsWith (prefix, StringComparison.Ordinal) ? p.Substring (prefix.Length) : p);
 							if (labels.Count == 0)

@@ -128,13 +128,13 @@ namespace MacMBoxExport
 		public const int TWNIDL = 29;
 
 		// Gmail label header cleanup (as FillDataforTab2 does it) and folder parsing
-		public const string Eleven = "X-Gmail-Labels:";
-		public const string twelve = "Important,";
-		public const string Thirteen = ",Unread";
-		public const string ten = "Archived,";
-		public const string sixteen = "Opened,";
-		public const string threee = "/";
-		public const string OneSeven = "Inbox";	// folder used when the message has no label header
+		public const string GmailLabelsHeaderPrefix = "X-Gmail-Labels:";
+		public const string GmailLabelImportant = "Important,";
+		public const string GmailLabelUnread = ",Unread";
+		public const string GmailLabelArchived = "Archived,";
+		public const string GmailLabelOpened = "Opened,";
+		public const string LabelPathSeparator = "/";
+		public const string DefaultLabelFolder = "Inbox";	// folder used when the message has no label header
 		public const char backSlash = '\\';
 
 		// Alerts and the progress table
@@ -156,8 +156,8 @@ namespace MacMBoxExport
 
 		// Log formats and tags
 		public const string One = "{0}";
-		public const string BigX = "{0}";
-		public const string Two = " ";
+		public const string PayloadFormat = "{0}";
+		public const string LogPrefix = " ";
 		public const string Info = "Info: ";
 		public const string _incoming = " Incoming: ";
 		public const string ErrorLog21 = " in ME.CMS.001";
@@ -167,19 +167,19 @@ namespace MacMBoxExport
 		public const string ErrorLog25 = " in ME.CES.004";
 		public const string ErrorLog26 = " in ME.CES.005";
 		public const string ErrorLog27 = " in ME.CES.006";
-		public const string Sixteen = "ME.onesix.001";
-		public const string Seventeen = "ME.onesix.002";
-		public const string Eighteen = "ME.onesix.003";
-		public const string Nineteen = "ME.onesix.004";
-		public const string Twenty = "ME.onesix.005";
-		public const string TwentyOne = "ME.onesix.006";
-		public const string TwentyTwo = "ME.onesix.007";
-		public const string TwentyThree = "ME.onesix.008";
-		public const string TwentyFour = "ME.onesix.009";
-		public const string TwentyFive = "ME.onesix.010";
-		public const string Twentyseven = "ME.oneeight.001";
-		public const string Twentyeight = " ImapClient was not created in ME.oneeight.002";
-		public const string Twentynine = "ME.onenine.001";
+		public const string LogTagMessageRead = "ME.onesix.001";
+		public const string LogTagAttachmentFolder = "ME.onesix.002";
+		public const string LogTagAttachmentSave = "ME.onesix.003";
+		public const string LogTagDateRow = "ME.onesix.004";
+		public const string LogTagFromRow = "ME.onesix.005";
+		public const string LogTagToRow = "ME.onesix.006";
+		public const string LogTagCcRow = "ME.onesix.007";
+		public const string LogTagBccRow = "ME.onesix.008";
+		public const string LogTagSubjectRow = "ME.onesix.009";
+		public const string LogTagHtmlWrite = "ME.onesix.010";
+		public const string LogTagGmailClient = "ME.oneeight.001";
+		public const string LogGmailClientNotCreated = " ImapClient was not created in ME.oneeight.002";
+		public const string LogTagCloudFolderName = "ME.onenine.001";
 
 		// Run state
 		public static string LT;

@@ -451,7 +451,7 @@ namespace MacMBoxExport
             }
             catch (Exception ex) {
                 if (AbortExport == true) return false;
-				string payloadJson = string.Format(ConstantsDll.BigX, graphAttch);
+				string payloadJson = string.Format(ConstantsDll.PayloadFormat, graphAttch);
                 // Logs the counters divided by 3.4 as they are stored. The ?? fallbacks never
                 // apply, because ToString does not return null here.
                 bool flag = LogDll.WriteErrorLog("Export Media message attachment but at attempt count " + ((exportFileInfo.FileDetails.RetryCnt / 3.4).ToString() ?? "") + " and retry sleep:" + ((LogAttachments.msgAttCntReTk / 3.4).ToString() ?? "") + "\r\n" + string.Format(ConstantsDll.Nine, ex) + string.Format(ConstantsDll.Ten, new object[] {

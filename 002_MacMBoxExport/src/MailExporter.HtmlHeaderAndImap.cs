@@ -22,7 +22,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Sixteen);
+                bool bbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagMessageRead);
                 string strNoDate = ConstantsDll.mailMessageObj.Date.ToString();
             }
 
@@ -37,7 +37,7 @@ namespace MacMBoxExport
             catch (Exception Expe)
             {
                 string str1 = string.Format(ConstantsDll.One, Expe);
-                bool bbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Sixteen);
+                bool bbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagMessageRead);
             }
 
             strAttachement = string.Empty;
@@ -88,7 +88,7 @@ namespace MacMBoxExport
                             catch (Exception Exp)
                             {
                                 string str1 = string.Format(ConstantsDll.One, Exp);
-                                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Seventeen);
+                                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagAttachmentFolder);
                             }
                             // A failed save is only logged, and the next attachment is saved.
                             try
@@ -98,7 +98,7 @@ namespace MacMBoxExport
                             catch (Exception Exp)
                             {
                                 string str1 = string.Format(ConstantsDll.One, Exp);
-                                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Eighteen);
+                                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagAttachmentSave);
                             }
                         }
                     }
@@ -107,7 +107,7 @@ namespace MacMBoxExport
             catch (Exception Expe)
             {
                 string str1 = string.Format(ConstantsDll.One, Expe);
-                bool bbbbbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Eighteen);
+                bool bbbbbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagAttachmentSave);
             }
             string strBodyHTML = string.Empty;
             bdy = string.Empty;
@@ -131,7 +131,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Nineteen);
+                bool bbbbbbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagDateRow);
             }
             try
             {
@@ -143,7 +143,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Twenty);
+                bool bbbbbbbbbbq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagFromRow);
             }
 
             try
@@ -156,7 +156,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.TwentyOne);
+                bool bbbbbbbbbbqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagToRow);
             }
             try
             {
@@ -168,7 +168,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.TwentyTwo);
+                bool bbbbbbbbbbqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagCcRow);
             }
             try
             {
@@ -180,7 +180,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqqqqqqqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.TwentyThree);
+                bool bbbbbbbbbbqqqqqqqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagBccRow);
             }
             try
             {
@@ -205,7 +205,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqqqqqqqqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.TwentyFour);
+                bool bbbbbbbbbbqqqqqqqqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagSubjectRow);
             }
             if (strAttachement.Length > 2)
             {
@@ -223,7 +223,7 @@ namespace MacMBoxExport
             catch (Exception Expr)
             {
                 string str1 = string.Format(ConstantsDll.One, Expr);
-                bool bbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.TwentyFive);
+                bool bbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagHtmlWrite);
                 return false;
             }
             return true;
@@ -261,7 +261,7 @@ namespace MacMBoxExport
                     catch (Exception Exp)
                     {
                         string str1 = string.Format(ConstantsDll.One, Exp);
-                        bool bbbbbbbbbbqqqqqqz = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Twentyseven);
+                        bool bbbbbbbbbbqqqqqqz = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagGmailClient);
                         if (str1.IndexOf(ConstantsDll.Secureconnection, StringComparison.OrdinalIgnoreCase) != -1)
                         {
                             return 3;
@@ -276,7 +276,7 @@ namespace MacMBoxExport
                     IConnection connection = imapClient.CurrentConnection;
                     if (imapClient == null)
                     {
-                        bool bbbbbbbqqqqqqqqqqqqqqz = LogDll.WriteErrorLog(ConstantsDll.Twentyeight);
+                        bool bbbbbbbqqqqqqqqqqqqqqz = LogDll.WriteErrorLog(ConstantsDll.LogGmailClientNotCreated);
                         return 6;
                     }
                 }
@@ -301,7 +301,7 @@ namespace MacMBoxExport
                     catch (Exception Exp)
                     {
                         string str1 = string.Format(ConstantsDll.One, Exp);
-                        bool bbbbggg = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Twentynine);
+                        bool bbbbggg = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagCloudFolderName);
                         try
                         {
                             fName1 = fName.Replace(".txt", "");

@@ -59,7 +59,7 @@ namespace MacMBoxExport
             {
                 // Handle the exception
                 string strMessage = string.Format(ConstantsDll.One, exp);
-                LogDll.WriteErrorLog(ConstantsDll.Two + strMessage + ConstantsDll.Three);
+                LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.Three);
                 return false;
             }
 
@@ -98,7 +98,7 @@ namespace MacMBoxExport
             catch (Exception exc)
             {
                 string strMessage = string.Format(ConstantsDll.One, exc);
-                bool bFlag = LogDll.WriteErrorLog(ConstantsDll.Two + strMessage + ConstantsDll.ErrorLog21);
+                bool bFlag = LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog21);
             }
 
             return false;
@@ -131,7 +131,7 @@ namespace MacMBoxExport
                 {
                     // Handle the exception
                     string strMessage = string.Format(ConstantsDll.One, exp);
-                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.Two + strMessage + ConstantsDll.ErrorLog22);
+                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog22);
                     return false;
                 }
 
@@ -145,7 +145,7 @@ namespace MacMBoxExport
                 {
                     // Handle the exception
                     string strMessage = string.Format(ConstantsDll.One, exp);
-                    LogDll.WriteErrorLog(ConstantsDll.Two + strMessage + ConstantsDll.ErrorLog23);
+                    LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog23);
                     return false;
                 }
 
@@ -196,7 +196,7 @@ namespace MacMBoxExport
                 {
                     // Handle the exception
                     string strMessage = string.Format(ConstantsDll.One, exp);
-                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.Two + strMessage + ConstantsDll.ErrorLog24);
+                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog24);
                     return false;
                 }
             }
@@ -214,7 +214,7 @@ namespace MacMBoxExport
                     {
                         // Handle the exception
                         string strMessage = string.Format(ConstantsDll.One, exp);
-                        LogDll.WriteErrorLog(ConstantsDll.Two + strMessage + ConstantsDll.ErrorLog26);
+                        LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog26);
                         return false;
                     }
                     int iSameName = 1;
@@ -232,7 +232,7 @@ namespace MacMBoxExport
                 {
                     // Handle the exception
                     string strMessage = string.Format(ConstantsDll.One, exp);
-                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.Two + strMessage + ConstantsDll.ErrorLog25);
+                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog25);
                     return false;
                 }
 
@@ -248,7 +248,7 @@ namespace MacMBoxExport
                 {
                     // Handle the exception
                     string strMessage = string.Format(ConstantsDll.One, exp);
-                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.Two + strMessage + ConstantsDll.ErrorLog27);
+                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog27);
                     return false;
                 }
             }
@@ -294,15 +294,15 @@ namespace MacMBoxExport
                         try
                         {
                             string fullPath = subArray[i];
-                            fullPath = fullPath.Replace(ConstantsDll.Eleven, "");
-                            fullPath = fullPath.Replace(ConstantsDll.twelve, "");
-                            fullPath = fullPath.Replace(ConstantsDll.Thirteen, "");
-                            fullPath = fullPath.Replace(ConstantsDll.ten, "");
-                            fullPath = fullPath.Replace(ConstantsDll.sixteen, "");
+                            fullPath = fullPath.Replace(ConstantsDll.GmailLabelsHeaderPrefix, "");
+                            fullPath = fullPath.Replace(ConstantsDll.GmailLabelImportant, "");
+                            fullPath = fullPath.Replace(ConstantsDll.GmailLabelUnread, "");
+                            fullPath = fullPath.Replace(ConstantsDll.GmailLabelArchived, "");
+                            fullPath = fullPath.Replace(ConstantsDll.GmailLabelOpened, "");
                             fullPath = fullPath.Trim();
                             CheckEncodedFolder(ref fullPath);
                             // Splits on '/' and adds one entry per segment, each prefixed with
-                            // item and ConstantsDll.threee. Entries are not cumulative: "A/B/C"
+                            // item and ConstantsDll.LabelPathSeparator. Entries are not cumulative: "A/B/C"
                             // gives item+sep+"A", item+sep+"B", item+sep+"C".
                             while (true)
                             {
@@ -317,10 +317,10 @@ namespace MacMBoxExport
 
                                 fullPath = fullPath.Remove(0, index + 1);
 
-                                ParsedPathFolderNames.Add(item + ConstantsDll.threee + folderName);
+                                ParsedPathFolderNames.Add(item + ConstantsDll.LabelPathSeparator + folderName);
                             }
 
-                            ParsedPathFolderNames.Add(item + ConstantsDll.threee + fullPath);
+                            ParsedPathFolderNames.Add(item + ConstantsDll.LabelPathSeparator + fullPath);
                         }
                         catch { }
                     }
@@ -328,7 +328,7 @@ namespace MacMBoxExport
                 else
                 {
                     bFound = true;
-                    ParsedPathFolderNames.Add(ConstantsDll.OneSeven);
+                    ParsedPathFolderNames.Add(ConstantsDll.DefaultLabelFolder);
                 }
             }
             catch
@@ -339,7 +339,7 @@ namespace MacMBoxExport
                 }
 
                 bFound = true;
-                ParsedPathFolderNames.Add(ConstantsDll.OneSeven);
+                ParsedPathFolderNames.Add(ConstantsDll.DefaultLabelFolder);
             }
 
 
