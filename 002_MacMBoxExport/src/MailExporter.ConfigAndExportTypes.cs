@@ -264,9 +264,9 @@ namespace MacMBoxExport
 
                         IMAPAppendAlertReturnFlag = IntConstants.GetInt(300);
                     }
-                    catch (Exception CtExCnINimap)
+                    catch (Exception clientEx)
                     {
-                        String CtStr1 = string.Format(ConstantsDll.One, CtExCnINimap);
+                        String CtStr1 = string.Format(ConstantsDll.One, clientEx);
                         bool blnRet = LogDll.WriteErrorLog(StringTable.GetString(2729) + CtStr1 + StringTable.GetString(3318));
                     }
                 }
@@ -276,9 +276,9 @@ namespace MacMBoxExport
                     IMAPAppendAlertReturnFlag = IntConstants.GetInt(308);
                 }
             }
-            catch (Exception ExCnINimap)
+            catch (Exception ex)
             {
-                String Str1 = string.Format(ConstantsDll.One, ExCnINimap);
+                String Str1 = string.Format(ConstantsDll.One, ex);
                 LogDll.WriteErrorLog(StringTable.GetString(2729) + Str1 + StringTable.GetString(3343));
 
                 IMAPAppendAlertReturnFlag = IntConstants.GetInt(312);

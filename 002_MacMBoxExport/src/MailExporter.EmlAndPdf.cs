@@ -286,9 +286,9 @@ namespace MacMBoxExport
                 //Create PDF from HTML File
 
                 var converterProperties = new iText.Html2pdf.ConverterProperties();
-                using FileStream f1 = new FileStream(strActualFileName, FileMode.Open, FileAccess.Read);
-                using FileStream f2 = new FileStream(strPDFFileName, FileMode.Create, FileAccess.Write);
-                iText.Html2pdf.HtmlConverter.ConvertToPdf(f1, f2, converterProperties);
+                using FileStream htmlStream = new FileStream(strActualFileName, FileMode.Open, FileAccess.Read);
+                using FileStream pdfStream = new FileStream(strPDFFileName, FileMode.Create, FileAccess.Write);
+                iText.Html2pdf.HtmlConverter.ConvertToPdf(htmlStream, pdfStream, converterProperties);
               
             }
             catch

@@ -261,17 +261,17 @@ namespace MacMBoxExport
         public bool ParseHeaderFolderPaths(Aspose.Email.MailMessage mailMessageObj, string item, ref List<string> ParsedPathFolderNames)
         {
             bool bFound = false;
-            Aspose.Email.Mime.HeaderCollection fromHeaderCollMode = mailMessageObj.Headers;
+            Aspose.Email.Mime.HeaderCollection headers = mailMessageObj.Headers;
 
 
             // Header keys are compared by exact, case-sensitive match. Errors reading a single key
             // are ignored and the scan goes on.
-            for (int i1 = 0; i1 < fromHeaderCollMode.Count; i1++)
+            for (int i1 = 0; i1 < headers.Count; i1++)
             {
                 try
                 {
 
-                    if (fromHeaderCollMode.GetKey(i1) == "X-MAC-Receipt-Filename")
+                    if (headers.GetKey(i1) == "X-MAC-Receipt-Filename")
                     {
                         bFound = true;
                         break;
@@ -284,7 +284,7 @@ namespace MacMBoxExport
             {
                 if (bFound == true)
                 {
-                    string[] subArray = fromHeaderCollMode.GetValues(ConstantsDll.Ten);
+                    string[] subArray = headers.GetValues(ConstantsDll.Ten);
                     // Only the even-indexed values are read (0, 2, 4, ...); the odd ones are
                     // skipped.
                     for (int i = 0; i < subArray.Length; i = i + 2)

@@ -288,8 +288,8 @@ namespace MacMBoxExport
                         try
                         {
                             // The file is decoded as UTF-8 regardless of its actual encoding.
-                            byte[] bb = File.ReadAllBytes(attfilename);
-                            string input = System.Text.Encoding.UTF8.GetString(bb);
+                            byte[] fileBytes = File.ReadAllBytes(attfilename);
+                            string input = System.Text.Encoding.UTF8.GetString(fileBytes);
                             try
                             {
                                 // The stream starts with the UTF-8 bytes of the text, and the
