@@ -79,19 +79,19 @@ namespace MacMBoxExport
 						{
 							// iProgressFlag cycles 0 -> 1 -> 2 -> 0, and it advances once per such
 							// row on each refresh. With one unknown-total row, three calls show
-							// SixZero, SixOne, SixTwo in turn.
+							// OneDot, TwoDots, ThreeDots in turn.
 							switch (iProgressFlag)
 							{
 								case 0:
-									strTotalMailCount = ConstantsDll.SixZero;
+									strTotalMailCount = ConstantsDll.OneDot;
 									iProgressFlag = 1;
 									break;
 								case 1:
-									strTotalMailCount = ConstantsDll.SixOne;
+									strTotalMailCount = ConstantsDll.TwoDots;
 									iProgressFlag = 2;
 									break;
 								case 2:
-									strTotalMailCount = ConstantsDll.SixTwo;
+									strTotalMailCount = ConstantsDll.ThreeDots;
 									iProgressFlag = 0;
 									break;
 							}
@@ -197,8 +197,8 @@ namespace MacMBoxExport
 				CompleteSavingLogReport(StopFlag);
 				ShowXButton();
 				BackButton.Enabled = true;
-				StopButton.Title = ConstantsDll.SixThree;
-				// The stop button turns into the finish button (title SixThree). In this mode its
+				StopButton.Title = ConstantsDll.FinishButtonTitle;
+				// The stop button turns into the finish button (title FinishButtonTitle). In this mode its
 				// cell is recoloured by product and its title is redrawn in white. A failure here
 				// is logged on its own so the completion alert still shows.
 				if (iBKMode == 2)
@@ -246,9 +246,9 @@ namespace MacMBoxExport
 					ab = new NSAlert()
 					{
 						AlertStyle = NSAlertStyle.Informational,
-						InformativeText = ConstantsDll.SixFour + strFinalPath,
+						InformativeText = ConstantsDll.ExportStoppedMessage + strFinalPath,
 						Icon = NSImage.ImageNamed(NSImageName.StopProgressFreestandingTemplate),
-						MessageText = ConstantsDll.SixSix,
+						MessageText = ConstantsDll.ExportStoppedTitle,
 					};
 				}
 				else
@@ -257,9 +257,9 @@ namespace MacMBoxExport
 					{
 						
 						AlertStyle = NSAlertStyle.Informational,
-						InformativeText = ConstantsDll.SixFive + strFinalPath,
+						InformativeText = ConstantsDll.ExportCompletedMessage + strFinalPath,
 						Icon = NSImage.ImageNamed(NSImageName.StatusAvailable),
-						MessageText = ConstantsDll.SixSeven,
+						MessageText = ConstantsDll.ExportCompletedTitle,
 					};
 				}
 				ab.AddButton("Ok");
@@ -286,7 +286,7 @@ namespace MacMBoxExport
 				if (res1 == 1000)
 				{
                     string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
-                    folderPath = folderPath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.FourNine;
+                    folderPath = folderPath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.SavingLogFileName;
                     Process.Start(new ProcessStartInfo(folderPath) { UseShellExecute = true });
 				}
 				// For local exports the output location is opened whichever button was pressed.
@@ -312,7 +312,7 @@ namespace MacMBoxExport
 				CompleteSavingLogReport(true);
 				ShowXButton();
 				BackButton.Enabled = true;
-				StopButton.Title = ConstantsDll.SixThree;
+				StopButton.Title = ConstantsDll.FinishButtonTitle;
 				if (iBKMode == 2)
 				{
 					try
@@ -354,9 +354,9 @@ namespace MacMBoxExport
 				{
 					
 					AlertStyle = NSAlertStyle.Informational,
-					InformativeText = ConstantsDll.SixNine + strFinalPath,
+					InformativeText = ConstantsDll.ExportErrorMessage + strFinalPath,
 					Icon = NSImage.ImageNamed(NSImageName.StopProgressFreestandingTemplate),
-					MessageText = ConstantsDll.FiveOne,
+					MessageText = ConstantsDll.AlertTitle,
 				};
 				complete.AddButton("Ok");
 				complete.AddButton("Cancel");
@@ -376,7 +376,7 @@ namespace MacMBoxExport
 				if (res1 == 1000)
 				{
                     string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
-                    folderPath = folderPath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.FourNine;
+                    folderPath = folderPath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.SavingLogFileName;
                     Process.Start(folderPath);
 				}
 

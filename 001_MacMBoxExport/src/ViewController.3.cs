@@ -204,12 +204,12 @@ namespace MacMBoxExport
 				ActLic.Enabled = false;
 				ActLic.Hidden = true;
 				SetWindowTitle(ConstantsDll.STANDARD_PRODUCTNAME);
-				PopupExportType.RemoveItem(ConstantsDll.ThreeFour);
-				PopupExportType.RemoveItem(ConstantsDll.ThreeFive);
-				PopupExportType.RemoveItem(ConstantsDll.EIGHT07);
-				PopupExportType.RemoveItem(ConstantsDll.FourZero);
-				PopupExportType.RemoveItem(ConstantsDll.ThreeSix);
-				PopupExportType.RemoveItem(ConstantsDll.ThreeSeven);
+				PopupExportType.RemoveItem(ConstantsDll.ExportTitlePdf);
+				PopupExportType.RemoveItem(ConstantsDll.ExportTitleThunderbird);
+				PopupExportType.RemoveItem(ConstantsDll.ExportTitleThunderbirdProfile);
+				PopupExportType.RemoveItem(ConstantsDll.ExportTitleOffice365);
+				PopupExportType.RemoveItem(ConstantsDll.ExportTitleHotmail);
+				PopupExportType.RemoveItem(ConstantsDll.ExportTitleImap);
 				PopupExportType.RemoveItem(ConstantsDll.ThreeEight);
 				PopupExportType.RemoveItem(ConstantsDll.ThreeNine);
 				//Remove ExchangeServerTitle

@@ -176,7 +176,7 @@ namespace MacMBoxExport
         {
             // This clamps the end day after a change. SelectItem takes an item index, not a day
             // title, so the argument is a position in the day popup.
-            if (EMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN)
+            if (EMonth.SelectedItem.Title == ConstantsDll.MonthFebruary)
             {
                 int Tempear = int.Parse(EYear.SelectedItem.Title);
                 // A year divisible by 400 always counts as leap here. Otherwise it must be
@@ -198,22 +198,22 @@ namespace MacMBoxExport
                 }
             }
             // These four months are checked separately; each one caps a day above 30.
-            if (EMonth.SelectedItem.Title == ConstantsDll.FourThree &&
+            if (EMonth.SelectedItem.Title == ConstantsDll.MonthSeptember &&
             int.Parse(EDate.SelectedItem.Title) > 30)
             {
                 EDate.SelectItem(ConstantsDll.TWNIDL);
             }
-            if (EMonth.SelectedItem.Title == ConstantsDll.FourOne &&
+            if (EMonth.SelectedItem.Title == ConstantsDll.MonthApril &&
             int.Parse(EDate.SelectedItem.Title) > 30)
             {
                 EDate.SelectItem(ConstantsDll.TWNIDL);
             }
-            if (EMonth.SelectedItem.Title == ConstantsDll.FourTwo &&
+            if (EMonth.SelectedItem.Title == ConstantsDll.MonthJune &&
             int.Parse(EDate.SelectedItem.Title) > 30)
             {
                 EDate.SelectItem(ConstantsDll.TWNIDL);
             }
-            if (EMonth.SelectedItem.Title == ConstantsDll.FourFour &&
+            if (EMonth.SelectedItem.Title == ConstantsDll.MonthNovember &&
             int.Parse(EDate.SelectedItem.Title) > 30)
             {
                 EDate.SelectItem(ConstantsDll.TWNIDL);
@@ -225,7 +225,7 @@ namespace MacMBoxExport
         {
             // This repeats the clamping in EDateClick, because changing the month can leave a day
             // that no longer exists. The 30-day checks run only when the first month test fails.
-            if (EMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN)
+            if (EMonth.SelectedItem.Title == ConstantsDll.MonthFebruary)
             {
                 int Tempear = int.Parse(EYear.SelectedItem.Title);
                 if (((Tempear % 4 == 0) && (Tempear % ConstantsDll.ONHUDL != 0)) || (Tempear % 400 == 0))
@@ -245,22 +245,22 @@ namespace MacMBoxExport
             }
             else
             {
-                if (EMonth.SelectedItem.Title == ConstantsDll.FourThree &&
+                if (EMonth.SelectedItem.Title == ConstantsDll.MonthSeptember &&
                 int.Parse(EDate.SelectedItem.Title) > 30)
                 {
                     EDate.SelectItem(ConstantsDll.TWNIDL);
                 }
-                if (EMonth.SelectedItem.Title == ConstantsDll.FourOne &&
+                if (EMonth.SelectedItem.Title == ConstantsDll.MonthApril &&
                 int.Parse(EDate.SelectedItem.Title) > 30)
                 {
                     EDate.SelectItem(ConstantsDll.TWNIDL);
                 }
-                if (EMonth.SelectedItem.Title == ConstantsDll.FourTwo &&
+                if (EMonth.SelectedItem.Title == ConstantsDll.MonthJune &&
                 int.Parse(EDate.SelectedItem.Title) > 30)
                 {
                     EDate.SelectItem(ConstantsDll.TWNIDL);
                 }
-                if (EMonth.SelectedItem.Title == ConstantsDll.FourFour &&
+                if (EMonth.SelectedItem.Title == ConstantsDll.MonthNovember &&
                 int.Parse(EDate.SelectedItem.Title) > 30)
                 {
                     EDate.SelectItem(ConstantsDll.TWNIDL);
@@ -279,7 +279,7 @@ namespace MacMBoxExport
                 if (((Tempear % ConstantsDll.FODL == 0) && (Tempear % ConstantsDll.ONHUDL != 0)) ||
                 (Tempear % 400 == 0))
                 {
-                    if (EMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN &&
+                    if (EMonth.SelectedItem.Title == ConstantsDll.MonthFebruary &&
                     int.Parse(EDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
                     {
                         // If the clamp itself fails, it is logged separately, so the outer handler
@@ -297,7 +297,7 @@ namespace MacMBoxExport
                 }
                 else
                 {
-                    if (EMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN &&
+                    if (EMonth.SelectedItem.Title == ConstantsDll.MonthFebruary &&
                     int.Parse(EDate.SelectedItem.Title) > ConstantsDll.TWEIDL)
                     {
                         EDate.SelectItem(27);
@@ -524,7 +524,7 @@ namespace MacMBoxExport
                     Tab4Table.ReloadData();
                     // Only the first missing field is reported. Email, password, host and port are
                     // checked in that order.
-                    if (PopupExportType.SelectedItem.Title == ConstantsDll.ThreeSeven)
+                    if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleImap)
                     {
                         if (Tab3Box4EditEmail.StringValue.Length == 0)
                         {
@@ -581,14 +581,14 @@ namespace MacMBoxExport
                         IMAPHost = Tab3Box4EditHost.StringValue.Trim();
                         IMAPPort = Tab3Box4EditPort.StringValue.Trim();
                     }
-                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.FourSix && IsGmailOAuthSelected())
+                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleGmail && IsGmailOAuthSelected())
                     {
                         IMAPEmail = Tab3Box4EditEmail.StringValue.Trim();
                         IMAPPass = string.Empty;
                         IMAPHost = ConstantsDll.GMAIL_HOST;
                         IMAPPort = ConstantsDll.GMAIL_PORT;
                     }
-                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.FourSix)
+                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleGmail)
                     {
                         if (Tab3Box4EditEmail.StringValue.Length == 0)
                         {
@@ -619,7 +619,7 @@ namespace MacMBoxExport
                         IMAPHost = ConstantsDll.GMAIL_HOST;
                         IMAPPort = ConstantsDll.GMAIL_PORT;
                     }
-                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.FourSeven)
+                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleYahoo)
                     {
                         if (Tab3Box4EditEmail.StringValue.Length == 0)
                         {
@@ -650,7 +650,7 @@ namespace MacMBoxExport
                         IMAPHost = ConstantsDll.YAHOO_HOST;
                         IMAPPort = ConstantsDll.YAHOO_PORT;
                     }
-                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.FourEight)
+                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleOutlookCom)
                     {
                         if (Tab3Box4EditEmail.StringValue.Length == 0)
                         {
@@ -671,7 +671,7 @@ namespace MacMBoxExport
                         IMAPHost = ConstantsDll.OUTLOOK_HOST;
                         IMAPPort = ConstantsDll.OUTLOOK_PORT;
                     }
-                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.ThreeSix)
+                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleHotmail)
                     {
                         if (Tab3Box4EditEmail.StringValue.Length == 0)
                         {
@@ -692,7 +692,7 @@ namespace MacMBoxExport
                             IMAPPort = ConstantsDll.OUTLOOK_PORT;
                         }
                     }
-                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.FourZero)
+                    else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleOffice365)
                     {
                         if (Tab3Box4EditEmail.StringValue.Length == 0)
                         {

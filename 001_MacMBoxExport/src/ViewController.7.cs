@@ -85,7 +85,7 @@ namespace MacMBoxExport
 					CheckPST3.Hidden = false;
 					Tab3Box3Text.Hidden = true;
 					PopupNameCon.Hidden = true;
-				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.FourFive) {
+				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleCsv) {
 					Tab3Box3Text.Hidden = true;
 					PopupNameCon.Hidden = true;
 					SDLabel.TextColor = NSColor.LightGray;
@@ -107,10 +107,10 @@ namespace MacMBoxExport
                         SingleCSV.Enabled = true;
                     }
 
-				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.ThreeFive || PopupExportType.SelectedItem.Title == ConstantsDll.EIGHT07) {
+				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleThunderbird || PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleThunderbirdProfile) {
 					Tab3Box3Text.Hidden = true;
 					PopupNameCon.Hidden = true;
-				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.ThreeSeven) {
+				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleImap) {
 					Tab3Box2.Hidden = true;
 					Tab3Box2DestText.Hidden = true;
 					Tab3Box2DestEdit.Hidden = true;
@@ -139,7 +139,7 @@ namespace MacMBoxExport
 					Tab3Box4EditPort.Enabled = true;
 
 					Tab3Box4EditHost.StringValue = "";
-				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.FourSix) {
+				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleGmail) {
 					Tab3Box2.Hidden = true;
 					Tab3Box2DestText.Hidden = true;
 					Tab3Box2DestEdit.Hidden = true;
@@ -165,7 +165,7 @@ namespace MacMBoxExport
 					Tab3Box4TextHost.TextColor = NSColor.LightGray;
 					Tab4DefaultFolder.Enabled = true;
                     ShowGmailOAuthControls();
-				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.FourSeven) {
+				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleYahoo) {
 					Tab3Box2.Hidden = true;
 					Tab3Box2DestText.Hidden = true;
 					Tab3Box2DestEdit.Hidden = true;
@@ -188,7 +188,7 @@ namespace MacMBoxExport
 					Tab3Box4TextPort.TextColor = NSColor.LightGray;
 					Tab3Box4TextHost.TextColor = NSColor.LightGray;
 
-				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.FourEight) {
+				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleOutlookCom) {
 					Tab3Box2.Hidden = true;
 					Tab3Box2DestText.Hidden = true;
 					Tab3Box2DestEdit.Hidden = true;
@@ -210,7 +210,7 @@ namespace MacMBoxExport
 					Tab3Box4EditPort.Hidden = true;
 					Tab3Box4TextPort.TextColor = NSColor.LightGray;
 					Tab3Box4TextHost.TextColor = NSColor.LightGray;
-				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.ThreeSix) {
+				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleHotmail) {
 					Tab3Box2.Hidden = true;
 					Tab3Box2DestText.Hidden = true;
 					Tab3Box2DestEdit.Hidden = true;
@@ -232,7 +232,7 @@ namespace MacMBoxExport
 					Tab3Box4EditPort.Hidden = true;
 					Tab3Box4TextPort.TextColor = NSColor.LightGray;
 					Tab3Box4TextHost.TextColor = NSColor.LightGray;
-				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.FourZero) {
+				} else if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleOffice365) {
 					Tab3Box2.Hidden = true;
 					Tab3Box2DestText.Hidden = true;
 					Tab3Box2DestEdit.Hidden = true;
@@ -286,7 +286,7 @@ namespace MacMBoxExport
 
 				// This is a separate chain from the one above, so the destination path is set for
 				// every type, including account types whose destination box is hidden.
-				if (PopupExportType.SelectedItem.Title == ConstantsDll.ThreeFive || PopupExportType.SelectedItem.Title == ConstantsDll.EIGHT07) {
+				if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleThunderbird || PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleThunderbirdProfile) {
 
 					string ThndbirdPath = Constants.class1Obj.FindThunderbirdPath(ref TBInstallFlag);
 
@@ -316,7 +316,7 @@ namespace MacMBoxExport
 
 				// The image and PDF-attachment options were hidden in the reset step and are shown
 				// again only for this type.
-				if (PopupExportType.SelectedItem.Title == ConstantsDll.ThreeFour) {
+				if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitlePdf) {
 					ExImage.Hidden = false;
 					ExImageLabel.Hidden = false;
 					PDFAtt.Hidden = false;
@@ -335,7 +335,7 @@ namespace MacMBoxExport
         /// </summary>
         [Action ("SDateClick:")]
 		private void SDateClick (Foundation.NSObject sender){
-			if (SMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN) {
+			if (SMonth.SelectedItem.Title == ConstantsDll.MonthFebruary) {
 				int iYear = int.Parse(SYear.SelectedItem.Title);
 				// A year counts as a leap year if it is divisible by 4 and not by ONHUDL, or if it
 				// is divisible by 400. The same test is repeated in SMonthClick and SYearClick, so
@@ -348,22 +348,22 @@ namespace MacMBoxExport
 						SDate.SelectItem(27);
 				}
 			}
-			if (SMonth.SelectedItem.Title == ConstantsDll.FourThree) {
+			if (SMonth.SelectedItem.Title == ConstantsDll.MonthSeptember) {
 				if (int.Parse(SDate.SelectedItem.Title) > 30) {
 					SDate.SelectItem(ConstantsDll.TWNIDL);
 				}
 			}
-			if (SMonth.SelectedItem.Title == ConstantsDll.FourOne) {
+			if (SMonth.SelectedItem.Title == ConstantsDll.MonthApril) {
 				if (int.Parse(SDate.SelectedItem.Title) > 30) {
 					SDate.SelectItem(ConstantsDll.TWNIDL);
 				}
 			}
-			if (SMonth.SelectedItem.Title == ConstantsDll.FourTwo) {
+			if (SMonth.SelectedItem.Title == ConstantsDll.MonthJune) {
 				if (int.Parse(SDate.SelectedItem.Title) > 30) {
 					SDate.SelectItem(ConstantsDll.TWNIDL);
 				}
 			}
-			if (SMonth.SelectedItem.Title == ConstantsDll.FourFour) {
+			if (SMonth.SelectedItem.Title == ConstantsDll.MonthNovember) {
 				if (int.Parse(SDate.SelectedItem.Title) > 30) {
 					SDate.SelectItem(ConstantsDll.TWNIDL);
 				}
@@ -376,7 +376,7 @@ namespace MacMBoxExport
         /// </summary>
         [Action ("SingleCSVClick:")]
 		private void SingleCSVClick (Foundation.NSObject sender){
-			if (PopupExportType.SelectedItem.Title == ConstantsDll.FourFive) {
+			if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleCsv) {
 				if (SingleCSV.State == NSCellStateValue.Off) {
 					Tab4DefaultFolder.Enabled = true;
 					return;
@@ -393,7 +393,7 @@ namespace MacMBoxExport
         /// </summary>
         [Action ("SMonthClick:")]
 		private void SMonthClick (Foundation.NSObject sender){
-			if (SMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN) {
+			if (SMonth.SelectedItem.Title == ConstantsDll.MonthFebruary) {
 				int iYear = int.Parse(SYear.SelectedItem.Title);
 				if (((iYear % 4 == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
 					if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWNIDL) {
@@ -408,22 +408,22 @@ namespace MacMBoxExport
 				}
 				return;
 			}
-			if (SMonth.SelectedItem.Title == ConstantsDll.FourThree) {
+			if (SMonth.SelectedItem.Title == ConstantsDll.MonthSeptember) {
 				if (int.Parse(SDate.SelectedItem.Title) > 30) {
 					SDate.SelectItem(ConstantsDll.TWNIDL);
 				}
 			}
-			if (SMonth.SelectedItem.Title == ConstantsDll.FourOne) {
+			if (SMonth.SelectedItem.Title == ConstantsDll.MonthApril) {
 				if (int.Parse(SDate.SelectedItem.Title) > 30) {
 					SDate.SelectItem(ConstantsDll.TWNIDL);
 				}
 			}
-			if (SMonth.SelectedItem.Title == ConstantsDll.FourTwo) {
+			if (SMonth.SelectedItem.Title == ConstantsDll.MonthJune) {
 				if (int.Parse(SDate.SelectedItem.Title) > 30) {
 					SDate.SelectItem(ConstantsDll.TWNIDL);
 				}
 			}
-			if (SMonth.SelectedItem.Title == ConstantsDll.FourFour) {
+			if (SMonth.SelectedItem.Title == ConstantsDll.MonthNovember) {
 				if (int.Parse(SDate.SelectedItem.Title) > 30) {
 					SDate.SelectItem(ConstantsDll.TWNIDL);
 				}
@@ -443,7 +443,7 @@ namespace MacMBoxExport
 						AlertStyle = NSAlertStyle.Informational,
 						InformativeText = "Are you sure, you want to stop ?",
 						Icon = NSImage.ImageNamed(NSImageName.StopProgressTemplate),
-						MessageText = ConstantsDll.FiveOne
+						MessageText = ConstantsDll.AlertTitle
 					};
 					alertCA.AddButton("Ok");
 					alertCA.AddButton("Cancel");
@@ -453,10 +453,10 @@ namespace MacMBoxExport
 					if (alertCA.RunModal() == 1000) {
 						StopFlag = true;
 					}
-				} else if (StopButton.Title == ConstantsDll.SixThree) {
+				} else if (StopButton.Title == ConstantsDll.FinishButtonTitle) {
 					string strpath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
-					strpath = strpath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.FourNine;
+					strpath = strpath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.SavingLogFileName;
 					Process.Start(new ProcessStartInfo(strpath) { UseShellExecute = true });
 				}
 			} catch (Exception ex) {
@@ -484,7 +484,7 @@ namespace MacMBoxExport
 			try {
 				int iYear = int.Parse(SYear.SelectedItem.Title);
 				if (((iYear % 4 == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
-					if (SMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN) {
+					if (SMonth.SelectedItem.Title == ConstantsDll.MonthFebruary) {
 						if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWNIDL) {
 							try {
 								SDate.SelectItem(ConstantsDll.TWEIDL);
@@ -497,7 +497,7 @@ namespace MacMBoxExport
 						SDate.SelectItem(a);
 					}
 				} else {
-					if (SMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN) {
+					if (SMonth.SelectedItem.Title == ConstantsDll.MonthFebruary) {
 						if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWEIDL)
 							SDate.SelectItem(27);
 					} else {

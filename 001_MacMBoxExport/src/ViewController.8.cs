@@ -188,7 +188,7 @@ namespace MacMBoxExport
                 AlertStyle = NSAlertStyle.Informational,
                 InformativeText = "Are you sure, you want to stop ?",
                 Icon = NSImage.ImageNamed(NSImageName.Caution),
-                MessageText = ConstantsDll.FiveOne
+                MessageText = ConstantsDll.AlertTitle
             };
             alert3.AddButton("Ok");
             alert3.AddButton("Cancel");
@@ -211,7 +211,7 @@ namespace MacMBoxExport
             var exptype = this.PopupExportType.SelectedItem.Title;
             // The SingleCSV option is only adjusted when the export type is CSV; for other types
             // its state is left as it is.
-            if(exptype == ConstantsDll.FourFive) //CSV
+            if(exptype == ConstantsDll.ExportTitleCsv) //CSV
             {
             // The single-CSV choice is offered only when the default folder option is off. Turning
             // the default folder on disables it.

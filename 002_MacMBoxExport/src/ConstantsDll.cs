@@ -26,7 +26,7 @@ namespace MacMBoxExport
 		public const string LOGFILE = "/SavingLog.txt";	// the three logs as Log.cs names them
 		public const string LOGFILE1 = "ErrorLog.txt";	// appended to "/" + PRODUCTNAMEDIR
 		public const string LOGFILE2 = "/FailedLog.txt";
-		public const string FourNine = "SavingLog.txt";	// opened from Desktop/ROOT/NAMEDIR after a run
+		public const string SavingLogFileName = "SavingLog.txt";	// opened from Desktop/ROOT/NAMEDIR after a run
 		public const string FIVE04 = "png";	// header images: resource extension
 		public const string FIVE09 = "AppIcon";	// header icon resource
 		public static readonly string efl = Path.Combine(AppContext.BaseDirectory, "msapp");	// licence helper beside the program
@@ -89,18 +89,18 @@ namespace MacMBoxExport
 		public const string Six = "IPM.Note";
 
 		// Export-type menu titles (codes: JOBS.md item 6)
-		public const string ThreeFour = "PDF";	// 10
-		public const string ThreeFive = "Thunderbird";	// 11
-		public const string EIGHT07 = "Thunderbird Profile";	// 18
-		public const string ThreeSix = "Hotmail";	// 16
-		public const string ThreeSeven = "IMAP";	// 13
+		public const string ExportTitlePdf = "PDF";	// 10
+		public const string ExportTitleThunderbird = "Thunderbird";	// 11
+		public const string ExportTitleThunderbirdProfile = "Thunderbird Profile";	// 18
+		public const string ExportTitleHotmail = "Hotmail";	// 16
+		public const string ExportTitleImap = "IMAP";	// 13
 		public const string ThreeEight = "";	// Pro-only export titles whose type no code shows
 		public const string ThreeNine = "";
-		public const string FourZero = "Office 365";	// 12
-		public const string FourFive = "CSV";	// 6
-		public const string FourSix = "Gmail";	// 7
-		public const string FourSeven = "Yahoo";	// 9
-		public const string FourEight = "Outlook.com";	// 8
+		public const string ExportTitleOffice365 = "Office 365";	// 12
+		public const string ExportTitleCsv = "CSV";	// 6
+		public const string ExportTitleGmail = "Gmail";	// 7
+		public const string ExportTitleYahoo = "Yahoo";	// 9
+		public const string ExportTitleOutlookCom = "Outlook.com";	// 8
 		public const string TAB3_TB_HELP_TEXT = "Thunderbird was not found on this Mac. Install and open Thunderbird once, or choose the destination folder with Browse.";
 
 		// Mail servers; MBX_GMAIL_HOST/PORT and MBX_YAHOO_HOST/PORT point Gmail and Yahoo at another server
@@ -117,11 +117,11 @@ namespace MacMBoxExport
 		public const string Srverroridentification = "server identification";
 
 		// Date pop-ups: month titles are "1".."12"; day values and item indexes
-		public const string TENNINETEEN = "2";
-		public const string FourOne = "4";
-		public const string FourTwo = "6";
-		public const string FourThree = "9";
-		public const string FourFour = "11";
+		public const string MonthFebruary = "2";
+		public const string MonthApril = "4";
+		public const string MonthJune = "6";
+		public const string MonthSeptember = "9";
+		public const string MonthNovember = "11";
 		public const int FODL = 4;
 		public const int ONHUDL = 100;
 		public const int TWEIDL = 28;
@@ -138,18 +138,18 @@ namespace MacMBoxExport
 		public const char backSlash = '\\';
 
 		// Alerts and the progress table
-		public const string FiveOne = "MacMBoxExport";
-		public const string SixZero = ".";
-		public const string SixOne = "..";
-		public const string SixTwo = "...";
-		public const string SixThree = "Finish";
-		public const string SixFour = "Export stopped. Items saved so far are in: ";
-		public const string SixFive = "Export completed. Items are saved in: ";
-		public const string SixSix = "Export Stopped";
-		public const string SixSeven = "Export Completed";
+		public const string AlertTitle = "MacMBoxExport";
+		public const string OneDot = ".";
+		public const string TwoDots = "..";
+		public const string ThreeDots = "...";
+		public const string FinishButtonTitle = "Finish";
+		public const string ExportStoppedMessage = "Export stopped. Items saved so far are in: ";
+		public const string ExportCompletedMessage = "Export completed. Items are saved in: ";
+		public const string ExportStoppedTitle = "Export Stopped";
+		public const string ExportCompletedTitle = "Export Completed";
 		public const string SixEight = "You are using the demo version of MacMBoxExport. Activate a licence to use the full product.";
 		public const string SevenZero = "Demo Version";
-		public const string SixNine = "The export ended because of an error. Items saved before it are in: ";
+		public const string ExportErrorMessage = "The export ended because of an error. Items saved before it are in: ";
 		public const int MENURIGHTALIGNEDCOUNT = 2;
 		public static readonly string[] titles = { "Help", "Support", "Activate", "Buy", "About Us", "Exit" };
 		public static readonly string[] imageNames = { "help", "support", "activate", "buy", "about", "exit" };
