@@ -31,7 +31,7 @@ namespace MacMBoxExport
                 menuView = CreateColoredView(NSColor.FromRgb(154, 217, 234));
                 iconView = new NSImageView
                 {
-                    Image = LoadResourceImage(FIVE09),
+                    Image = LoadResourceImage(HeaderIconResource),
                     ImageScaling = NSImageScale.ProportionallyUpOrDown,
                     ImageAlignment = NSImageAlignment.TopLeft
                 };
@@ -103,9 +103,9 @@ namespace MacMBoxExport
 
             private static NSImage LoadResourceImage(string name)
             {
-                // Looks the name up in the app bundle with the FIVE04 extension first. If no file
+                // Looks the name up in the app bundle with HeaderImageExtension first. If no file
                 // is found, it falls back to a named image, which may be null.
-                var path = NSBundle.MainBundle.PathForResource(name, FIVE04);
+                var path = NSBundle.MainBundle.PathForResource(name, HeaderImageExtension);
                 if (string.IsNullOrEmpty(path))
                 {
                     return NSImage.ImageNamed(name);

@@ -27,8 +27,8 @@ namespace MacMBoxExport
 		public const string LOGFILE1 = "ErrorLog.txt";	// appended to "/" + PRODUCTNAMEDIR
 		public const string LOGFILE2 = "/FailedLog.txt";
 		public const string SavingLogFileName = "SavingLog.txt";	// opened from Desktop/ROOT/NAMEDIR after a run
-		public const string FIVE04 = "png";	// header images: resource extension
-		public const string FIVE09 = "AppIcon";	// header icon resource
+		public const string HeaderImageExtension = "png";	// header images: resource extension
+		public const string HeaderIconResource = "AppIcon";	// header icon resource
 		public static readonly string efl = Path.Combine(AppContext.BaseDirectory, "msapp");	// licence helper beside the program
 
 		// Brand names: the finish button colour and the IMAP folder name follow PRODUCTROOTDIR.

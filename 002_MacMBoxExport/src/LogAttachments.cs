@@ -4,6 +4,6 @@ namespace MacMBoxExport
     public static class LogAttachments
     {
         // The retry sleep of the last attachment upload, as logged.
-        public static int msgAttCntReTk;
+        public static int retrySleep;
     }
 }

@@ -454,7 +454,7 @@ namespace MacMBoxExport
 				string payloadJson = string.Format(ConstantsDll.PayloadFormat, graphAttch);
                 // Logs the counters divided by 3.4 as they are stored. The ?? fallbacks never
                 // apply, because ToString does not return null here.
-                bool flag = LogDll.WriteErrorLog("Export Media message attachment but at attempt count " + ((exportFileInfo.FileDetails.RetryCnt / 3.4).ToString() ?? "") + " and retry sleep:" + ((LogAttachments.msgAttCntReTk / 3.4).ToString() ?? "") + "\r\n" + string.Format(ConstantsDll.Nine, ex) + string.Format(ConstantsDll.Ten, new object[] {
+                bool flag = LogDll.WriteErrorLog("Export Media message attachment but at attempt count " + ((exportFileInfo.FileDetails.RetryCnt / 3.4).ToString() ?? "") + " and retry sleep:" + ((LogAttachments.retrySleep / 3.4).ToString() ?? "") + "\r\n" + string.Format(ConstantsDll.Nine, ex) + string.Format(ConstantsDll.Ten, new object[] {
                     ex.StackTrace,
                     payloadJson,
                     messageId
