@@ -479,7 +479,7 @@ namespace MacMBoxExport
                 if (_client != null)
                 {
                     try { _client.ResetImpersonation(); } catch { }
-                    ((IDisposable)_client).Dispose();
+                    _client.Dispose();
                 }
             }
             catch (Exception ex)
@@ -972,8 +972,8 @@ namespace MacMBoxExport
                     int? retryAfter = TryParseRetryAfterMilliseconds(error);
                     int delayMilliseconds = retryAfter.HasValue
                         ? retryAfter.Value
-                        : (int)Math.Min((double)ExchangeSettings.MaxBackOffMilliseconds,
-                            (double)ExchangeSettings.BackOffBaseMilliseconds * Math.Pow(2.0, attempt));
+                        : (int)Math.Min(ExchangeSettings.MaxBackOffMilliseconds,
+                            ExchangeSettings.BackOffBaseMilliseconds * Math.Pow(2.0, attempt));
                     LogDll.WriteErrorLog(
                         "Exchange contact create transient failure, attempt " + attempt +
                         ", backing off " + delayMilliseconds + " ms: " +
@@ -1053,8 +1053,8 @@ namespace MacMBoxExport
                 int? retryAfter = TryParseRetryAfterMilliseconds(error);
                 int delayMilliseconds = retryAfter.HasValue
                     ? retryAfter.Value
-                    : (int)Math.Min((double)ExchangeSettings.MaxBackOffMilliseconds,
-                        (double)ExchangeSettings.BackOffBaseMilliseconds * Math.Pow(2.0, attempt));
+                    : (int)Math.Min(ExchangeSettings.MaxBackOffMilliseconds,
+                        ExchangeSettings.BackOffBaseMilliseconds * Math.Pow(2.0, attempt));
                 LogDll.WriteErrorLog(
                     "Exchange CreateItem transient failure, attempt " + attempt +
                     ", backing off " + delayMilliseconds + " ms: " +

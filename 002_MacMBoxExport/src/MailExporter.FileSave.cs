@@ -13,7 +13,7 @@ namespace MacMBoxExport
         {
             try
             {
-                ConstantsDll.mailMessageObj = ((Aspose.Email.Storage.Mbox.MboxStorageReader)ConstantsDll.MBoxSRObj).ReadNextMessage();
+                ConstantsDll.mailMessageObj = ConstantsDll.MBoxSRObj.ReadNextMessage();
                 // Forces UTF-8 for the body so that the later saves encode it the same way.
                 ConstantsDll.mailMessageObj.BodyEncoding = System.Text.Encoding.UTF8;
             }

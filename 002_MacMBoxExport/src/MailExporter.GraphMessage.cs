@@ -23,8 +23,8 @@ namespace MacMBoxExport
         {
             try {
                 
-                SD = DateTime.FromBinary((Int64)DateTime.Now.Ticks);
-                ED = DateTime.FromBinary((Int64)DateTime.Now.Ticks);
+                SD = DateTime.FromBinary(DateTime.Now.Ticks);
+                ED = DateTime.FromBinary(DateTime.Now.Ticks);
                 int SY = Int32.Parse(SYearTitle);
                 int SM = 1;
                 // Only the exact strings "1" to "12" are matched. Anything else, such as "01" or a
@@ -138,7 +138,7 @@ namespace MacMBoxExport
                 message.Importance = MailExporter.MapImportance(mailMessage.Priority);
                 // A MinValue date is replaced by the current UTC time. Any other date is
                 // relabelled as UTC without conversion, so a local 10:00 is sent as 10:00Z.
-                message.SentDateTime = (DateTimeOffset)(mailMessage.Date == DateTime.MinValue ? DateTime.UtcNow : DateTime.SpecifyKind(mailMessage.Date, DateTimeKind.Utc));
+                message.SentDateTime = mailMessage.Date == DateTime.MinValue ? DateTime.UtcNow : DateTime.SpecifyKind(mailMessage.Date, DateTimeKind.Utc);
                 message.From = MailExporter.BuildRecipient(mailMessage.From);
                 List<Microsoft.Graph.Models.Attachment> attachmentList = new List<Microsoft.Graph.Models.Attachment>();
                 Dictionary<string, object> extensionData = new Dictionary<string, object>();
@@ -198,7 +198,7 @@ namespace MacMBoxExport
                 mssg.BccRecipients = MailExporter.ToRecipients(mailMessage.Bcc);
                 mssg.ReplyTo = MailExporter.ToRecipients(mailMessage.ReplyToList);
                 mssg.Importance = MailExporter.MapImportance(mailMessage.Priority);
-                mssg.SentDateTime = (DateTimeOffset)(mailMessage.Date == DateTime.MinValue ? DateTime.UtcNow : DateTime.SpecifyKind(mailMessage.Date, DateTimeKind.Utc));
+                mssg.SentDateTime = mailMessage.Date == DateTime.MinValue ? DateTime.UtcNow : DateTime.SpecifyKind(mailMessage.Date, DateTimeKind.Utc);
                 mssg.From = MailExporter.BuildRecipient(mailMessage.From);
                 List<Microsoft.Graph.Models.Attachment> attachmentList = new List<Microsoft.Graph.Models.Attachment>();
                 Dictionary<string, object> extensionData = new Dictionary<string, object>();
