@@ -175,7 +175,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string strError = string.Format(ConstantsDll.One, ex);
-                bool bLogfile = LogDll.WriteErrorLog(ConstantsDll._incoming + strError + "--During GetRefreshAccessTokenAsync---");
+                LogDll.WriteErrorLog(ConstantsDll._incoming + strError + "--During GetRefreshAccessTokenAsync---");
                 // Only a message containing "validation failed" clears the shared result. Any
                 // other failure keeps the old token, and the method still returns it below.
                 if (ex.Message.Contains("validation failed") == true)

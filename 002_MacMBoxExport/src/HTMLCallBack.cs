@@ -48,7 +48,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string strError = string.Format(@"{0}", ex);
-                bool flag = LogDll.WriteErrorLog(@"" + strError + @"");
+                LogDll.WriteErrorLog(@"" + strError + @"");
             }
             return ResourceLoadingAction.Default;
         }

@@ -39,7 +39,7 @@ namespace MacMBoxExport
                     string dir = Path.GetDirectoryName(path);
                     if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                     {
-                        DirectoryInfo dirInfo = Directory.CreateDirectory(dir);
+                        Directory.CreateDirectory(dir);
                     }
                     using (FileStream handle = new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
                     using (StreamWriter writer = new StreamWriter(handle))

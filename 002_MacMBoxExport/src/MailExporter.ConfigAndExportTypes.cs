@@ -267,7 +267,7 @@ namespace MacMBoxExport
                     catch (Exception clientEx)
                     {
                         String CtStr1 = string.Format(ConstantsDll.One, clientEx);
-                        bool blnRet = LogDll.WriteErrorLog(StringTable.GetString(2729) + CtStr1 + StringTable.GetString(3318));
+                        LogDll.WriteErrorLog(StringTable.GetString(2729) + CtStr1 + StringTable.GetString(3318));
                     }
                 }
 

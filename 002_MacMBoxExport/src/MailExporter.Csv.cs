@@ -38,7 +38,7 @@ public partial class MailExporter
                 catch (Exception er)
                 {
                     string err = String.Format(ConstantsDll.One, er);
-                    bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10412));
+                    LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10412));
                 }
                 if (iSubIndex != IntConstants.GetInt(2221))
                 {
@@ -62,7 +62,7 @@ public partial class MailExporter
                         catch (Exception er)
                         {
                             string err = String.Format(ConstantsDll.One, er);
-                            bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10484));
+                            LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10484));
                         }
                     }
                     else if (mapiMessageObj.BodyType == BodyContentType.PlainText)
@@ -78,7 +78,7 @@ public partial class MailExporter
                         catch (Exception er)
                         {
                             string err = String.Format(ConstantsDll.One, er);
-                            bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10521));
+                            LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10521));
                         }
                     }
                     else
@@ -94,7 +94,7 @@ public partial class MailExporter
                         catch (Exception er)
                         {
                             string err = String.Format(ConstantsDll.One, er);
-                            bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10558));
+                            LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10558));
                         }
                     }
                 }
@@ -102,7 +102,7 @@ public partial class MailExporter
             catch (Exception er)
             {
                 string err = String.Format(ConstantsDll.One, er);
-                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10595));
+                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10595));
             }
 
             string strTempEmailID;
@@ -117,7 +117,7 @@ public partial class MailExporter
                 catch (Exception er)
                 {
                     string err = String.Format(ConstantsDll.One, er);
-                    bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10639));
+                    LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10639));
                 }
                 if (iSubIndex != IntConstants.GetInt(2265))
                 {
@@ -153,7 +153,7 @@ public partial class MailExporter
                             catch (Exception er)
                             {
                                 string err = String.Format(ConstantsDll.One, er);
-                                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10691));
+                                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10691));
                             }
                         }
                         else if (mapiMessageObj.BodyType == BodyContentType.PlainText)
@@ -170,7 +170,7 @@ public partial class MailExporter
                             catch (Exception er)
                             {
                                 string err = String.Format(ConstantsDll.One, er);
-                                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10728));
+                                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10728));
                             }
                         }
                         else
@@ -187,7 +187,7 @@ public partial class MailExporter
                             catch (Exception er)
                             {
                                 string err = String.Format(ConstantsDll.One, er);
-                                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10765));
+                                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10765));
                             }
                         }
                     }
@@ -459,7 +459,7 @@ public partial class MailExporter
                                 catch (Exception er)
                                 {
                                     string err = String.Format(ConstantsDll.One, er);
-                                    bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10871));
+                                    LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10871));
                                 }
 
                             }
@@ -473,7 +473,7 @@ public partial class MailExporter
             {
                 strLine = strLine + strColSep + strColSep + strRowSep;
                 string err = String.Format(ConstantsDll.One, er);
-                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10912));
+                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10912));
             }
             try
             {
@@ -488,14 +488,14 @@ public partial class MailExporter
             catch (Exception er)
             {
                 string err = String.Format(ConstantsDll.One, er);
-                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10953));
+                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10953));
             }
 
         }
         catch (Exception er)
         {
             string err = String.Format(ConstantsDll.One, er);
-            bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10994));
+            LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10994));
         }
         return strLine;
     }

@@ -53,7 +53,7 @@ namespace MacMBoxExport
                 MessPath = MessPath.Replace("/", @"\");
                 if (!Directory.Exists(MessPath))
                 {
-                    DirectoryInfo dir = Directory.CreateDirectory(MessPath);
+                    Directory.CreateDirectory(MessPath);
                 }
 
                 // Saves the shared message held in ConstantsDll, while LiveMigration saves the
@@ -116,7 +116,7 @@ namespace MacMBoxExport
                 MessPath = MessPath.Replace("/", @"\");
                 if (!Directory.Exists(MessPath))
                 {
-                    DirectoryInfo dir = Directory.CreateDirectory(MessPath);
+                    Directory.CreateDirectory(MessPath);
                 }
 
                 strSubject = objMMessages.Subject;
@@ -212,7 +212,7 @@ namespace MacMBoxExport
                     Aspose.Email.Clients.IConnection imapcon = imapClient.CurrentConnection;
                     if (imapClient == null)
                     {
-                        bool YX = LogDll.WriteErrorLog("Error in IMAP Migration >> Err Code 039 >> Error while connecting with Source server");
+                        LogDll.WriteErrorLog("Error in IMAP Migration >> Err Code 039 >> Error while connecting with Source server");
                         return -1;
                     }
 

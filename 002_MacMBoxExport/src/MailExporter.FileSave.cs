@@ -35,7 +35,7 @@ namespace MacMBoxExport
                 using Aspose.Email.Mapi.MapiMessage MapiMessageObj = Aspose.Email.Mapi.MapiMessage.FromMailMessage(ConstantsDll.mailMessageObj, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat);
 
                 //AddMessage return message unique identifier
-                string mailEntryID = folderInfo.AddMessage(MapiMessageObj);
+                folderInfo.AddMessage(MapiMessageObj);
             }
             catch (Exception ex)
             {
@@ -115,7 +115,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string exceptionMessage = string.Format(ConstantsDll.One, ex);
-                bool status = LogDll.WriteErrorLog("Message " + 
+                LogDll.WriteErrorLog("Message " + 
                     " could not be created and will be skipped from " 
                     + "exportation process. As MBox file format supports " 
                     + "converting" + exceptionMessage + "PST and EML file formats only.");
@@ -207,7 +207,7 @@ namespace MacMBoxExport
                 // Logs the failure and falls back to a numeric name built from the export count
                 // plus 1.
                 string exceptionMessage = string.Format(ConstantsDll.One, ex);
-                bool status = LogDll.WriteErrorLog("Message " + " could not be created and will be skipped from " + "exportation process. As MBox file format supports " + "converting " + exceptionMessage + " PST and EML file formats only.");
+                LogDll.WriteErrorLog("Message " + " could not be created and will be skipped from " + "exportation process. As MBox file format supports " + "converting " + exceptionMessage + " PST and EML file formats only.");
                 int No = ConstantsDll.iExportedMailCount;
                 No = No + 1;
                 strActualFileName = strDestFilePath + "/" + strMBoxFileName + "/" + No.ToString() + extension;

@@ -63,7 +63,7 @@ namespace MacMBoxExport
             catch (Exception e)
             {
                 string strMessage = String.Format(ConstantsDll.One, e);
-                Boolean blnStatus = LogDll.WriteErrorLog("Class1.cs^six^\n" + strMessage + "~");
+                LogDll.WriteErrorLog("Class1.cs^six^\n" + strMessage + "~");
                 return false;
             }
         }

@@ -17,7 +17,7 @@ public async Task<Message?> ExportMessageAsync(string DestinationUserId, MailMes
     //Guard: destination user required
     if (string.IsNullOrEmpty(DestinationUserId))
     {
-        var __badDest = LogDll.WriteErrorLog($"{DiagPath}{MailboxUser}: destination user id was empty");
+        LogDll.WriteErrorLog($"{DiagPath}{MailboxUser}: destination user id was empty");
         return null;
     }
 
@@ -42,7 +42,7 @@ public async Task<Message?> ExportMessageAsync(string DestinationUserId, MailMes
         }
         catch (Exception e)
         {
-            bool __ok = LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to extract mail body for Graph message");
+            LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to extract mail body for Graph message");
         }
 
         //Recipients: To, Cc, Bcc and Reply-To lists
@@ -51,16 +51,16 @@ public async Task<Message?> ExportMessageAsync(string DestinationUserId, MailMes
         List<Recipient> bccList = new List<Recipient>();
         List<Recipient> replyToList = new List<Recipient>();
         // Each recipient list is read on its own so one bad header leaves only that list empty.
-        try { toList = ToRecipients(SourceMessage.To); } catch (Exception e) { bool __ok = LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to read To recipients"); }
-        try { ccList = ToRecipients(SourceMessage.CC); } catch (Exception e) { bool __ok = LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to read CC recipients"); }
-        try { bccList = ToRecipients(SourceMessage.Bcc); } catch (Exception e) { bool __ok = LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to read BCC recipients"); }
-        try { replyToList = ToRecipients(SourceMessage.ReplyToList); } catch (Exception e) { bool __ok = LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to read Reply-To list"); }
+        try { toList = ToRecipients(SourceMessage.To); } catch (Exception e) { LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to read To recipients"); }
+        try { ccList = ToRecipients(SourceMessage.CC); } catch (Exception e) { LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to read CC recipients"); }
+        try { bccList = ToRecipients(SourceMessage.Bcc); } catch (Exception e) { LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to read BCC recipients"); }
+        try { replyToList = ToRecipients(SourceMessage.ReplyToList); } catch (Exception e) { LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to read Reply-To list"); }
 
         //Date: resolve the preserved send date
         string? sentDateValue = null;
         // A date that cannot be formatted leaves sentDateValue null, which drops both date
         // properties below.
-        try { sentDateValue = FormatIsoDate(SourceMessage.Date); } catch (Exception e) { bool __ok = LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to resolve send date for Graph message"); }
+        try { sentDateValue = FormatIsoDate(SourceMessage.Date); } catch (Exception e) { LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to resolve send date for Graph message"); }
 
         //Attachments: embed up to the inline size limit, upload the rest afterwards
         List<FileAttachment> attachmentNodes = BuildFileAttachments(SourceMessage, MailboxUser);
@@ -97,7 +97,7 @@ public async Task<Message?> ExportMessageAsync(string DestinationUserId, MailMes
         }
         catch (Exception e)
         {
-            bool __ok = LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to read From address for Graph message");
+            LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to read From address for Graph message");
         }
 
         //Extended properties: message class and sent time
@@ -177,7 +177,7 @@ public async Task<Message?> ExportMessageAsync(string DestinationUserId, MailMes
         }
         catch (Exception e)
         {
-            bool __fail = LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to create Graph message object");
+            LogDll.WriteErrorLog("Info: " + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to create Graph message object");
             return null;
         }
 
@@ -193,14 +193,14 @@ public async Task<Message?> ExportMessageAsync(string DestinationUserId, MailMes
         {
             // Uploads run one at a time in list order; a failed upload does not stop the rest or
             // change the return value.
-            bool attachOk = await UploadAttachmentAsync(createdMessage.Id!, overflow, MailboxUser);
+            await UploadAttachmentAsync(createdMessage.Id!, overflow, MailboxUser);
         }
 
         return createdMessage;
     }
     catch (Exception e)
     {
-        bool __fail = LogDll.WriteErrorLog(ConstantsDll.Info + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to build Graph message object");
+        LogDll.WriteErrorLog(ConstantsDll.Info + string.Format(ConstantsDll.One, e) + DiagPath + MailboxUser + ": Failed to build Graph message object");
     }
     return null;
 }

@@ -292,7 +292,7 @@ namespace MacMBoxExport
                 accessParams.ClientId = ConstantsDll.DC;
                 accessParams.ClientSecret = ConstantsDll.TC;
                 accessParams.UserId = "";
-                string strRet = ConstantsDll.tokenProviderTar.GetRefreshAccessTokenAsync();
+                ConstantsDll.tokenProviderTar.GetRefreshAccessTokenAsync();
 
             }
             catch (Exception oEx)

@@ -116,7 +116,7 @@ namespace MacMBoxExport
             }
             catch (Exception ex) {
                 string str = string.Format(ConstantsDll.One, ex);
-                bool flag1 = LogDll.WriteErrorLog("GetTab3Date:" + str + " -- " + "Error \n");
+                LogDll.WriteErrorLog("GetTab3Date:" + str + " -- " + "Error \n");
                 throw;
             }
         }
@@ -307,9 +307,8 @@ namespace MacMBoxExport
         /// </summary>
         private static bool ContainsAny(string text, string[] keywords)
         {
-            string[] keywordList = keywords;
-            for (int index = 0; index < keywordList.Length; index += 1) {
-                string keyword = keywordList[index];
+            for (int index = 0; index < keywords.Length; index += 1) {
+                string keyword = keywords[index];
                 if ((text.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) != -1)) {
                     return true;
                 }
@@ -454,7 +453,7 @@ namespace MacMBoxExport
 				string payloadJson = string.Format(ConstantsDll.PayloadFormat, graphAttch);
                 // Logs the counters divided by 3.4 as they are stored. The ?? fallbacks never
                 // apply, because ToString does not return null here.
-                bool flag = LogDll.WriteErrorLog("Export Media message attachment but at attempt count " + ((exportFileInfo.FileDetails.RetryCnt / 3.4).ToString() ?? "") + " and retry sleep:" + ((LogAttachments.retrySleep / 3.4).ToString() ?? "") + "\r\n" + string.Format(ConstantsDll.Nine, ex) + string.Format(ConstantsDll.Ten, new object[] {
+                LogDll.WriteErrorLog("Export Media message attachment but at attempt count " + ((exportFileInfo.FileDetails.RetryCnt / 3.4).ToString() ?? "") + " and retry sleep:" + ((LogAttachments.retrySleep / 3.4).ToString() ?? "") + "\r\n" + string.Format(ConstantsDll.Nine, ex) + string.Format(ConstantsDll.Ten, new object[] {
                     ex.StackTrace,
                     payloadJson,
                     messageId

@@ -22,7 +22,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagMessageRead);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagMessageRead);
                 string strNoDate = ConstantsDll.mailMessageObj.Date.ToString();
             }
 
@@ -37,7 +37,7 @@ namespace MacMBoxExport
             catch (Exception Expe)
             {
                 string str1 = string.Format(ConstantsDll.One, Expe);
-                bool bbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagMessageRead);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagMessageRead);
             }
 
             strAttachement = string.Empty;
@@ -82,7 +82,7 @@ namespace MacMBoxExport
                             {
                                 if (!Directory.Exists(strPathAttachement))
                                 {
-                                    DirectoryInfo direct = Directory.CreateDirectory(strPathAttachement);
+                                    Directory.CreateDirectory(strPathAttachement);
                                 }
                             }
                             catch (Exception Exp)
@@ -107,7 +107,7 @@ namespace MacMBoxExport
             catch (Exception Expe)
             {
                 string str1 = string.Format(ConstantsDll.One, Expe);
-                bool bbbbbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagAttachmentSave);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagAttachmentSave);
             }
             string strBodyHTML = string.Empty;
             bdy = string.Empty;
@@ -131,7 +131,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagDateRow);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagDateRow);
             }
             try
             {
@@ -143,7 +143,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagFromRow);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagFromRow);
             }
 
             try
@@ -156,7 +156,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagToRow);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagToRow);
             }
             try
             {
@@ -168,7 +168,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagCcRow);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagCcRow);
             }
             try
             {
@@ -180,7 +180,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqqqqqqqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagBccRow);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagBccRow);
             }
             try
             {
@@ -205,7 +205,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqqqqqqqqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagSubjectRow);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagSubjectRow);
             }
             if (strAttachement.Length > 2)
             {
@@ -223,7 +223,7 @@ namespace MacMBoxExport
             catch (Exception Expr)
             {
                 string str1 = string.Format(ConstantsDll.One, Expr);
-                bool bbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagHtmlWrite);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagHtmlWrite);
                 return false;
             }
             return true;
@@ -261,7 +261,7 @@ namespace MacMBoxExport
                     catch (Exception Exp)
                     {
                         string str1 = string.Format(ConstantsDll.One, Exp);
-                        bool bbbbbbbbbbqqqqqqz = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagGmailClient);
+                        LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagGmailClient);
                         if (str1.IndexOf(ConstantsDll.Secureconnection, StringComparison.OrdinalIgnoreCase) != -1)
                         {
                             return 3;
@@ -276,7 +276,7 @@ namespace MacMBoxExport
                     IConnection connection = imapClient.CurrentConnection;
                     if (imapClient == null)
                     {
-                        bool bbbbbbbqqqqqqqqqqqqqqz = LogDll.WriteErrorLog(ConstantsDll.LogGmailClientNotCreated);
+                        LogDll.WriteErrorLog(ConstantsDll.LogGmailClientNotCreated);
                         return 6;
                     }
                 }
@@ -301,7 +301,7 @@ namespace MacMBoxExport
                     catch (Exception Exp)
                     {
                         string str1 = string.Format(ConstantsDll.One, Exp);
-                        bool bbbbggg = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagCloudFolderName);
+                        LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagCloudFolderName);
                         try
                         {
                             fName1 = fName.Replace(".txt", "");

@@ -49,7 +49,7 @@ namespace MacMBoxExport
                             catch (Exception ex)
                             {
                                 string err = string.Format(ConstantsDll.One, ex);
-                                bool bl = LogDll.WriteErrorLog("Error While Creating Folder\n" + err + "\n\n");//Logging error to file
+                                LogDll.WriteErrorLog("Error While Creating Folder\n" + err + "\n\n");//Logging error to file
                                 // Only a server reply containing "STORE FAILURE", matched
                                 // case-insensitively, gets one retry with ConstantsDll.Three
                                 // appended. Any other creation error stops the walk with -1.
@@ -66,7 +66,7 @@ namespace MacMBoxExport
                                     catch (Exception ex1)
                                     {
                                         string err1 = string.Format(ConstantsDll.One, ex1);
-                                        bool bl1 = LogDll.WriteErrorLog("Error While Creating Folder\n" + err1 + "\n\n");//Logging error to file
+                                        LogDll.WriteErrorLog("Error While Creating Folder\n" + err1 + "\n\n");//Logging error to file
                                         return -4;
                                     }
                                 }
@@ -101,7 +101,7 @@ namespace MacMBoxExport
                             catch (Exception ex)
                             {
                                 string err = string.Format(ConstantsDll.One, ex);
-                                bool bl = LogDll.WriteErrorLog("Error While Creating Folder\n" + err + "\n\n");//Logging error to file
+                                LogDll.WriteErrorLog("Error While Creating Folder\n" + err + "\n\n");//Logging error to file
                                 if (err.ToUpper().Contains("STORE FAILURE"))
                                 {
                                     try
@@ -167,7 +167,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string err = string.Format(ConstantsDll.One, ex);
-                bool bl = LogDll.WriteErrorLog("Error @ ImapClient\n" + err + "\n\n");//Logging error to file
+                LogDll.WriteErrorLog("Error @ ImapClient\n" + err + "\n\n");//Logging error to file
                 return -1;
             }
             // The two reads below only surface errors into the log. Their values are discarded,
@@ -188,7 +188,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string err = string.Format(ConstantsDll.One, ex);
-                bool bl = LogDll.WriteErrorLog("Error @ CurrentConnection\n" + err + "\n\n");//Logging error to file
+                LogDll.WriteErrorLog("Error @ CurrentConnection\n" + err + "\n\n");//Logging error to file
             }
             if (imapClient == null)
             {
@@ -215,7 +215,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string err = string.Format(ConstantsDll.One, ex);
-                bool bl = LogDll.WriteErrorLog("Error @ twozero\n" + err + "\n\n");//Logging error to file
+                LogDll.WriteErrorLog("Error @ twozero\n" + err + "\n\n");//Logging error to file
             }
             return true;
         }
@@ -227,12 +227,12 @@ namespace MacMBoxExport
         {
             try
             {
-                var v1 = imapClient.AppendMessages(strPathCreate, ConstantsDll.mailMessageObj);
+                imapClient.AppendMessages(strPathCreate, ConstantsDll.mailMessageObj);
             }
             catch (Exception ex)
             {
                 string err = string.Format(ConstantsDll.One, ex);
-                bool bl = LogDll.WriteErrorLog("Error @ twoone (this is a method 'AppendMessage')\n" + err + "\n\n");//Logging error to file
+                LogDll.WriteErrorLog("Error @ twoone (this is a method 'AppendMessage')\n" + err + "\n\n");//Logging error to file
                 return false;
             }
             return true;
@@ -278,7 +278,7 @@ namespace MacMBoxExport
                 }
                 if (!Directory.Exists(MessPath))
                 {
-                    DirectoryInfo dirInfo1 = Directory.CreateDirectory(MessPath);
+                    Directory.CreateDirectory(MessPath);
 
                 }
                 string strSavePath = MessPath + "\\" + strFileName + ".eml";
@@ -296,7 +296,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string err = string.Format(ConstantsDll.One, ex);
-                bool bl = LogDll.WriteErrorLog("Error @ twotwo (while saving the message into .eml)\n" + err + "\n\n");//Logging error to file
+                LogDll.WriteErrorLog("Error @ twotwo (while saving the message into .eml)\n" + err + "\n\n");//Logging error to file
                 return false;
             }
             return true;
@@ -334,7 +334,7 @@ namespace MacMBoxExport
                 }
                 if (!Directory.Exists(MessPath))
                 {
-                    DirectoryInfo dirInfo1 = Directory.CreateDirectory(MessPath);
+                    Directory.CreateDirectory(MessPath);
 
                 }
                 string strSavePath = MessPath + "\\" + strFileName + ".eml";

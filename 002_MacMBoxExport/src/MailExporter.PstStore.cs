@@ -98,7 +98,7 @@ namespace MacMBoxExport
             catch (Exception exc)
             {
                 string strMessage = string.Format(ConstantsDll.One, exc);
-                bool bFlag = LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog21);
+                LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog21);
             }
 
             return false;
@@ -131,7 +131,7 @@ namespace MacMBoxExport
                 {
                     // Handle the exception
                     string strMessage = string.Format(ConstantsDll.One, exp);
-                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog22);
+                    LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog22);
                     return false;
                 }
 
@@ -196,7 +196,7 @@ namespace MacMBoxExport
                 {
                     // Handle the exception
                     string strMessage = string.Format(ConstantsDll.One, exp);
-                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog24);
+                    LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog24);
                     return false;
                 }
             }
@@ -232,7 +232,7 @@ namespace MacMBoxExport
                 {
                     // Handle the exception
                     string strMessage = string.Format(ConstantsDll.One, exp);
-                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog25);
+                    LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog25);
                     return false;
                 }
 
@@ -248,7 +248,7 @@ namespace MacMBoxExport
                 {
                     // Handle the exception
                     string strMessage = string.Format(ConstantsDll.One, exp);
-                    bool bPresent = LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog27);
+                    LogDll.WriteErrorLog(ConstantsDll.LogPrefix + strMessage + ConstantsDll.ErrorLog27);
                     return false;
                 }
             }

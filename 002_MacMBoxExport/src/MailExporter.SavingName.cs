@@ -79,7 +79,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string StrE = string.Format(ConstantsDll.One, ex);
-                Boolean boolErr = LogDll.WriteErrorLog(StringTable.GetString(2729) + StrE + StringTable.GetString(3672));
+                LogDll.WriteErrorLog(StringTable.GetString(2729) + StrE + StringTable.GetString(3672));
                 
             }
 
@@ -149,7 +149,7 @@ namespace MacMBoxExport
                 strSecond = mailMessages.Date.Second.ToString();
                 
 
-                Boolean boolErr = LogDll.WriteErrorLog(StringTable.GetString(2729) + StrE + StringTable.GetString(3736));
+                LogDll.WriteErrorLog(StringTable.GetString(2729) + StrE + StringTable.GetString(3736));
             }
 
             // StringTable 3785 separates the main parts and 3788 separates date and time fields.

@@ -38,13 +38,13 @@ namespace MacMBoxExport
                 }
                 catch (Exception ex)
                 {
-                    bool errLogg = LogDll.WriteErrorLog("Error \t:" + String.Format(ConstantsDll.One, ex) + "\t Pdf");
+                    LogDll.WriteErrorLog("Error \t:" + String.Format(ConstantsDll.One, ex) + "\t Pdf");
                 }
                 _licenseRegistered = true;
             }
 
             // The return value is not used.
-            int i = PdfAttachmentMerge.MergeConvertedAttachments(strActualPDFName, strAttPath);
+            PdfAttachmentMerge.MergeConvertedAttachments(strActualPDFName, strAttPath);
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace MacMBoxExport
                             catch (Exception ex)
                             {
                                 string err = String.Format(ConstantsDll.One, ex);
-                                bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
+                                LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
                             }
 
                         }
@@ -132,19 +132,18 @@ namespace MacMBoxExport
                                 try
                                 {
                                     string err = String.Format(ConstantsDll.One, ex);
-                                    bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
+                                    LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
 
                                     //Save the MS Word document to PDF format
                                     Aspose.Words.Loading.LoadOptions loadOptions = new Aspose.Words.Loading.LoadOptions();
                                     // Output goes to the same "<name>.pdf" path as the first
                                     // attempt, so a partial file left by that attempt is
                                     // overwritten.
-                                    Aspose.Words.Saving.SaveOutputParameters saveOutputParameters;
                                     using (FileStream sourceStream = new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite))
-                                        saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
+                                        new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
                                     
                                     MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
-                                    Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                                    Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
 
                                     File.Delete(attfilename);
                                     try
@@ -154,13 +153,13 @@ namespace MacMBoxExport
                                     catch (Exception ex1)
                                     {
                                         string err1 = String.Format(ConstantsDll.One, ex1);
-                                        bool errLogg1 = LogDll.WriteErrorLog("Error \t:" + err1 + "\t Pdf");
+                                        LogDll.WriteErrorLog("Error \t:" + err1 + "\t Pdf");
                                     }
                                 }
                                 catch (Exception ex2)
                                 {
                                     string err2 = String.Format(ConstantsDll.One, ex2);
-                                    bool errLogg = LogDll.WriteErrorLog("Error \t:" + err2 + "\t Converting\t with Aspose");
+                                    LogDll.WriteErrorLog("Error \t:" + err2 + "\t Converting\t with Aspose");
                                 }
                         }
                     }
@@ -191,7 +190,7 @@ namespace MacMBoxExport
                             outputFileStream.Close();
 
                             MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
-                            Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
 
                             // Deleted only after a successful merge, so a failed workbook remains
                             // for inspection.
@@ -203,13 +202,13 @@ namespace MacMBoxExport
                             catch (Exception ex1)
                             {
                                 string err = String.Format(ConstantsDll.One, ex1);
-                                bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
+                                LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
                             }
                         }
                         catch (Exception ex)
                         {
                             string err = String.Format(ConstantsDll.One, ex);
-                            bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
+                            LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
                         }
                     }
 
@@ -233,7 +232,7 @@ namespace MacMBoxExport
                             // The saved PDF is read back for the merge; its output stream must be
                             // closed before this.
                             MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
-                            Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
 
                             File.Delete(attfilename);
                             try
@@ -243,13 +242,13 @@ namespace MacMBoxExport
                             catch (Exception ex1)
                             {
                                 string err = String.Format(ConstantsDll.One, ex1);
-                                bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
+                                LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
                             }
                         }
                         catch (Exception ex)
                         {
                             string err = String.Format(ConstantsDll.One, ex);
-                            bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
+                            LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
                         }
                     }
 
@@ -258,12 +257,11 @@ namespace MacMBoxExport
                         try
                         {
                             Aspose.Words.Loading.LoadOptions loadOptions = new Aspose.Words.Loading.LoadOptions();
-                            Aspose.Words.Saving.SaveOutputParameters saveOutputParameters;
                             using (FileStream sourceStream = new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite))
-                                saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
+                                new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
                             MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
-                            Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
 
                             File.Delete(attfilename);
                             try
@@ -273,13 +271,13 @@ namespace MacMBoxExport
                             catch (Exception ex)
                             {
                                 string err = String.Format(ConstantsDll.One, ex);
-                                bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + StringTable.GetString(40250));
+                                LogDll.WriteErrorLog("Error \t:" + err + StringTable.GetString(40250));
                             }
                         }
                         catch (Exception ex)
                         {
                             string err = String.Format(ConstantsDll.One, ex);
-                            bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + StringTable.GetString(40279));
+                            LogDll.WriteErrorLog("Error \t:" + err + StringTable.GetString(40279));
                         }
                     }
 
@@ -305,15 +303,15 @@ namespace MacMBoxExport
                                 loadOptions.Encoding = System.Text.Encoding.UTF8;
                                 Aspose.Words.Document docs = new Aspose.Words.Document(ms, loadOptions);
 
-                                Aspose.Words.Saving.SaveOutputParameters saveOutputParameters = docs.Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
+                                docs.Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
                             }
                             catch (Exception ex)
                             {
                                 string err = String.Format(ConstantsDll.One, ex);
-                                bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t with Aspose");
+                                LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t with Aspose");
                             }
                             MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
-                            Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
 
                             File.Delete(attfilename);
                             try
@@ -323,13 +321,13 @@ namespace MacMBoxExport
                             catch (Exception ex)
                             {
                                 string err = String.Format(ConstantsDll.One, ex);
-                                bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
+                                LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
                             }
                         }
                         catch (Exception ex)
                         {
                             string err = String.Format(ConstantsDll.One, ex);
-                            bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
+                            LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
                         }
                     }
 
@@ -338,12 +336,11 @@ namespace MacMBoxExport
                         try
                         {
                             Aspose.Words.Loading.LoadOptions loadOptions = new Aspose.Words.Loading.LoadOptions();
-                            Aspose.Words.Saving.SaveOutputParameters saveOutputParameters;
                             using (FileStream sourceStream = new FileStream(attfilename, FileMode.Open, FileAccess.ReadWrite))
-                                saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
+                                new Aspose.Words.Document(sourceStream, loadOptions).Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
                             MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
-                            Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
 
                             File.Delete(attfilename);
                             try
@@ -353,13 +350,13 @@ namespace MacMBoxExport
                             catch (Exception ex)
                             {
                                 string err = String.Format(ConstantsDll.One, ex);
-                                bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
+                                LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
                             }
                         }
                         catch (Exception ex)
                         {
                             string err = String.Format(ConstantsDll.One, ex);
-                            bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
+                            LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
                         }
                     }
 
@@ -376,12 +373,11 @@ namespace MacMBoxExport
                             File.Move(attfilename, newpptxname);
 
                             Aspose.Words.Loading.LoadOptions loadOptions = new Aspose.Words.Loading.LoadOptions();
-                            Aspose.Words.Saving.SaveOutputParameters saveOutputParameters;
                             using (FileStream sourceStream = new FileStream(newpptxname, FileMode.Open, FileAccess.ReadWrite))
-                                saveOutputParameters = new Aspose.Words.Document(sourceStream, loadOptions).Save(newpptxname + ".pdf", Aspose.Words.SaveFormat.Pdf);
+                                new Aspose.Words.Document(sourceStream, loadOptions).Save(newpptxname + ".pdf", Aspose.Words.SaveFormat.Pdf);
 
                             MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(newpptxname + ".pdf"));
-                            Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
 
                             // The renamed file is deleted, not the name that was enumerated.
                             File.Delete(newpptxname);
@@ -392,13 +388,13 @@ namespace MacMBoxExport
                             catch (Exception ex)
                             {
                                 string err = String.Format(ConstantsDll.One, ex);
-                                bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
+                                LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
                             }
                         }
                         catch (Exception ex)
                         {
                             string err = String.Format(ConstantsDll.One, ex);
-                            bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
+                            LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
                         }
                     }
 
@@ -422,16 +418,16 @@ namespace MacMBoxExport
                                 Aspose.Words.DocumentBuilder builder = new Aspose.Words.DocumentBuilder(document);
                                 builder.InsertImage(attfilename);
 
-                                Aspose.Words.Saving.SaveOutputParameters saveOutputParameters = document.Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
+                                document.Save(attfilename + ".pdf", Aspose.Words.SaveFormat.Pdf);
                             }
                             catch (Exception ex)
                             {
                                 string err = String.Format(ConstantsDll.One, ex);
-                                bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting Image\t");
+                                LogDll.WriteErrorLog("Error \t:" + err + "\t Converting Image\t");
                             }
 
                             MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename + ".pdf"));
-                            Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
 
                             File.Delete(attfilename);
                             try
@@ -441,13 +437,13 @@ namespace MacMBoxExport
                             catch (Exception ex)
                             {
                                 string err = String.Format(ConstantsDll.One, ex);
-                                bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
+                                LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
                             }
                         }
                         catch (Exception ex)
                         {
                             string err = String.Format(ConstantsDll.One, ex);
-                            bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
+                            LogDll.WriteErrorLog("Error \t:" + err + "\t Converting\t");
                         }
                     }
 
@@ -458,7 +454,7 @@ namespace MacMBoxExport
                         try
                         {
                             MemoryStream convertedpdfFileStream = new MemoryStream(File.ReadAllBytes(attfilename));
-                            Syncfusion.Pdf.PdfDocumentBase save = Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
+                            Syncfusion.Pdf.PdfDocumentBase.Merge(mergedPDFDocument, convertedpdfFileStream);
 
                             // Only reached after the merge succeeded.
                             File.Delete(attfilename);
@@ -466,7 +462,7 @@ namespace MacMBoxExport
                         catch (Exception ex)
                         {
                             string err = String.Format(ConstantsDll.One, ex);
-                            bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Converting pdf");
+                            LogDll.WriteErrorLog("Error \t:" + err + "\t Converting pdf");
                         }
                     }
 
@@ -502,7 +498,7 @@ namespace MacMBoxExport
             catch (Exception pe)
             {
                 string err = String.Format(ConstantsDll.One, pe);
-                bool errLogg = LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
+                LogDll.WriteErrorLog("Error \t:" + err + "\t Pdf");
             }
             // Always returns 8, whatever the outcome, so the return value says nothing about
             // success.
