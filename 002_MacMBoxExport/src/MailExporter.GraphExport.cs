@@ -73,7 +73,7 @@ public async Task<Message?> ExportMessageAsync(string DestinationUserId, MailMes
             // Running total caps embedded attachments at 3 * 1024 * 1024 = 3,145,728 bytes; e.g. 2
             // MB then 1.5 MB puts the second in overflow, but a later 0.5 MB file still fits since
             // the loop keeps going.
-            if (runningBytes + one.ContentBytes.Length <= 3 * 1024 * 1024)
+            if (runningBytes + one.ContentBytes.Length <= InlineAttachmentLimit)
             {
                 embeddedAttachments.Add(one);
                 runningBytes += one.ContentBytes.Length;
