@@ -88,7 +88,7 @@ namespace MacMBoxExport
 		public const string Five = "3";
 		public const string Six = "IPM.Note";
 
-		// Export-type menu titles (codes: JOBS.md item 6)
+		// Export-type menu titles, each with its code
 		public const string ExportTitlePdf = "PDF";	// 10
 		public const string ExportTitleThunderbird = "Thunderbird";	// 11
 		public const string ExportTitleThunderbirdProfile = "Thunderbird Profile";	// 18
