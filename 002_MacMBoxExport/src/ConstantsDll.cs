@@ -26,14 +26,14 @@ namespace MacMBoxExport
 		public const string LOGFILE = "/SavingLog.txt";	// the three logs as Log.cs names them
 		public const string LOGFILE1 = "ErrorLog.txt";	// appended to "/" + PRODUCTNAMEDIR
 		public const string LOGFILE2 = "/FailedLog.txt";
-		public const string FourNine = "SavingLog.txt";	// opened from Desktop/ROOT/NAMEDIR after a run
-		public const string FIVE04 = "png";	// header images: resource extension
-		public const string FIVE09 = "AppIcon";	// header icon resource
+		public const string SavingLogFileName = "SavingLog.txt";	// opened from Desktop/ROOT/NAMEDIR after a run
+		public const string HeaderImageExtension = "png";	// header images: resource extension
+		public const string HeaderIconResource = "AppIcon";	// header icon resource
 		public static readonly string efl = Path.Combine(AppContext.BaseDirectory, "msapp");	// licence helper beside the program
 
 		// Brand names: the finish button colour and the IMAP folder name follow PRODUCTROOTDIR.
-		// TenOne is this build's brand. Nine is also a log format (ME.4) and Ten the Gmail label
-		// header (ME.6), which those values follow.
+		// TenOne is this build's brand. Nine is also a log format (MailExporter.GraphMessage.cs) and
+		// Ten the Gmail label header (MailExporter.PstStore.cs), which those values follow.
 		public const string Nine = "{0}";
 		public const string Ten = "X-Gmail-Labels";
 		public const string TenOne = PRODUCTROOTDIR;
@@ -81,26 +81,26 @@ namespace MacMBoxExport
 		public const string TENTHREESIX = "The activation code was installed. MacMBoxExport is now activated.";
 
 		// Product types ("1" demo .. "4" as strProdTypeG). Three is also the suffix of a retried
-		// IMAP folder name and a log tail (ME.12, ME.6). Six is also the Graph message class
-		// (ME.16), which its value follows.
+		// IMAP folder name and a log tail (MailExporter.Imap.cs, MailExporter.PstStore.cs). Six is
+		// also the Graph message class (MailExporter.GraphExport.cs), which its value follows.
 		public const string Three = "1";
 		public const string Four = "2";
 		public const string Five = "3";
 		public const string Six = "IPM.Note";
 
-		// Export-type menu titles (codes: JOBS.md item 6)
-		public const string ThreeFour = "PDF";	// 10
-		public const string ThreeFive = "Thunderbird";	// 11
-		public const string EIGHT07 = "Thunderbird Profile";	// 18
-		public const string ThreeSix = "Hotmail";	// 16
-		public const string ThreeSeven = "IMAP";	// 13
+		// Export-type menu titles, each with its code
+		public const string ExportTitlePdf = "PDF";	// 10
+		public const string ExportTitleThunderbird = "Thunderbird";	// 11
+		public const string ExportTitleThunderbirdProfile = "Thunderbird Profile";	// 18
+		public const string ExportTitleHotmail = "Hotmail";	// 16
+		public const string ExportTitleImap = "IMAP";	// 13
 		public const string ThreeEight = "";	// Pro-only export titles whose type no code shows
 		public const string ThreeNine = "";
-		public const string FourZero = "Office 365";	// 12
-		public const string FourFive = "CSV";	// 6
-		public const string FourSix = "Gmail";	// 7
-		public const string FourSeven = "Yahoo";	// 9
-		public const string FourEight = "Outlook.com";	// 8
+		public const string ExportTitleOffice365 = "Office 365";	// 12
+		public const string ExportTitleCsv = "CSV";	// 6
+		public const string ExportTitleGmail = "Gmail";	// 7
+		public const string ExportTitleYahoo = "Yahoo";	// 9
+		public const string ExportTitleOutlookCom = "Outlook.com";	// 8
 		public const string TAB3_TB_HELP_TEXT = "Thunderbird was not found on this Mac. Install and open Thunderbird once, or choose the destination folder with Browse.";
 
 		// Mail servers; MBX_GMAIL_HOST/PORT and MBX_YAHOO_HOST/PORT point Gmail and Yahoo at another server
@@ -112,52 +112,52 @@ namespace MacMBoxExport
 		public const string YAHOO_DOMAIN = "@yahoo.com";
 		public const string OUTLOOK_HOST = "outlook.office365.com";
 		public const string OUTLOOK_PORT = "993";
-		public const string Zero = "inbox";	// Graph folder the message is created in (ME.16)
+		public const string Zero = "inbox";	// Graph folder the message is created in (MailExporter.GraphExport.cs)
 		public const string Secureconnection = "secure connection";	// looked for in an ImapClient error
 		public const string Srverroridentification = "server identification";
 
 		// Date pop-ups: month titles are "1".."12"; day values and item indexes
-		public const string TENNINETEEN = "2";
-		public const string FourOne = "4";
-		public const string FourTwo = "6";
-		public const string FourThree = "9";
-		public const string FourFour = "11";
+		public const string MonthFebruary = "2";
+		public const string MonthApril = "4";
+		public const string MonthJune = "6";
+		public const string MonthSeptember = "9";
+		public const string MonthNovember = "11";
 		public const int FODL = 4;
 		public const int ONHUDL = 100;
 		public const int TWEIDL = 28;
 		public const int TWNIDL = 29;
 
 		// Gmail label header cleanup (as FillDataforTab2 does it) and folder parsing
-		public const string Eleven = "X-Gmail-Labels:";
-		public const string twelve = "Important,";
-		public const string Thirteen = ",Unread";
-		public const string ten = "Archived,";
-		public const string sixteen = "Opened,";
-		public const string threee = "/";
-		public const string OneSeven = "Inbox";	// folder used when the message has no label header
+		public const string GmailLabelsHeaderPrefix = "X-Gmail-Labels:";
+		public const string GmailLabelImportant = "Important,";
+		public const string GmailLabelUnread = ",Unread";
+		public const string GmailLabelArchived = "Archived,";
+		public const string GmailLabelOpened = "Opened,";
+		public const string LabelPathSeparator = "/";
+		public const string DefaultLabelFolder = "Inbox";	// folder used when the message has no label header
 		public const char backSlash = '\\';
 
 		// Alerts and the progress table
-		public const string FiveOne = "MacMBoxExport";
-		public const string SixZero = ".";
-		public const string SixOne = "..";
-		public const string SixTwo = "...";
-		public const string SixThree = "Finish";
-		public const string SixFour = "Export stopped. Items saved so far are in: ";
-		public const string SixFive = "Export completed. Items are saved in: ";
-		public const string SixSix = "Export Stopped";
-		public const string SixSeven = "Export Completed";
+		public const string AlertTitle = "MacMBoxExport";
+		public const string OneDot = ".";
+		public const string TwoDots = "..";
+		public const string ThreeDots = "...";
+		public const string FinishButtonTitle = "Finish";
+		public const string ExportStoppedMessage = "Export stopped. Items saved so far are in: ";
+		public const string ExportCompletedMessage = "Export completed. Items are saved in: ";
+		public const string ExportStoppedTitle = "Export Stopped";
+		public const string ExportCompletedTitle = "Export Completed";
 		public const string SixEight = "You are using the demo version of MacMBoxExport. Activate a licence to use the full product.";
 		public const string SevenZero = "Demo Version";
-		public const string SixNine = "The export ended because of an error. Items saved before it are in: ";
+		public const string ExportErrorMessage = "The export ended because of an error. Items saved before it are in: ";
 		public const int MENURIGHTALIGNEDCOUNT = 2;
 		public static readonly string[] titles = { "Help", "Support", "Activate", "Buy", "About Us", "Exit" };
 		public static readonly string[] imageNames = { "help", "support", "activate", "buy", "about", "exit" };
 
 		// Log formats and tags
 		public const string One = "{0}";
-		public const string BigX = "{0}";
-		public const string Two = " ";
+		public const string PayloadFormat = "{0}";
+		public const string LogPrefix = " ";
 		public const string Info = "Info: ";
 		public const string _incoming = " Incoming: ";
 		public const string ErrorLog21 = " in ME.CMS.001";
@@ -167,19 +167,19 @@ namespace MacMBoxExport
 		public const string ErrorLog25 = " in ME.CES.004";
 		public const string ErrorLog26 = " in ME.CES.005";
 		public const string ErrorLog27 = " in ME.CES.006";
-		public const string Sixteen = "ME.onesix.001";
-		public const string Seventeen = "ME.onesix.002";
-		public const string Eighteen = "ME.onesix.003";
-		public const string Nineteen = "ME.onesix.004";
-		public const string Twenty = "ME.onesix.005";
-		public const string TwentyOne = "ME.onesix.006";
-		public const string TwentyTwo = "ME.onesix.007";
-		public const string TwentyThree = "ME.onesix.008";
-		public const string TwentyFour = "ME.onesix.009";
-		public const string TwentyFive = "ME.onesix.010";
-		public const string Twentyseven = "ME.oneeight.001";
-		public const string Twentyeight = " ImapClient was not created in ME.oneeight.002";
-		public const string Twentynine = "ME.onenine.001";
+		public const string LogTagMessageRead = "ME.onesix.001";
+		public const string LogTagAttachmentFolder = "ME.onesix.002";
+		public const string LogTagAttachmentSave = "ME.onesix.003";
+		public const string LogTagDateRow = "ME.onesix.004";
+		public const string LogTagFromRow = "ME.onesix.005";
+		public const string LogTagToRow = "ME.onesix.006";
+		public const string LogTagCcRow = "ME.onesix.007";
+		public const string LogTagBccRow = "ME.onesix.008";
+		public const string LogTagSubjectRow = "ME.onesix.009";
+		public const string LogTagHtmlWrite = "ME.onesix.010";
+		public const string LogTagGmailClient = "ME.oneeight.001";
+		public const string LogGmailClientNotCreated = " ImapClient was not created in ME.oneeight.002";
+		public const string LogTagCloudFolderName = "ME.onenine.001";
 
 		// Run state
 		public static string LT;

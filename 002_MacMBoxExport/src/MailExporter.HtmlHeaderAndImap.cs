@@ -9,7 +9,7 @@ namespace MacMBoxExport
 {
     public partial class MailExporter
     {
-        public bool onesix(MapiMessage mapiMessageObj, string strActualFileName, string strPathAttachement, ref string bdy, ref string strAttachement)
+        public bool AddHtmlHeaderAndSaveAttachments(MapiMessage mapiMessageObj, string strActualFileName, string strPathAttachement, ref string bdy, ref string strAttachement)
         {
             byte[] data;
             data = File.ReadAllBytes(strActualFileName);
@@ -22,7 +22,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Sixteen);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagMessageRead);
                 string strNoDate = ConstantsDll.mailMessageObj.Date.ToString();
             }
 
@@ -37,7 +37,7 @@ namespace MacMBoxExport
             catch (Exception Expe)
             {
                 string str1 = string.Format(ConstantsDll.One, Expe);
-                bool bbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Sixteen);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagMessageRead);
             }
 
             strAttachement = string.Empty;
@@ -82,13 +82,13 @@ namespace MacMBoxExport
                             {
                                 if (!Directory.Exists(strPathAttachement))
                                 {
-                                    DirectoryInfo direct = Directory.CreateDirectory(strPathAttachement);
+                                    Directory.CreateDirectory(strPathAttachement);
                                 }
                             }
                             catch (Exception Exp)
                             {
                                 string str1 = string.Format(ConstantsDll.One, Exp);
-                                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Seventeen);
+                                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagAttachmentFolder);
                             }
                             // A failed save is only logged, and the next attachment is saved.
                             try
@@ -98,7 +98,7 @@ namespace MacMBoxExport
                             catch (Exception Exp)
                             {
                                 string str1 = string.Format(ConstantsDll.One, Exp);
-                                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Eighteen);
+                                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagAttachmentSave);
                             }
                         }
                     }
@@ -107,15 +107,15 @@ namespace MacMBoxExport
             catch (Exception Expe)
             {
                 string str1 = string.Format(ConstantsDll.One, Expe);
-                bool bbbbbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Eighteen);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagAttachmentSave);
             }
             string strBodyHTML = string.Empty;
             bdy = string.Empty;
-            string k = string.Empty;
-            k = @"</pre></head><body id=""__bodyTag_0"">";
+            string bodyStartTag = string.Empty;
+            bodyStartTag = @"</pre></head><body id=""__bodyTag_0"">";
             bdy = @"<html xmlns:v=""urn:schemas-microsoft-com:vml"" xmlns:o=""urn:schemas-microsoft-com:office:office"" xmlns:w=""urn:schemas-microsoft-com:office:word""
              xmlns:m=""http://schemas.microsoft.com/office/2004/12/omml"" xmlns=""http://www.w3.org/TR/REC-html40""><head>
-            <pre id=""__bodyElement_0"" xmlns=""http://www.w3.org/1999/xhtml"">" + k + @"<div id=""__bodyHeaders_0"">
+            <pre id=""__bodyElement_0"" xmlns=""http://www.w3.org/1999/xhtml"">" + bodyStartTag + @"<div id=""__bodyHeaders_0"">
             <table class=""mce_dummy"" border="""" cellspacing=""2"" cellpadding=""0"" width=""900"">";
             try
             {
@@ -131,7 +131,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Nineteen);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagDateRow);
             }
             try
             {
@@ -143,7 +143,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Twenty);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagFromRow);
             }
 
             try
@@ -156,7 +156,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.TwentyOne);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagToRow);
             }
             try
             {
@@ -168,7 +168,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.TwentyTwo);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagCcRow);
             }
             try
             {
@@ -180,7 +180,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqqqqqqqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.TwentyThree);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagBccRow);
             }
             try
             {
@@ -205,7 +205,7 @@ namespace MacMBoxExport
             catch (Exception Exp)
             {
                 string str1 = string.Format(ConstantsDll.One, Exp);
-                bool bbbbbbbbbbqqqqqqqqqq = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.TwentyFour);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagSubjectRow);
             }
             if (strAttachement.Length > 2)
             {
@@ -223,12 +223,12 @@ namespace MacMBoxExport
             catch (Exception Expr)
             {
                 string str1 = string.Format(ConstantsDll.One, Expr);
-                bool bbbbbb = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.TwentyFive);
+                LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagHtmlWrite);
                 return false;
             }
             return true;
         }
-        public bool oneseven(string strActualFileName)
+        public bool SaveAsMhtml(string strActualFileName)
         {
             try
             {
@@ -240,7 +240,7 @@ namespace MacMBoxExport
             }
             return true;
         }
-        public int oneeight(string IMAPEmail, string IMAPPass, string IMAPHost, string IMAPPort, ref ImapClient imapClient)
+        public int ConnectGmailImapClient(string IMAPEmail, string IMAPPass, string IMAPHost, string IMAPPort, ref ImapClient imapClient)
         {
             try
             {
@@ -261,7 +261,7 @@ namespace MacMBoxExport
                     catch (Exception Exp)
                     {
                         string str1 = string.Format(ConstantsDll.One, Exp);
-                        bool bbbbbbbbbbqqqqqqz = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Twentyseven);
+                        LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagGmailClient);
                         if (str1.IndexOf(ConstantsDll.Secureconnection, StringComparison.OrdinalIgnoreCase) != -1)
                         {
                             return 3;
@@ -276,7 +276,7 @@ namespace MacMBoxExport
                     IConnection connection = imapClient.CurrentConnection;
                     if (imapClient == null)
                     {
-                        bool bbbbbbbqqqqqqqqqqqqqqz = LogDll.WriteErrorLog(ConstantsDll.Twentyeight);
+                        LogDll.WriteErrorLog(ConstantsDll.LogGmailClientNotCreated);
                         return 6;
                     }
                 }
@@ -287,7 +287,7 @@ namespace MacMBoxExport
             }
             return 1;
         }
-        public bool onenine(bool bDefaultFolder, string fName, string ext, ref string strPathCreate, string strRootFolder, string strDateTime, string imapDelimeter)
+        public bool BuildCloudFolderPath(bool bDefaultFolder, string fName, string ext, ref string strPathCreate, string strRootFolder, string strDateTime, string imapDelimeter)
         {
             try
             {
@@ -301,7 +301,7 @@ namespace MacMBoxExport
                     catch (Exception Exp)
                     {
                         string str1 = string.Format(ConstantsDll.One, Exp);
-                        bool bbbbggg = LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.Twentynine);
+                        LogDll.WriteErrorLog(" || " + str1 + " || " + ConstantsDll.LogTagCloudFolderName);
                         try
                         {
                             fName1 = fName.Replace(".txt", "");

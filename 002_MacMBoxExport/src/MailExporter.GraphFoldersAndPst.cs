@@ -287,12 +287,12 @@ namespace MacMBoxExport
         {
             try
             {
-                var outlookMailReader = new AccessParameters();
-                outlookMailReader.TenantId = ConstantsDll.DT;
-                outlookMailReader.ClientId = ConstantsDll.DC;
-                outlookMailReader.ClientSecret = ConstantsDll.TC;
-                outlookMailReader.UserId = "";
-                string strRet = ConstantsDll.tokenProviderTar.GetRefreshAccessTokenAsync();
+                var accessParams = new AccessParameters();
+                accessParams.TenantId = ConstantsDll.DT;
+                accessParams.ClientId = ConstantsDll.DC;
+                accessParams.ClientSecret = ConstantsDll.TC;
+                accessParams.UserId = "";
+                ConstantsDll.tokenProviderTar.GetRefreshAccessTokenAsync();
 
             }
             catch (Exception oEx)

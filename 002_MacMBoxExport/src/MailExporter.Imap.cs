@@ -38,7 +38,7 @@ namespace MacMBoxExport
                         {
                             strPath = strCheck;
                         }
-                        ImapFolderInfo nn = imapClient.CurrentFolder;
+                        ImapFolderInfo currentFolder = imapClient.CurrentFolder;
                         //checking folder
                         if (!imapClient.ExistFolder(strPath))
                         {
@@ -49,7 +49,7 @@ namespace MacMBoxExport
                             catch (Exception ex)
                             {
                                 string err = string.Format(ConstantsDll.One, ex);
-                                bool bl = LogDll.WriteErrorLog("Error While Creating Folder\n" + err + "\n\n");//Logging error to file
+                                LogDll.WriteErrorLog("Error While Creating Folder\n" + err + "\n\n");//Logging error to file
                                 // Only a server reply containing "STORE FAILURE", matched
                                 // case-insensitively, gets one retry with ConstantsDll.Three
                                 // appended. Any other creation error stops the walk with -1.
@@ -66,7 +66,7 @@ namespace MacMBoxExport
                                     catch (Exception ex1)
                                     {
                                         string err1 = string.Format(ConstantsDll.One, ex1);
-                                        bool bl1 = LogDll.WriteErrorLog("Error While Creating Folder\n" + err1 + "\n\n");//Logging error to file
+                                        LogDll.WriteErrorLog("Error While Creating Folder\n" + err1 + "\n\n");//Logging error to file
                                         return -4;
                                     }
                                 }
@@ -101,7 +101,7 @@ namespace MacMBoxExport
                             catch (Exception ex)
                             {
                                 string err = string.Format(ConstantsDll.One, ex);
-                                bool bl = LogDll.WriteErrorLog("Error While Creating Folder\n" + err + "\n\n");//Logging error to file
+                                LogDll.WriteErrorLog("Error While Creating Folder\n" + err + "\n\n");//Logging error to file
                                 if (err.ToUpper().Contains("STORE FAILURE"))
                                 {
                                     try
@@ -167,7 +167,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string err = string.Format(ConstantsDll.One, ex);
-                bool bl = LogDll.WriteErrorLog("Error @ ImapClient\n" + err + "\n\n");//Logging error to file
+                LogDll.WriteErrorLog("Error @ ImapClient\n" + err + "\n\n");//Logging error to file
                 return -1;
             }
             // The two reads below only surface errors into the log. Their values are discarded,
@@ -183,12 +183,12 @@ namespace MacMBoxExport
             }
             try
             {
-                var cc = imapClient.CurrentConnection;
+                var connection = imapClient.CurrentConnection;
             }
             catch (Exception ex)
             {
                 string err = string.Format(ConstantsDll.One, ex);
-                bool bl = LogDll.WriteErrorLog("Error @ CurrentConnection\n" + err + "\n\n");//Logging error to file
+                LogDll.WriteErrorLog("Error @ CurrentConnection\n" + err + "\n\n");//Logging error to file
             }
             if (imapClient == null)
             {
@@ -201,7 +201,7 @@ namespace MacMBoxExport
         /// Serializes the shared ConstantsDll.mailMessageObj to memory as EML. Returns false only
         /// when nothing was written. An exception is logged but still returns true.
         /// </summary>
-        public bool twozero()
+        public bool CheckEmlNotEmpty()
         {
             try
             {
@@ -215,7 +215,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string err = string.Format(ConstantsDll.One, ex);
-                bool bl = LogDll.WriteErrorLog("Error @ twozero\n" + err + "\n\n");//Logging error to file
+                LogDll.WriteErrorLog("Error @ twozero\n" + err + "\n\n");//Logging error to file
             }
             return true;
         }
@@ -223,16 +223,16 @@ namespace MacMBoxExport
         /// Appends the shared ConstantsDll.mailMessageObj to the folder strPathCreate. Returns
         /// false on any exception, and the result of the append is not inspected.
         /// </summary>
-        public bool twoone(ref ImapClient imapClient, string strPathCreate)
+        public bool AppendMessageToImapFolder(ref ImapClient imapClient, string strPathCreate)
         {
             try
             {
-                var v1 = imapClient.AppendMessages(strPathCreate, ConstantsDll.mailMessageObj);
+                imapClient.AppendMessages(strPathCreate, ConstantsDll.mailMessageObj);
             }
             catch (Exception ex)
             {
                 string err = string.Format(ConstantsDll.One, ex);
-                bool bl = LogDll.WriteErrorLog("Error @ twoone (this is a method 'AppendMessage')\n" + err + "\n\n");//Logging error to file
+                LogDll.WriteErrorLog("Error @ twoone (this is a method 'AppendMessage')\n" + err + "\n\n");//Logging error to file
                 return false;
             }
             return true;
@@ -278,7 +278,7 @@ namespace MacMBoxExport
                 }
                 if (!Directory.Exists(MessPath))
                 {
-                    DirectoryInfo dirInfo1 = Directory.CreateDirectory(MessPath);
+                    Directory.CreateDirectory(MessPath);
 
                 }
                 string strSavePath = MessPath + "\\" + strFileName + ".eml";
@@ -296,7 +296,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string err = string.Format(ConstantsDll.One, ex);
-                bool bl = LogDll.WriteErrorLog("Error @ twotwo (while saving the message into .eml)\n" + err + "\n\n");//Logging error to file
+                LogDll.WriteErrorLog("Error @ twotwo (while saving the message into .eml)\n" + err + "\n\n");//Logging error to file
                 return false;
             }
             return true;
@@ -305,7 +305,7 @@ namespace MacMBoxExport
         /// Does the same as SaveDefaultMessageToDisk, but for the message passed in rather than the
         /// shared one.
         /// </summary>
-        public bool twothree(string IMAPDestPath, MailMessage objMMessages, ref string MessPath)
+        public bool SaveMessageToDisk(string IMAPDestPath, MailMessage objMMessages, ref string MessPath)
         {
             try
             {
@@ -334,7 +334,7 @@ namespace MacMBoxExport
                 }
                 if (!Directory.Exists(MessPath))
                 {
-                    DirectoryInfo dirInfo1 = Directory.CreateDirectory(MessPath);
+                    Directory.CreateDirectory(MessPath);
 
                 }
                 string strSavePath = MessPath + "\\" + strFileName + ".eml";
@@ -358,7 +358,7 @@ namespace MacMBoxExport
         /// Checks that objMMessages serializes to a non-empty EML stream. An exception is logged
         /// and still counts as true.
         /// </summary>
-        public bool twofour(MailMessage objMMessages)
+        public bool CheckEmlNotEmpty(MailMessage objMMessages)
         {
             try
             {
@@ -382,7 +382,7 @@ namespace MacMBoxExport
         /// Each call advances the reader. Any exception, including one from setting the encoding,
         /// returns false.
         /// </summary>
-        public bool twofive(ref MailMessage objMMessages)
+        public bool ReadNextMessage(ref MailMessage objMMessages)
         {
             try
             {

@@ -23,8 +23,8 @@ namespace MacMBoxExport
         {
             try {
                 
-                SD = DateTime.FromBinary((Int64)DateTime.Now.Ticks);
-                ED = DateTime.FromBinary((Int64)DateTime.Now.Ticks);
+                SD = DateTime.FromBinary(DateTime.Now.Ticks);
+                ED = DateTime.FromBinary(DateTime.Now.Ticks);
                 int SY = Int32.Parse(SYearTitle);
                 int SM = 1;
                 // Only the exact strings "1" to "12" are matched. Anything else, such as "01" or a
@@ -116,7 +116,7 @@ namespace MacMBoxExport
             }
             catch (Exception ex) {
                 string str = string.Format(ConstantsDll.One, ex);
-                bool flag1 = LogDll.WriteErrorLog("GetTab3Date:" + str + " -- " + "Error \n");
+                LogDll.WriteErrorLog("GetTab3Date:" + str + " -- " + "Error \n");
                 throw;
             }
         }
@@ -138,7 +138,7 @@ namespace MacMBoxExport
                 message.Importance = MailExporter.MapImportance(mailMessage.Priority);
                 // A MinValue date is replaced by the current UTC time. Any other date is
                 // relabelled as UTC without conversion, so a local 10:00 is sent as 10:00Z.
-                message.SentDateTime = (DateTimeOffset)(mailMessage.Date == DateTime.MinValue ? DateTime.UtcNow : DateTime.SpecifyKind(mailMessage.Date, DateTimeKind.Utc));
+                message.SentDateTime = mailMessage.Date == DateTime.MinValue ? DateTime.UtcNow : DateTime.SpecifyKind(mailMessage.Date, DateTimeKind.Utc);
                 message.From = MailExporter.BuildRecipient(mailMessage.From);
                 List<Microsoft.Graph.Models.Attachment> attachmentList = new List<Microsoft.Graph.Models.Attachment>();
                 Dictionary<string, object> extensionData = new Dictionary<string, object>();
@@ -175,7 +175,7 @@ namespace MacMBoxExport
                 message.AdditionalData = extensionData;
                 // Everything is sent in one POST, so the attachments are inline in the request
                 // body and count toward a single request's size.
-                return await ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages.PostAsync(message);
+                return await ConstantsDll.graphClientTar.Users[graphLogin.LoginEmail].MailFolders[folderID].Messages.PostAsync(message);
             } catch (Exception) {
 				throw;
 			}
@@ -198,13 +198,13 @@ namespace MacMBoxExport
                 mssg.BccRecipients = MailExporter.ToRecipients(mailMessage.Bcc);
                 mssg.ReplyTo = MailExporter.ToRecipients(mailMessage.ReplyToList);
                 mssg.Importance = MailExporter.MapImportance(mailMessage.Priority);
-                mssg.SentDateTime = (DateTimeOffset)(mailMessage.Date == DateTime.MinValue ? DateTime.UtcNow : DateTime.SpecifyKind(mailMessage.Date, DateTimeKind.Utc));
+                mssg.SentDateTime = mailMessage.Date == DateTime.MinValue ? DateTime.UtcNow : DateTime.SpecifyKind(mailMessage.Date, DateTimeKind.Utc);
                 mssg.From = MailExporter.BuildRecipient(mailMessage.From);
                 List<Microsoft.Graph.Models.Attachment> attachmentList = new List<Microsoft.Graph.Models.Attachment>();
                 Dictionary<string, object> extensionData = new Dictionary<string, object>();
 				// ApprxmtSize is reset here and then grows by 100000 for each attachment and
 				// linked resource. For example, 3 files plus 2 images gives 500000.
-				var hasAttachments = false; var attchmntsCnt = 0;lk.FileDetails.ApprxmtSize = 0;
+				var hasAttachments = false; var attchmntsCnt = 0;exportFileInfo.FileDetails.ApprxmtSize = 0;
 				if (mailMessage.Attachments.Count > 0) { hasAttachments = true; attchmntsCnt = mailMessage.Attachments.Count; }
 				if (mailMessage.LinkedResources.Count > 0) { 
 					hasAttachments = true; 
@@ -213,15 +213,15 @@ namespace MacMBoxExport
 				if (hasAttachments) { 
 					extensionData.Add("hasAttachments", hasAttachments); 
 					for(var i=1; i <= attchmntsCnt;i++) {
-						lk.FileDetails.ApprxmtSize += 100000;
+						exportFileInfo.FileDetails.ApprxmtSize += 100000;
 					}
 
 				// When there are attachments, the message is first posted with an empty attachment
 				// list. Each attachment is then posted separately to the created message, and the
 				// message is finally patched.
-				var MailMsgEML = ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID];
+				var folderRequest = ConstantsDll.graphClientTar.Users[graphLogin.LoginEmail].MailFolders[folderID];
 					mssg.Attachments = attachmentList;
-					var msgEml =  await MailMsgEML.Messages.PostAsync(mssg);
+					var createdMessage =  await folderRequest.Messages.PostAsync(mssg);
                     foreach (Aspose.Email.Attachment mimeAttachment in mailMessage.Attachments) {
                         if (mimeAttachment != null) {
                             string attachmentName = MailExporter.ResolveFileName(mimeAttachment.Name, mimeAttachment.ContentDisposition, mimeAttachment.ContentType);
@@ -229,12 +229,12 @@ namespace MacMBoxExport
 							// When bit 1 of Status is set, the attachment is disposed right after
 							// its bytes are read. Its ContentId and ContentType are still read
 							// afterwards to build the Graph attachment.
-							if ((lk.FileDetails.Status&1) == 1 )  mimeAttachment.Dispose();
+							if ((exportFileInfo.FileDetails.Status&1) == 1 )  mimeAttachment.Dispose();
                             if (attachmentBytes != null) {
 								var attchment = MailExporter.BuildFileAttachment(attachmentName, mimeAttachment.ContentId, attachmentBytes, mimeAttachment.ContentType?.MediaType, false, mimeAttachment.ContentDisposition?.ModificationDate ?? DateTime.MinValue);
 								// .Result blocks the thread for each upload, so uploads run one at
 								// a time in list order.
-								var result = MailMsgEML.Messages[msgEml.Id].Attachments.PostAsync(attchment).Result;
+								var result = folderRequest.Messages[createdMessage.Id].Attachments.PostAsync(attchment).Result;
                                 attachmentList.Add(result);
                             }
 							else {
@@ -262,7 +262,7 @@ namespace MacMBoxExport
 								var lrBytes = MailExporter.ReadStreamBytes(lr.ContentStream);
                                 if (lrBytes != null) {
                                 	var attchment = MailExporter.BuildFileAttachment(lrName, lr.ContentId, lrBytes, lr.ContentType?.MediaType, true, DateTime.MinValue);
-                                	var result = MailMsgEML.Messages[msgEml.Id].Attachments.PostAsync(attchment).Result;
+                                	var result = folderRequest.Messages[createdMessage.Id].Attachments.PostAsync(attchment).Result;
                                 	attachmentList.Add(result);
 								}
 							}
@@ -274,19 +274,19 @@ namespace MacMBoxExport
 
 				// The patch sends the full message again, including the already-uploaded
 				// attachment results in Attachments.
-				var MailMessage = ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages[msgEml.Id];
-				var uptatedmtMsg = await MailMessage.PatchAsync(mssg);
+				var messageRequest = ConstantsDll.graphClientTar.Users[graphLogin.LoginEmail].MailFolders[folderID].Messages[createdMessage.Id];
+				var updatedMessage = await messageRequest.PatchAsync(mssg);
             	// The message is moved into folderID, the same folder it was created in. .Wait()
             	// blocks until the move completes.
-            	MailMsgEML.Messages[msgEml.Id].Move.PostAsync(new Microsoft.Graph.Users.Item.MailFolders.Item.Messages.Item.Move.MovePostRequestBody {DestinationId=folderID}).Wait();
-            	return uptatedmtMsg;
+            	folderRequest.Messages[createdMessage.Id].Move.PostAsync(new Microsoft.Graph.Users.Item.MailFolders.Item.Messages.Item.Move.MovePostRequestBody {DestinationId=folderID}).Wait();
+            	return updatedMessage;
 			}
             else {
                 // When there are no attachments, the message is posted once with its body, just as
                 // in the non-draft path.
                 mssg.Body = body;
                 mssg.AdditionalData = extensionData;
-                return await ConstantsDll.graphClientTar.Users[areUserOAuth2Cred.LoginEmail].MailFolders[folderID].Messages.PostAsync(mssg);
+                return await ConstantsDll.graphClientTar.Users[graphLogin.LoginEmail].MailFolders[folderID].Messages.PostAsync(mssg);
             }
             } catch (Exception ex) {
                 // When the export has been aborted, any failure returns null instead of throwing.
@@ -297,7 +297,7 @@ namespace MacMBoxExport
 				}
 				// Failures are wrapped with code 515 and the login email. The message includes the
 				// inner exception's message and stack trace when present.
-				throw new MSgraphGlobalException{cdl = 515, ap = areUserOAuth2Cred.LoginEmail, exmsg = exMsg};
+				throw new MSgraphGlobalException{code = 515, account = graphLogin.LoginEmail, exmsg = exMsg};
 			}
         }
         
@@ -307,9 +307,8 @@ namespace MacMBoxExport
         /// </summary>
         private static bool ContainsAny(string text, string[] keywords)
         {
-            string[] keywordList = keywords;
-            for (int index = 0; index < keywordList.Length; index += 1) {
-                string keyword = keywordList[index];
+            for (int index = 0; index < keywords.Length; index += 1) {
+                string keyword = keywords[index];
                 if ((text.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) != -1)) {
                     return true;
                 }
@@ -451,10 +450,10 @@ namespace MacMBoxExport
             }
             catch (Exception ex) {
                 if (AbortExport == true) return false;
-				string payloadJson = string.Format(ConstantsDll.BigX, graphAttch);
+				string payloadJson = string.Format(ConstantsDll.PayloadFormat, graphAttch);
                 // Logs the counters divided by 3.4 as they are stored. The ?? fallbacks never
                 // apply, because ToString does not return null here.
-                bool flag = LogDll.WriteErrorLog("Export Media message attachment but at attempt count " + ((lk.FileDetails.RetryCnt / 3.4).ToString() ?? "") + " and retry sleep:" + ((LogAttachments.msgAttCntReTk / 3.4).ToString() ?? "") + "\r\n" + string.Format(ConstantsDll.Nine, ex) + string.Format(ConstantsDll.Ten, new object[] {
+                LogDll.WriteErrorLog("Export Media message attachment but at attempt count " + ((exportFileInfo.FileDetails.RetryCnt / 3.4).ToString() ?? "") + " and retry sleep:" + ((LogAttachments.retrySleep / 3.4).ToString() ?? "") + "\r\n" + string.Format(ConstantsDll.Nine, ex) + string.Format(ConstantsDll.Ten, new object[] {
                     ex.StackTrace,
                     payloadJson,
                     messageId

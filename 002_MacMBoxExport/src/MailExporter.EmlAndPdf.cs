@@ -16,7 +16,7 @@ namespace MacMBoxExport
     
     public partial class MailExporter
     {
-        public bool elementEMLFile(string IMAPDestPath, ref string MessPath)
+        public bool SaveEmlToDesktop(string IMAPDestPath, ref string MessPath)
         {
             string strSubject = "";
 
@@ -53,7 +53,7 @@ namespace MacMBoxExport
                 MessPath = MessPath.Replace("/", @"\");
                 if (!Directory.Exists(MessPath))
                 {
-                    DirectoryInfo dir = Directory.CreateDirectory(MessPath);
+                    Directory.CreateDirectory(MessPath);
                 }
 
                 // Saves the shared message held in ConstantsDll, while LiveMigration saves the
@@ -116,7 +116,7 @@ namespace MacMBoxExport
                 MessPath = MessPath.Replace("/", @"\");
                 if (!Directory.Exists(MessPath))
                 {
-                    DirectoryInfo dir = Directory.CreateDirectory(MessPath);
+                    Directory.CreateDirectory(MessPath);
                 }
 
                 strSubject = objMMessages.Subject;
@@ -212,7 +212,7 @@ namespace MacMBoxExport
                     Aspose.Email.Clients.IConnection imapcon = imapClient.CurrentConnection;
                     if (imapClient == null)
                     {
-                        bool YX = LogDll.WriteErrorLog("Error in IMAP Migration >> Err Code 039 >> Error while connecting with Source server");
+                        LogDll.WriteErrorLog("Error in IMAP Migration >> Err Code 039 >> Error while connecting with Source server");
                         return -1;
                     }
 
@@ -286,9 +286,9 @@ namespace MacMBoxExport
                 //Create PDF from HTML File
 
                 var converterProperties = new iText.Html2pdf.ConverterProperties();
-                using FileStream f1 = new FileStream(strActualFileName, FileMode.Open, FileAccess.Read);
-                using FileStream f2 = new FileStream(strPDFFileName, FileMode.Create, FileAccess.Write);
-                iText.Html2pdf.HtmlConverter.ConvertToPdf(f1, f2, converterProperties);
+                using FileStream htmlStream = new FileStream(strActualFileName, FileMode.Open, FileAccess.Read);
+                using FileStream pdfStream = new FileStream(strPDFFileName, FileMode.Create, FileAccess.Write);
+                iText.Html2pdf.HtmlConverter.ConvertToPdf(htmlStream, pdfStream, converterProperties);
               
             }
             catch

@@ -9,11 +9,11 @@ namespace MacMBoxExport
         /// Advances the MBOX reader by one message into the shared mailMessageObj. It returns false
         /// if reading throws, and the caller then stops reading.
         /// </summary>
-        public bool eight()
+        public bool ReadNextMessage()
         {
             try
             {
-                ConstantsDll.mailMessageObj = ((Aspose.Email.Storage.Mbox.MboxStorageReader)ConstantsDll.MBoxSRObj).ReadNextMessage();
+                ConstantsDll.mailMessageObj = ConstantsDll.MBoxSRObj.ReadNextMessage();
                 // Forces UTF-8 for the body so that the later saves encode it the same way.
                 ConstantsDll.mailMessageObj.BodyEncoding = System.Text.Encoding.UTF8;
             }
@@ -35,7 +35,7 @@ namespace MacMBoxExport
                 using Aspose.Email.Mapi.MapiMessage MapiMessageObj = Aspose.Email.Mapi.MapiMessage.FromMailMessage(ConstantsDll.mailMessageObj, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat);
 
                 //AddMessage return message unique identifier
-                string mailEntryID = folderInfo.AddMessage(MapiMessageObj);
+                folderInfo.AddMessage(MapiMessageObj);
             }
             catch (Exception ex)
             {
@@ -45,8 +45,8 @@ namespace MacMBoxExport
         }
 
         /// <summary>
-        /// Works like oneone, but the extensions, length limit, separators and counter steps come
-        /// from the constant tables. It also always returns true.
+        /// Works like ResolveUniqueFileName, but the extensions, length limit, separators and counter
+        /// steps come from the constant tables. It also always returns true.
         /// </summary>
         public bool PrepareUniqueFileName(ref string strActualFileName, string strPathCreate, string strFileSavingName, string strDestFilePath, string strMBoxFileName, int fileType)
         {
@@ -115,7 +115,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string exceptionMessage = string.Format(ConstantsDll.One, ex);
-                bool status = LogDll.WriteErrorLog("Message " + 
+                LogDll.WriteErrorLog("Message " + 
                     " could not be created and will be skipped from " 
                     + "exportation process. As MBox file format supports " 
                     + "converting" + exceptionMessage + "PST and EML file formats only.");
@@ -131,7 +131,7 @@ namespace MacMBoxExport
         /// always returns true, so callers cannot tell from the result that a fallback name was
         /// used. If fileType matches none of the cases, the extension stays empty.
         /// </summary>
-        public bool oneone(ref string strActualFileName, string strPathCreate, string strFileSavingName, string strDestFilePath, string strMBoxFileName, string temp, int fileType)
+        public bool ResolveUniqueFileName(ref string strActualFileName, string strPathCreate, string strFileSavingName, string strDestFilePath, string strMBoxFileName, string temp, int fileType)
         {
             int k = 1;
             string extension = string.Empty;
@@ -207,7 +207,7 @@ namespace MacMBoxExport
                 // Logs the failure and falls back to a numeric name built from the export count
                 // plus 1.
                 string exceptionMessage = string.Format(ConstantsDll.One, ex);
-                bool status = LogDll.WriteErrorLog("Message " + " could not be created and will be skipped from " + "exportation process. As MBox file format supports " + "converting " + exceptionMessage + " PST and EML file formats only.");
+                LogDll.WriteErrorLog("Message " + " could not be created and will be skipped from " + "exportation process. As MBox file format supports " + "converting " + exceptionMessage + " PST and EML file formats only.");
                 int No = ConstantsDll.iExportedMailCount;
                 No = No + 1;
                 strActualFileName = strDestFilePath + "/" + strMBoxFileName + "/" + No.ToString() + extension;
@@ -215,7 +215,7 @@ namespace MacMBoxExport
             return true;
         }
 
-        public bool onetwo(string strActualFileName)
+        public bool SaveAsMsg(string strActualFileName)
         {
             try
             {
@@ -230,7 +230,7 @@ namespace MacMBoxExport
             return true;
         }
 
-        public bool onethree(string strActualFileName)
+        public bool SaveAsEml(string strActualFileName)
         {
             try
             {
@@ -243,7 +243,7 @@ namespace MacMBoxExport
             return true;
         }
 
-        public bool onefour(string strActualFileName, string strPathCreate, string strFileSavingName)
+        public bool SaveAsEmlx(string strActualFileName, string strPathCreate, string strFileSavingName)
         {
             string temp = "";
             try
@@ -277,7 +277,7 @@ namespace MacMBoxExport
             return true;
         }
 
-        public bool onefive(string strActualFileName)
+        public bool SaveAsHtml(string strActualFileName)
         {
             try
             {

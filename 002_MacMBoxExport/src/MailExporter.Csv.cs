@@ -24,7 +24,7 @@ public partial class MailExporter
             char strRowSep = Convert.ToChar(IntConstants.GetInt(2201));
 
             int iSubIndex = IntConstants.GetInt(2205);
-            int iIsContainsHtml = IntConstants.GetInt(2213);
+            int iIsContainsRecipient = IntConstants.GetInt(2213);
             int iIsContainsTarget = IntConstants.GetInt(2209);
 
             try
@@ -38,7 +38,7 @@ public partial class MailExporter
                 catch (Exception er)
                 {
                     string err = String.Format(ConstantsDll.One, er);
-                    bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10412));
+                    LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10412));
                 }
                 if (iSubIndex != IntConstants.GetInt(2221))
                 {
@@ -62,7 +62,7 @@ public partial class MailExporter
                         catch (Exception er)
                         {
                             string err = String.Format(ConstantsDll.One, er);
-                            bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10484));
+                            LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10484));
                         }
                     }
                     else if (mapiMessageObj.BodyType == BodyContentType.PlainText)
@@ -78,7 +78,7 @@ public partial class MailExporter
                         catch (Exception er)
                         {
                             string err = String.Format(ConstantsDll.One, er);
-                            bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10521));
+                            LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10521));
                         }
                     }
                     else
@@ -94,7 +94,7 @@ public partial class MailExporter
                         catch (Exception er)
                         {
                             string err = String.Format(ConstantsDll.One, er);
-                            bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10558));
+                            LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10558));
                         }
                     }
                 }
@@ -102,7 +102,7 @@ public partial class MailExporter
             catch (Exception er)
             {
                 string err = String.Format(ConstantsDll.One, er);
-                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10595));
+                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10595));
             }
 
             string strTempEmailID;
@@ -117,11 +117,11 @@ public partial class MailExporter
                 catch (Exception er)
                 {
                     string err = String.Format(ConstantsDll.One, er);
-                    bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10639));
+                    LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10639));
                 }
                 if (iSubIndex != IntConstants.GetInt(2265))
                 {
-                    iIsContainsHtml = IntConstants.GetInt(2269);
+                    iIsContainsRecipient = IntConstants.GetInt(2269);
                 }
                 else
                 {
@@ -146,14 +146,14 @@ public partial class MailExporter
                                 iSubIndex = mapiMessageObj.BodyHtml.ToLower().IndexOf(strTempEmailID);
                                 if (iSubIndex != IntConstants.GetInt(2281))
                                 {
-                                    iIsContainsHtml = IntConstants.GetInt(2285);
+                                    iIsContainsRecipient = IntConstants.GetInt(2285);
 
                                 }
                             }
                             catch (Exception er)
                             {
                                 string err = String.Format(ConstantsDll.One, er);
-                                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10691));
+                                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10691));
                             }
                         }
                         else if (mapiMessageObj.BodyType == BodyContentType.PlainText)
@@ -163,14 +163,14 @@ public partial class MailExporter
                                 iSubIndex = mapiMessageObj.Body.ToLower().IndexOf(strTempEmailID);
                                 if (iSubIndex != IntConstants.GetInt(2289))
                                 {
-                                    iIsContainsHtml = IntConstants.GetInt(2293);
+                                    iIsContainsRecipient = IntConstants.GetInt(2293);
 
                                 }
                             }
                             catch (Exception er)
                             {
                                 string err = String.Format(ConstantsDll.One, er);
-                                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10728));
+                                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10728));
                             }
                         }
                         else
@@ -180,14 +180,14 @@ public partial class MailExporter
                                 iSubIndex = mapiMessageObj.BodyRtf.ToLower().IndexOf(strTempEmailID);
                                 if (iSubIndex != IntConstants.GetInt(2297))
                                 {
-                                    iIsContainsHtml = IntConstants.GetInt(2301);
+                                    iIsContainsRecipient = IntConstants.GetInt(2301);
 
                                 }
                             }
                             catch (Exception er)
                             {
                                 string err = String.Format(ConstantsDll.One, er);
-                                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10765));
+                                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10765));
                             }
                         }
                     }
@@ -292,18 +292,18 @@ public partial class MailExporter
             }
             try
             {
-                string htmlFilePath = StringTable.GetString(10813);
+                string strMarker = StringTable.GetString(10813);
                 // The marker starts at a default. The recipient flag is checked after the target
                 // flag, so if both are set the recipient marker wins.
                 if (iIsContainsTarget == IntConstants.GetInt(2445))
                 {
-                    htmlFilePath = StringTable.GetString(10830);
+                    strMarker = StringTable.GetString(10830);
                 }
-                if (iIsContainsHtml == IntConstants.GetInt(2449))
+                if (iIsContainsRecipient == IntConstants.GetInt(2449))
                 {
-                    htmlFilePath = StringTable.GetString(10849);
+                    strMarker = StringTable.GetString(10849);
                 }
-                strLine = strLine + strColSep + htmlFilePath + strColSep + strRowSep;
+                strLine = strLine + strColSep + strMarker + strColSep + strRowSep;
             }
             catch
             {
@@ -459,7 +459,7 @@ public partial class MailExporter
                                 catch (Exception er)
                                 {
                                     string err = String.Format(ConstantsDll.One, er);
-                                    bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10871));
+                                    LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10871));
                                 }
 
                             }
@@ -473,7 +473,7 @@ public partial class MailExporter
             {
                 strLine = strLine + strColSep + strColSep + strRowSep;
                 string err = String.Format(ConstantsDll.One, er);
-                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10912));
+                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10912));
             }
             try
             {
@@ -488,14 +488,14 @@ public partial class MailExporter
             catch (Exception er)
             {
                 string err = String.Format(ConstantsDll.One, er);
-                bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10953));
+                LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10953));
             }
 
         }
         catch (Exception er)
         {
             string err = String.Format(ConstantsDll.One, er);
-            bool bo = LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10994));
+            LogDll.WriteErrorLog(StringTable.GetString(2729) + err + StringTable.GetString(10994));
         }
         return strLine;
     }
