@@ -2,8 +2,9 @@ using Foundation;
 
 namespace MacMBoxExport
 {
-	// [Register ("ViewController")] stands on the class in ViewController.6.cs; most outlets are
-	// declared inline in ViewController.5.cs and ViewController.6.cs.
+	// [Register ("ViewController")] stands on the class in ViewController.FilterActionsAndNext.cs;
+	// most outlets are declared inline in ViewController.NetworkAndOutlets.cs and
+	// ViewController.FilterActionsAndNext.cs.
 	partial class ViewController
 	{
 		[Outlet]
