@@ -24,7 +24,7 @@ namespace MacMBoxExport
         /// Walks up from node through Parent until null. Each node takes state when all its direct
         /// children in leaf already equal it, otherwise 3 (mixed).
         /// </summary>
-        public void ShowAllParent(Node node, int state)
+        public void UpdateParentStates(Node node, int state)
         {
             try
             {
@@ -45,7 +45,7 @@ namespace MacMBoxExport
                         node.State = 3;
                     }
 
-                    ShowAllParent(node.Parent, state);
+                    UpdateParentStates(node.Parent, state);
                 }
             }
             catch (Exception ex)
@@ -94,7 +94,7 @@ namespace MacMBoxExport
         /// Sets state on every descendant through leaf, recursively. The node passed in is not
         /// changed.
         /// </summary>
-        public void ShowAllNodes(Node node, int state)
+        public void SetDescendantStates(Node node, int state)
         {
             try
             {
@@ -104,7 +104,7 @@ namespace MacMBoxExport
                     {
                         x.State = state;
 
-                        ShowAllNodes(x, state);
+                        SetDescendantStates(x, state);
                     }
                 }
             }
@@ -171,8 +171,8 @@ namespace MacMBoxExport
                         // Pushes the new state to all descendants and up through the parents
                         // (mixed where their children differ), then reloads so every visible
                         // checkbox is rebuilt from node states.
-                        ShowAllNodes(NodeObj, NodeObj.State);
-                        ShowAllParent(NodeObj.Parent, NodeObj.State);
+                        SetDescendantStates(NodeObj, NodeObj.State);
+                        UpdateParentStates(NodeObj.Parent, NodeObj.State);
 
                         outlineView.ReloadData();
                     };

@@ -363,7 +363,7 @@ namespace MacMBoxExport
         /// </summary>
         private void OncreateFolderInCloud()
         {
-            CreatFolderFailedAlert();
+            CreateFolderFailedAlert();
         }
 
         private void OncreateFolderInCloud4()
@@ -529,7 +529,7 @@ namespace MacMBoxExport
         /// </summary>
         private void OnimapCreatGmailFolder()
         {
-            CreatFolderFailedAlert();
+            CreateFolderFailedAlert();
         }
 
         private void OnimapCreatGmailFolder3()

@@ -11,12 +11,12 @@ namespace MacMBoxExport
 {
 	public partial class ViewController : NSViewController
 	{
-		public void CreatFolderFailedAlert()
+		public void CreateFolderFailedAlert()
 		{
 			NSAlert alert = new NSAlert() { AlertStyle = NSAlertStyle.Critical,InformativeText = "Create folder failed. Error code: ErrorFolderNotFound",	MessageText = "Failed" ,Icon = NSImage.ImageNamed(NSImageName.StatusAvailable)};
 			alert.RunModal();
 		}
-		public async Task<int> Tab2EWS_LoginO()
+		public async Task<int> LoginExchangeOnline()
 		{
 			// Only ServerType Zero is attempted. It returns 0 when a token is obtained and 1 on
 			// any other outcome.

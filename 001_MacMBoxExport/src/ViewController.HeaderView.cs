@@ -206,7 +206,7 @@ namespace MacMBoxExport
         /// Builds a Graph client with app credentials and asks for a token. It returns 0 only when
         /// resultTar holds an access token, otherwise 1.
         /// </summary>
-        private async Task<int> dlgDM_000_IAN_002()
+        private async Task<int> GetGraphAccessToken()
         {
             int iRet = 1;
             try

@@ -122,7 +122,7 @@ namespace MacMBoxExport
 			});
 			int iRet = FillDataforTab2 ();
 			InvokeOnMainThread (() => {
-				Tab2UIStatusUpdatePostOLMScan ();
+				Tab2UIStatusUpdatePostScan ();
 				Tab2WaitCursor.StopAnimation (this);
 				Tab2WaitCursor.Hidden = true;
 				RefreshTab2 ();

@@ -198,7 +198,7 @@ namespace MacMBoxExport
 
 			try {
 				// A. Start: counters, report, sign-in by family, then the first progress bar hidden.
-				ThreadInitializaion ();
+				ThreadInitialization ();
 				BeginSavingLogReport ();
 				Action[] restore = { OnimapLogined5, OnimapLogined7, OnimapLogined8, OnimapLogined9 };
 				if (gmailOAuthActive) {
@@ -228,7 +228,7 @@ namespace MacMBoxExport
 						LogDll.WriteErrorLog (" " + string.Format (ConstantsDll.One, e) + " in VC.TRF.004");
 					}
 				} else if (graph) {
-					if (dlgDM_000_IAN_002 ().GetAwaiter ().GetResult () != 0) {
+					if (GetGraphAccessToken ().GetAwaiter ().GetResult () != 0) {
 						RunOnMain (OnimapLogined);
 						RunOnMain (restore);
 						return;

@@ -9,7 +9,7 @@ namespace MacMBoxExport
 	{
 //====================================================================================================================
 		//Tab2 Pop-Ups
-		public void Tab2UIStatusUpdatePostOLMScan()
+		public void Tab2UIStatusUpdatePostScan()
 		{
 			try
 			{
@@ -454,7 +454,7 @@ namespace MacMBoxExport
 			}
 		}
 
-		public void ThreadInitializaion()
+		public void ThreadInitialization()
 		{
 			try
 			{
