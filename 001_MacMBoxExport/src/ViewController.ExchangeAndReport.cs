@@ -716,10 +716,10 @@ namespace MacMBoxExport
                 bool localPst = iExportType == 0;
 
                 Row("Separate PST per MBox",
-                    localPst ? (bSelectedChcekBox1Val ? "Selected" : "Not Selected") : "Not Applicable");
+                    localPst ? (bSeparatePst ? "Selected" : "Not Selected") : "Not Applicable");
                 Row("Split PST",
                     localPst
-                        ? (bSelectedChcekBox2Val ? "Selected - " + (CheckPST3?.TitleOfSelectedItem ?? string.Empty) : "Not Selected")
+                        ? (bSplitPst ? "Selected - " + (CheckPST3?.TitleOfSelectedItem ?? string.Empty) : "Not Selected")
                         : "Not Applicable");
                 Row("Create Single CSV File",
                     iExportType == 6 ? (bSingleCSV ? "Selected" : "Not Selected") : "Not Applicable");

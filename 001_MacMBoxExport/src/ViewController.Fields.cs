@@ -22,7 +22,7 @@ namespace MacMBoxExport
 		string Tab2StatusUpdateStr;
 		Node nodeTree;
 		List<string> inputList;
-		List<string> inputOSTFilesList;
+		List<string> inputMboxFilesList;
 		List<string> inputListFullDirPath;
 		List<int> inputListFinGTakeFlag;
 		List<string> inputListFinRoot;
@@ -68,15 +68,15 @@ namespace MacMBoxExport
 		bool _savingReportOpen;
 		string _failedCloudItemsRoot;
 		DateTime _failedCloudRunStarted;
-		bool bSelectedChcekBox1Val;
-		bool bSelectedChcekBox2Val;
+		bool bSeparatePst;
+		bool bSplitPst;
 		bool bSingleCSV;
 		bool bPdfAttMerge;
 		volatile bool _networkWatchRunning;
 		Thread _networkWatchThread;
 		bool exitFlag;
 		int SelectedNamingCon;
-		int iSelectedCheckBox3Val;
+		int iSplitSizeIndex;
 		int TBInstallFlag;
 	}
 }

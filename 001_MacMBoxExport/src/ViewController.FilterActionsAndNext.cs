@@ -856,10 +856,10 @@ namespace MacMBoxExport
                     // from a message of a previous run.
                     _gmailLastUploaded = null;
                     _gmailLastUploadedId = null;
-                    bSelectedChcekBox1Val = CheckPST1.State == NSCellStateValue.On;
-                    bSelectedChcekBox2Val = CheckPst2.State == NSCellStateValue.On;
+                    bSeparatePst = CheckPST1.State == NSCellStateValue.On;
+                    bSplitPst = CheckPst2.State == NSCellStateValue.On;
                     SelectedNamingCon = (int)PopupNameCon.IndexOfSelectedItem;
-                    iSelectedCheckBox3Val = (int)CheckPST3.IndexOfSelectedItem;
+                    iSplitSizeIndex = (int)CheckPST3.IndexOfSelectedItem;
                     // The split size is computed after the PST checkbox values are read.
                     PSTSplitSizeCalculation();
 

@@ -23,7 +23,7 @@ namespace MacMBoxExport
 			Tab4DataSourceObj = new Tab4TableDataSource ();
 			nodeTree = new Node { Name = "MBOX Files" };
 			inputList = new List<string> ();
-			inputOSTFilesList = new List<string> ();
+			inputMboxFilesList = new List<string> ();
 			inputListFullDirPath = new List<string> ();
 			inputListFinGTakeFlag = new List<int> ();
 			inputListFinRoot = new List<string> ();

@@ -22,7 +22,7 @@ namespace MacMBoxExport
 		{
 			// CheckPST3's items in order: 500 MB, 1 GB, 2 GB, 5 GB, 10 GB, 20 GB.
 			long[] sizesMB = { 500, 1024, 2048, 5120, 10240, 20480 };
-			lSplitSize = sizesMB [iSelectedCheckBox3Val] * 1024 * 1024;
+			lSplitSize = sizesMB [iSplitSizeIndex] * 1024 * 1024;
 		}
 
 		void ScheduleTab4ColumnResize ()
@@ -89,7 +89,7 @@ namespace MacMBoxExport
 			// Split PST: the next store, with the current MBOX's folder made again in it.
 			void SplitPst ()
 			{
-				if (bSelectedChcekBox1Val) {
+				if (bSeparatePst) {
 					int n = 0;
 					do
 						strDestFile = strPathCreate + "/" + name + "(" + ++n + ").pst";
@@ -144,7 +144,7 @@ namespace MacMBoxExport
 				}
 				string dir = label.Length == 0 ? strPathCreate : strPathCreate + "/" + label;
 				if (iExportType == 0) {
-					if (bSelectedChcekBox2Val && new FileInfo (strDestFile).Length >= lSplitSize)
+					if (bSplitPst && new FileInfo (strDestFile).Length >= lSplitSize)
 						SplitPst ();
 					FolderInfo labelFolder = folderInfo;
 					if (label.Length > 0)
@@ -264,17 +264,17 @@ namespace MacMBoxExport
 					} else if (iExportType == 0) {
 						// One PST for the run, or one per MBOX with Separate PST (its folder is the
 						// MBOX's); in the one PST each MBOX gets the folder <root>\<name>.
-						if (PSObj == null || bSelectedChcekBox1Val) {
-							if (bSelectedChcekBox1Val) {
+						if (PSObj == null || bSeparatePst) {
+							if (bSeparatePst) {
 								PSObj?.Dispose ();
 								Directory.CreateDirectory (strPathCreate);
 							}
-							if (!exporter.CreateExportStore (bSelectedChcekBox1Val, ref folderInfo, ref strDestFile, strDestFilePath, ref PSObj, strDateTime,
+							if (!exporter.CreateExportStore (bSeparatePst, ref folderInfo, ref strDestFile, strDestFilePath, ref PSObj, strDateTime,
 								strRoot, Path.GetDirectoryName (item), name, strPathCreate, name))
 								throw new IOException ("The PST file " + strDestFile + " could not be created.");
 							strPstBase = Path.ChangeExtension (strDestFile, null);
 						}
-						if (!bSelectedChcekBox1Val) {
+						if (!bSeparatePst) {
 							folderInfo = PSObj.RootFolder;
 							exporter.three (ref folderInfo, (strRoot + "/" + name).Replace ('/', ConstantsDll.backSlash));
 						}

@@ -33,7 +33,7 @@ namespace MacMBoxExport
                 nodeTree.NodeList.Clear();
                 nodeTree.State = 2;
                 
-                inputOSTFilesList.Clear() ;
+                inputMboxFilesList.Clear() ;
                 inputListFullDirPath.Clear();
                 inputListFinRoot.Clear();
                 inputListFinFlag.Clear();
@@ -305,7 +305,7 @@ namespace MacMBoxExport
                                 // root node.
                                 root.Parent = root2;
                                 root2.NodeList.Add(root);
-                                inputOSTFilesList.Add(taskitem);
+                                inputMboxFilesList.Add(taskitem);
 
                                 BeginInvokeOnMainThread(() =>
                                     {
@@ -438,7 +438,7 @@ namespace MacMBoxExport
                                                                         LogDll.WriteErrorLog(" Memory allocation error in VC.FDFT2.007");
                                                                         return 1;
                                                                     }
-                                                                    inputOSTFilesList.Add(taskitem);
+                                                                    inputMboxFilesList.Add(taskitem);
                                                                     root4.State = 2;
                                                                     root4.Parent = root;
                                                                     root.NodeList.Add(root4);
@@ -480,7 +480,7 @@ namespace MacMBoxExport
                                                                     LogDll.WriteErrorLog(" Memory allocation error in VC.FDFT2.008");
                                                                     return 1;
                                                                 }
-                                                                inputOSTFilesList.Add(taskitem);
+                                                                inputMboxFilesList.Add(taskitem);
                                                                 root4.State = 2;
                                                                 root4.Parent = root;
                                                                 root.NodeList.Add(root4);
@@ -595,7 +595,7 @@ namespace MacMBoxExport
                         root1.State = 2;
                         root1.Parent = nodeTree;
                         nodeTree.NodeList.Add(root1);
-                        inputOSTFilesList.Add(changeStr);
+                        inputMboxFilesList.Add(changeStr);
                         BeginInvokeOnMainThread(() =>
                             {
                                 RefreshTab2();
@@ -702,7 +702,7 @@ namespace MacMBoxExport
                                                                 LogDll.WriteErrorLog(" Memory allocation error in VC.FDFT2.007");
                                                                 return 1;
                                                             }
-                                                            inputOSTFilesList.Add(changeStr);
+                                                            inputMboxFilesList.Add(changeStr);
                                                             root4.State = 2;
                                                             root4.Parent = root1;
                                                             root1.NodeList.Add(root4);
@@ -741,7 +741,7 @@ namespace MacMBoxExport
                                                             LogDll.WriteErrorLog(" Memory allocation error in VC.FDFT2.008");
                                                             return 1;
                                                         }
-                                                        inputOSTFilesList.Add(changeStr);
+                                                        inputMboxFilesList.Add(changeStr);
                                                         root4.State = 2;
                                                         root4.Parent = root1;
                                                         root1.NodeList.Add(root4);
@@ -799,7 +799,7 @@ namespace MacMBoxExport
                 }
                 // Return code 2 tells the caller that nothing usable was found, as distinct from
                 // an error.
-                if (inputOSTFilesList.Count == 0)
+                if (inputMboxFilesList.Count == 0)
                 {
                     return 2;
                 }
@@ -969,7 +969,7 @@ namespace MacMBoxExport
                 }
                 // The label path itself, not the mailbox path, is added to the input list for each
                 // leaf label node.
-                inputOSTFilesList.Add(item);
+                inputMboxFilesList.Add(item);
                 root3.State = 2;
                 root3.Parent = root1;
                 root1.NodeList.Add(root3);

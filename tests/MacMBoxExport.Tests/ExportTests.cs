@@ -163,11 +163,11 @@ namespace MacMBoxExport.Tests
         {
             string[] inputs = Inputs(out string dir);
             // Split at the first byte, so every message after a store's first starts the next one.
-            Export(0, dir, inputs, out ViewController vc, ("bSelectedChcekBox1Val", separate), ("bSelectedChcekBox2Val", split), ("lSplitSize", 1L));
+            Export(0, dir, inputs, out ViewController vc, ("bSeparatePst", separate), ("bSplitPst", split), ("lSplitSize", 1L));
             Assert.Equal(psts.Split('|'), Psts(Path.Combine(dir, "out")));
             foreach (var (choice, bytes) in new[] { (0, 500L << 20), (1, 1L << 30), (5, 20L << 30) })
             {
-                typeof(ViewController).GetField("iSelectedCheckBox3Val", Private).SetValue(vc, choice);
+                typeof(ViewController).GetField("iSplitSizeIndex", Private).SetValue(vc, choice);
                 Call(vc, "PSTSplitSizeCalculation");
                 Assert.Equal(bytes, AppHarness.Get<long>(vc, "lSplitSize"));
             }
