@@ -193,8 +193,8 @@ namespace MacMBoxExport
 			{
 				try {
 					NSWorkspace.SharedWorkspace.OpenUrl(new Foundation.NSUrl(url));
-				} catch (Exception requiredString) {
-					Log.WriteErrorLog(" " + requiredString.ToString() + " in AUCD.001");
+				} catch (Exception ex) {
+					Log.WriteErrorLog(" " + ex.ToString() + " in AUCD.001");
 				}
 			};
 			return button;

@@ -25,11 +25,11 @@ namespace MacMBoxExport
                 // Each call opens, writes one line and closes, so nothing stays open between
                 // calls.
                 string logFilePath = folderPath + "/" + PRODUCTROOTDIR + "/" + PRODUCTNAMEDIR + "" + "/SavingLog.txt";
-                System.IO.Stream LogFilePath = new System.IO.FileStream(logFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
-                var sw = new System.IO.StreamWriter(LogFilePath);
+                System.IO.Stream logStream = new System.IO.FileStream(logFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
+                var sw = new System.IO.StreamWriter(logStream);
                 sw.WriteLine(strMessage);
                 sw.Close();
-                LogFilePath.Close();
+                logStream.Close();
                 return true;
             }
             catch (Exception ex)
@@ -45,11 +45,11 @@ namespace MacMBoxExport
 
                 string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 string logFilePath = folderPath + "/" + PRODUCTROOTDIR + "/" + PRODUCTNAMEDIR + "" + "/FailedLog.txt";
-                System.IO.Stream LogFilePath = new System.IO.FileStream(logFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
-                var sw = new System.IO.StreamWriter(LogFilePath);
+                System.IO.Stream logStream = new System.IO.FileStream(logFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
+                var sw = new System.IO.StreamWriter(logStream);
                 sw.WriteLine(strMessage);
                 sw.Close();
-                LogFilePath.Close();
+                logStream.Close();
                 return true;
             }
             catch (Exception ex)
@@ -65,12 +65,12 @@ namespace MacMBoxExport
 
                 string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 string logFilePath = folderPath + "/" + PRODUCTROOTDIR + "/" + PRODUCTNAMEDIR + "" + "/"+PRODUCTNAMEDIR+"ErrorLog.txt";
-                System.IO.Stream LogFilePath = new System.IO.FileStream(logFilePath,System.IO.FileMode.Append, System.IO.FileAccess.Write);
-                var sw = new System.IO.StreamWriter(LogFilePath);
+                System.IO.Stream logStream = new System.IO.FileStream(logFilePath,System.IO.FileMode.Append, System.IO.FileAccess.Write);
+                var sw = new System.IO.StreamWriter(logStream);
                 // Only the error log prefixes each line with the local date and time.
                 sw.WriteLine(DateTime.Now.ToString()+" "+strMessage);
                 sw.Close();
-                LogFilePath.Close();
+                logStream.Close();
                 return true;
             }
             catch (Exception ex)

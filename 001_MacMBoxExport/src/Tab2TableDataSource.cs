@@ -5,11 +5,11 @@ using AppKit;
 namespace MacMBoxExport
 {
     /// <summary>
-    /// Outline source with a single root, tdsNode. A null item means the top level.
+    /// Outline source with a single root, rootNode. A null item means the top level.
     /// </summary>
     public class Tab2TableDataSource : NSOutlineViewDataSource
     {
-        protected Node tdsNode;
+        protected Node rootNode;
 
         public Tab2TableDataSource()
         {
@@ -17,9 +17,9 @@ namespace MacMBoxExport
         }
 
 
-        public Tab2TableDataSource(Node tmpNode)
+        public Tab2TableDataSource(Node root)
         {
-            tdsNode = tmpNode;
+            rootNode = root;
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace MacMBoxExport
                 }
                 else
                 {
-                    return tdsNode.HasChildren;
+                    return rootNode.HasChildren;
                 }
             }
             catch (Exception ex)
@@ -97,7 +97,7 @@ namespace MacMBoxExport
             {
                 if (item == null)
                 {
-                    nsoRet = (NSString)tdsNode.Name;
+                    nsoRet = (NSString)rootNode.Name;
                 }
                 else if (item is Node vNodeItem)
                 {
@@ -112,7 +112,7 @@ namespace MacMBoxExport
             {
                 string strExp = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + strExp + " in T2TDS.GetObjectValue");
-                nsoRet = (NSString)tdsNode.Name;
+                nsoRet = (NSString)rootNode.Name;
             }
             return nsoRet;
         }
@@ -128,7 +128,7 @@ namespace MacMBoxExport
             {
                 if (item == null)
                 {
-                    nsoRet = tdsNode;
+                    nsoRet = rootNode;
                 }
                 else
                 {
@@ -140,7 +140,7 @@ namespace MacMBoxExport
             {
                 string strExp = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + strExp + " in T2TDS.GetChild");
-                nsoRet = tdsNode;
+                nsoRet = rootNode;
             }
             return nsoRet;
         }

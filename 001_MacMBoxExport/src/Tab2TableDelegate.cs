@@ -271,11 +271,11 @@ namespace MacMBoxExport
 
                 string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 string logFilePath = folderPath+"/DirInfo.txt";
-                System.IO.Stream LogFilePath = new System.IO.FileStream(logFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
-                var sw = new System.IO.StreamWriter(LogFilePath);
+                System.IO.Stream logStream = new System.IO.FileStream(logFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
+                var sw = new System.IO.StreamWriter(logStream);
                 sw.WriteLine(strMessage);
                 sw.Close();
-                LogFilePath.Close();
+                logStream.Close();
                 return true;
             }
             catch (Exception ex)

@@ -16,16 +16,16 @@ namespace MacMBoxExport
 
         public string ThirdColumn { get; set; } = "";
 
-        public string ForthColumn { get; set; } = "";
+        public string FourthColumn { get; set; } = "";
 
         public Tab4Table() { }
 
-        public Tab4Table(string FirstColumn, string SecondColumn, string ThirdColumn, string ForthColumn)
+        public Tab4Table(string FirstColumn, string SecondColumn, string ThirdColumn, string FourthColumn)
         {
             this.FirstColumn = FirstColumn;
             this.SecondColumn = SecondColumn;
             this.ThirdColumn = ThirdColumn;
-            this.ForthColumn = ForthColumn;
+            this.FourthColumn = FourthColumn;
         }
 
 

@@ -53,7 +53,7 @@ namespace MacMBoxExport
                     cellView.StringValue = DataSource.Tab4TableList[(int)row].ThirdColumn;
                     break;
                 case "Status":
-                    cellView.StringValue = DataSource.Tab4TableList[(int)row].ForthColumn;
+                    cellView.StringValue = DataSource.Tab4TableList[(int)row].FourthColumn;
                     break;
             }
             return cellView;

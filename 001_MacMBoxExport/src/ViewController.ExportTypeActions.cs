@@ -288,13 +288,13 @@ namespace MacMBoxExport
 				// every type, including account types whose destination box is hidden.
 				if (PopupExportType.SelectedItem.Title == ConstantsDll.ThreeFive || PopupExportType.SelectedItem.Title == ConstantsDll.EIGHT07) {
 
-					string ThndbirdPath = Constants.class1Obj.FindThunderbirdPath(ref TBInstallFlag);
+					string thunderbirdPath = Constants.class1Obj.FindThunderbirdPath(ref TBInstallFlag);
 
 					// The lookup reports failure by returning the literal "Not Found" rather than
 					// null. The comparison has to match that text exactly.
-					if (ThndbirdPath != "Not Found") {
-						strDestFilePathTab3 = ThndbirdPath;
-						DestPathField.StringValue = ThndbirdPath;
+					if (thunderbirdPath != "Not Found") {
+						strDestFilePathTab3 = thunderbirdPath;
+						DestPathField.StringValue = thunderbirdPath;
 						Tab3Box2THelp.Hidden = true;
 					} else {
 						// TBInstallFlag is forced to 1 on failure, whatever the lookup wrote
@@ -322,8 +322,8 @@ namespace MacMBoxExport
 					PDFAtt.Hidden = false;
 					PDFAttLabel.Hidden = false;
 				}
-			} catch (Exception ex41) {
-				string strExMessage = string.Format(ConstantsDll.One, ex41);
+			} catch (Exception ex) {
+				string strExMessage = string.Format(ConstantsDll.One, ex);
 				LogDll.WriteErrorLog(" " + strExMessage + " in VC.PUETC.001 ");
 			}
 		}

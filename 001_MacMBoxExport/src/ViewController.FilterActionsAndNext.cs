@@ -178,10 +178,10 @@ namespace MacMBoxExport
             // title, so the argument is a position in the day popup.
             if (EMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN)
             {
-                int Tempear = int.Parse(EYear.SelectedItem.Title);
+                int iYear = int.Parse(EYear.SelectedItem.Title);
                 // A year divisible by 400 always counts as leap here. Otherwise it must be
                 // divisible by 4 and not by ONHUDL.
-                if (((Tempear % 4 == 0) && (Tempear % ConstantsDll.ONHUDL != 0)) || (Tempear % 400 == 0))
+                if (((iYear % 4 == 0) && (iYear % ConstantsDll.ONHUDL != 0)) || (iYear % 400 == 0))
                 {
                     if (int.Parse(EDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
                     {
@@ -227,8 +227,8 @@ namespace MacMBoxExport
             // that no longer exists. The 30-day checks run only when the first month test fails.
             if (EMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN)
             {
-                int Tempear = int.Parse(EYear.SelectedItem.Title);
-                if (((Tempear % 4 == 0) && (Tempear % ConstantsDll.ONHUDL != 0)) || (Tempear % 400 == 0))
+                int iYear = int.Parse(EYear.SelectedItem.Title);
+                if (((iYear % 4 == 0) && (iYear % ConstantsDll.ONHUDL != 0)) || (iYear % 400 == 0))
                 {
                     if (int.Parse(EDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
                     {
@@ -275,9 +275,9 @@ namespace MacMBoxExport
             // throws. The exception is logged and the selection is left unchanged.
             try
             {
-                int Tempear = int.Parse(EYear.SelectedItem.Title);
-                if (((Tempear % ConstantsDll.FODL == 0) && (Tempear % ConstantsDll.ONHUDL != 0)) ||
-                (Tempear % 400 == 0))
+                int iYear = int.Parse(EYear.SelectedItem.Title);
+                if (((iYear % ConstantsDll.FODL == 0) && (iYear % ConstantsDll.ONHUDL != 0)) ||
+                (iYear % 400 == 0))
                 {
                     if (EMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN &&
                     int.Parse(EDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
@@ -288,10 +288,10 @@ namespace MacMBoxExport
                         {
                             EDate.SelectItem(ConstantsDll.TWEIDL);
                         }
-                        catch (Exception el)
+                        catch (Exception ex)
                         {
-                            string sd = string.Format(ConstantsDll.One, el);
-                            LogDll.WriteErrorLog(" " + sd + " in EC01");
+                            string msg = string.Format(ConstantsDll.One, ex);
+                            LogDll.WriteErrorLog(" " + msg + " in EC01");
                         }
                     }
                 }
@@ -303,12 +303,12 @@ namespace MacMBoxExport
                         EDate.SelectItem(27);
                     }
                 }
-                DateTime.IsLeapYear(Tempear);
+                DateTime.IsLeapYear(iYear);
             }
             catch (Exception e)
             {
-                string at = string.Format(ConstantsDll.One, e);
-                LogDll.WriteErrorLog(" " + at + " in EC13");
+                string msg = string.Format(ConstantsDll.One, e);
+                LogDll.WriteErrorLog(" " + msg + " in EC13");
             }
         }
 
@@ -323,8 +323,8 @@ namespace MacMBoxExport
             }
             catch (Exception e)
             {
-                string bb = String.Format("{0} exception caught", e);
-                Log.WriteErrorLog(" " + bb + " in HelpButtonClick func");
+                string msg = String.Format("{0} exception caught", e);
+                Log.WriteErrorLog(" " + msg + " in HelpButtonClick func");
             }
         }
 

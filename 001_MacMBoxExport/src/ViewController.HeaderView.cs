@@ -211,18 +211,18 @@ namespace MacMBoxExport
             int iRet = 1;
             try
             {
-                AccessParameters params1 = new AccessParameters();
-                params1.TenantId = DT;
-                params1.ClientId = DC;
-                params1.ClientSecret = TC;
-                params1.UserId = "";
+                AccessParameters parameters = new AccessParameters();
+                parameters.TenantId = DT;
+                parameters.ClientId = DC;
+                parameters.ClientSecret = TC;
+                parameters.UserId = "";
                 // iAsyncThreadRet is 0 while this runs and is set to 1 in finally, even on the
                 // early return below.
                 ConstantsDll.iAsyncThreadRet = 0;
                 // Cleared first so a result left from an earlier call can't count as success.
                 resultTar = null;
-                tokenProviderTar = new GraphTokenProviderTar(params1);
-                clientTar = GraphClient.GetClient(tokenProviderTar, params1.TenantId);
+                tokenProviderTar = new GraphTokenProviderTar(parameters);
+                clientTar = GraphClient.GetClient(tokenProviderTar, parameters.TenantId);
                 try
                 {
                     // A failed token request is logged and swallowed; the outcome is decided by

@@ -131,10 +131,10 @@ namespace MacMBoxExport
 		{
             try
             {
-                var idx2 = Tab1Table.SelectedRows;
+                var selectedRows = Tab1Table.SelectedRows;
                 // With no selected rows there is nothing to remove, so the user is warned and the
                 // lists are left as they are.
-                if(idx2.Count == 0)
+                if(selectedRows.Count == 0)
                 {
                     var alert = new NSAlert
                     {
@@ -151,7 +151,7 @@ namespace MacMBoxExport
                 // up by one, so count, the number already removed, is subtracted. For example,
                 // with rows 2 and 5 selected, row 2 is removed first and the old row 5 is then at
                 // index 4.
-                foreach(var idx in idx2)
+                foreach(var idx in selectedRows)
                 {
                     // The same adjusted index is used on both lists, which only holds while they
                     // stay index-aligned.

@@ -214,18 +214,18 @@ namespace MacMBoxExport
 							StopButton.Cell.BackgroundColor = NSColor.FromRgb(24, 91, 215);
 						}
 						if (ConstantsDll.PRODUCTROOTDIR == ConstantsDll.TenOne) { StopButton.Cell.BackgroundColor = NSColor.FromRgb(88, 156, 241); }
-						var title1 = NSColor.White;
+						var titleColor = NSColor.White;
 						// The attributed title is built from the title that was just set, so the
 						// title must be assigned before this point.
 						var range = new NSRange(0, StopButton.Cell.Title.Length);
 						var buttonTitle = new NSMutableAttributedString(StopButton.Cell.Title);
-						buttonTitle.AddAttribute(NSStringAttributeKey.ForegroundColor, title1, range);
+						buttonTitle.AddAttribute(NSStringAttributeKey.ForegroundColor, titleColor, range);
 						StopButton.Cell.AttributedTitle = buttonTitle;
 					}
 					catch (Exception ex)
 					{
-						string straa = string.Format(ConstantsDll.One, ex);
-                        LogDll.WriteErrorLog(" " + straa + " in VC.OEC.001");
+						string strRes = string.Format(ConstantsDll.One, ex);
+                        LogDll.WriteErrorLog(" " + strRes + " in VC.OEC.001");
 					}
 				}
 				Tab4ProgressBar.DoubleValue = 100d;
@@ -240,10 +240,10 @@ namespace MacMBoxExport
 				{
 					strFinalPath = strDestFilePath;
 				}
-				NSAlert ab;
+				NSAlert alert;
 				if (StopFlag)
 				{
-					ab = new NSAlert()
+					alert = new NSAlert()
 					{
 						AlertStyle = NSAlertStyle.Informational,
 						InformativeText = ConstantsDll.SixFour + strFinalPath,
@@ -253,7 +253,7 @@ namespace MacMBoxExport
 				}
 				else
 				{
-					ab = new NSAlert()
+					alert = new NSAlert()
 					{
 						
 						AlertStyle = NSAlertStyle.Informational,
@@ -262,11 +262,11 @@ namespace MacMBoxExport
 						MessageText = ConstantsDll.SixSeven,
 					};
 				}
-				ab.AddButton("Ok");
-				ab.AddButton("Cancel");
+				alert.AddButton("Ok");
+				alert.AddButton("Cancel");
 				// RunModal blocks until the user picks a button. The return value 1000 is
 				// NSAlertFirstButtonReturn, which is the first button added, "Ok".
-				var res1 = ab.RunModal();
+				var response = alert.RunModal();
                 // For this product type a second informational alert follows the first one. This
                 // happens whichever button was chosen.
                 if (strProductType == ConstantsDll.Three)
@@ -283,7 +283,7 @@ namespace MacMBoxExport
 				}
 				// "Ok" opens the log folder under Desktop/PRODUCTROOTDIR/PRODUCTNAMEDIR. "Cancel"
 				// skips only this step.
-				if (res1 == 1000)
+				if (response == 1000)
 				{
                     string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
                     folderPath = folderPath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.FourNine;
@@ -298,8 +298,8 @@ namespace MacMBoxExport
 			}
 			catch (Exception ex)
 			{
-				string straa = string.Format(ConstantsDll.One, ex);
-                LogDll.WriteErrorLog(" " + straa + " in VC.OEC.002");
+				string strRes = string.Format(ConstantsDll.One, ex);
+                LogDll.WriteErrorLog(" " + strRes + " in VC.OEC.002");
 			}
 		}
 
@@ -326,16 +326,16 @@ namespace MacMBoxExport
 							StopButton.Cell.BackgroundColor = NSColor.FromRgb(24, 91, 215);
 						}
 						if (ConstantsDll.PRODUCTROOTDIR == ConstantsDll.TenOne) { StopButton.Cell.BackgroundColor = NSColor.FromRgb(88, 156, 241); }
-						var title1 = NSColor.White;
+						var titleColor = NSColor.White;
 						var range = new NSRange(0, StopButton.Cell.Title.Length);
 						var buttonTitle = new NSMutableAttributedString(StopButton.Cell.Title);
-						buttonTitle.AddAttribute(NSStringAttributeKey.ForegroundColor, title1, range);
+						buttonTitle.AddAttribute(NSStringAttributeKey.ForegroundColor, titleColor, range);
 						StopButton.Cell.AttributedTitle = buttonTitle;
 					}
 					catch (Exception ex)
 					{
-						string straa = string.Format(ConstantsDll.One, ex);
-                        LogDll.WriteErrorLog(" " + straa + " in VC.OECICOE.01010140");
+						string strRes = string.Format(ConstantsDll.One, ex);
+                        LogDll.WriteErrorLog(" " + strRes + " in VC.OECICOE.01010140");
 					}
 				}
 				Tab4ProgressBar.DoubleValue = 100d;
@@ -360,7 +360,7 @@ namespace MacMBoxExport
 				};
 				complete.AddButton("Ok");
 				complete.AddButton("Cancel");
-				var res1 = complete.RunModal();
+				var response = complete.RunModal();
                 if (strProductType == ConstantsDll.Three)
 				{
 					var complete1 = new NSAlert()
@@ -373,7 +373,7 @@ namespace MacMBoxExport
 					};
 					complete1.RunModal();
 				}
-				if (res1 == 1000)
+				if (response == 1000)
 				{
                     string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
                     folderPath = folderPath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.FourNine;
@@ -392,8 +392,8 @@ namespace MacMBoxExport
 			}
 			catch (Exception ex)
 			{
-				string straa = string.Format(ConstantsDll.One, ex);
-                LogDll.WriteErrorLog(" " + straa + " in VC.OECICOE.002");
+				string strRes = string.Format(ConstantsDll.One, ex);
+                LogDll.WriteErrorLog(" " + strRes + " in VC.OECICOE.002");
 			}
 
 		}
