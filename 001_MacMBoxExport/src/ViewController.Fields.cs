@@ -8,7 +8,7 @@ using Aspose.Email.Clients.Imap;
 
 namespace MacMBoxExport
 {
-	// The state of the main window that the other ViewController files share (GAPS.md B1 ii).
+	// The state of the main window that the other ViewController files share.
 	public partial class ViewController : NSViewController
 	{
 		// Exchange has no code among GetExportTypeString's named 0..18; it takes the next one.

@@ -6,8 +6,7 @@ using CoreGraphics;
 
 namespace MacMBoxExport
 {
-	// The main window's start: constructor, view life cycle and window title. The methods at the
-	// end are written by the issues of their jobs (shared/JOBS.md).
+	// The main window's start: constructor, view life cycle and window title.
 	public partial class ViewController : NSViewController
 	{
 		// Called when created from unmanaged code

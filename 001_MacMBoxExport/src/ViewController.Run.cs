@@ -11,8 +11,8 @@ using Aspose.Email.Storage.Pst;
 
 namespace MacMBoxExport
 {
-	// The export run started by Export on Tab31 (shared/JOBS.md "ThreadRunFunc"), the PST split
-	// size it uses and the Tab4 column resize scheduled before it.
+	// The export run started by Export on Tab31 (ThreadRunFunc), the PST split size it uses and
+	// the Tab4 column resize scheduled before it.
 	public partial class ViewController : NSViewController
 	{
 		// The size in bytes at which Split PST starts the next PST file.
@@ -129,7 +129,7 @@ namespace MacMBoxExport
 							saved = exporter.twoone (ref imapClient, folder);
 						}
 					} else if (graph) {
-						// The Graph calls throw what the service refused (ME.4): a failed save like any other.
+						// The Graph calls throw what the service refused: a failed save like any other.
 						try {
 							saved = GraphSaveWithNetworkRetry (msg, MboxFolderMapping.MapToDefault (name, out _) == DefaultMailFolder.Drafts, folder) != null;
 						} catch (Exception e) {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MacMBoxExport.Tests
 {
-    // The Exchange (EWS) upload (issue 12) through ThreadRunFunc, against the EWS stand-in of
+    // The Exchange (EWS) upload through ThreadRunFunc, against the EWS stand-in of
     // stubs/CloudServices, read back from its store: <CLOUD_SERVICES_DIR>/store/exchange/<mailbox>/<folders>.
     public class ExchangeTests
     {

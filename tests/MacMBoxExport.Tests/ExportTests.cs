@@ -11,7 +11,7 @@ using Xunit;
 
 namespace MacMBoxExport.Tests
 {
-    // The export run (issue 5): ThreadRunFunc for PST and the file formats, naming, the PST options,
+    // The export run: ThreadRunFunc for PST and the file formats, naming, the PST options,
     // stop, a failing message, the progress table and the report.
     public class ExportTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MacMBoxExport.Tests
 {
-    // The filters of Tab31 (issue 9): GetTab31Filters from the window, the inputs they drop
+    // The filters of Tab31: GetTab31Filters from the window, the inputs they drop
     // before the run and MboxMessageFilter's rules per message.
     public class FilterTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MacMBoxExport.Tests
 {
-    // The Gmail upload with Google sign-in (issue 13): type 7 with the OAuth box on, signed in through
+    // The Gmail upload with Google sign-in: type 7 with the OAuth box on, signed in through
     // Google.Apis.Auth at the sign-in stand-in (the opener as the browser), read back from the Gmail
     // stand-in's store.
     public class GmailTests

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MacMBoxExport.Tests
 {
-    // The Graph uploads (issue 11): Office 365, Outlook.com and Hotmail through ThreadRunFunc, signed in
+    // The Graph uploads: Office 365, Outlook.com and Hotmail through ThreadRunFunc, signed in
     // through MSAL at the sign-in stand-in (the opener as the browser), read back from the Graph
     // stand-in's store.
     public class GraphTests

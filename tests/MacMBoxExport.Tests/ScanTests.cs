@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MacMBoxExport.Tests
 {
-    // Inputs on Tab1, the scan into the tree on Tab2, stopping it and picking mailboxes (issue 4).
+    // Inputs on Tab1, the scan into the tree on Tab2, stopping it and picking mailboxes.
     public class ScanTests
     {
         static string NewDir() => Path.Combine(Path.GetTempPath(), "mbx-scan-" + Path.GetRandomFileName());

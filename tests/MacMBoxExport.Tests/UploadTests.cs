@@ -10,7 +10,7 @@ using Xunit;
 
 namespace MacMBoxExport.Tests
 {
-    // Uploads (issue 10): IMAP, Gmail by IMAP and Yahoo into the dovecot server .ci/imap-server starts
+    // Uploads: IMAP, Gmail by IMAP and Yahoo into the dovecot server .ci/imap-server starts
     // (its settings come in the environment), with the internet check probing a server of the tests
     // while they run.
     public class UploadTests : IDisposable
