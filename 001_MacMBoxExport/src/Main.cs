@@ -49,7 +49,7 @@ namespace MacMBoxExport
 				alert.BeginSheet(window, response => {
 					// Buttons map in add order, so Second is "Exit"; "No" or dismissal leaves the
 					// app running.
-					if ((int)response == (int)NSAlertButtonReturn.Second)
+					if (response == (int)NSAlertButtonReturn.Second)
 					{
 						// Set before Terminate so the re-entrant ApplicationShouldTerminate
 						// returns Now instead of showing the alert again.

@@ -65,14 +65,13 @@ namespace MacMBoxExport
         {
             try
             {
-                int iState = state;
                 int iRet = 0;
 
                 if (node.HasChildren == true)
                 {
                     foreach (Node x in node.leaf)
                     {
-                        if (iState != x.State)
+                        if (state != x.State)
                         {
                             iRet = 1;
                             break;
@@ -152,7 +151,6 @@ namespace MacMBoxExport
                 {
                     cb.Activated += (sender, e) =>
                     {
-                        NSButton vButton = (NSButton)sender;
                         // Checked becomes unchecked and unchecked becomes checked. Mixed or
                         // unknown becomes unchecked.
                         if (NodeObj.State == 1)
@@ -217,12 +215,11 @@ namespace MacMBoxExport
         {
             try
             {
-                NSCellStateValue vState = checkbox.State;
-                switch ((int)vState)
+                switch (checkbox.State)
                 {
-                    case (int)NSCellStateValue.On: return 2;
-                    case (int)NSCellStateValue.Off: return 1;
-                    case (int)NSCellStateValue.Mixed: return 3;
+                    case NSCellStateValue.On: return 2;
+                    case NSCellStateValue.Off: return 1;
+                    case NSCellStateValue.Mixed: return 3;
                     default:
                         return 1;
                 }

@@ -423,7 +423,7 @@ namespace MacMBoxExport
 
                 // 1000 is NSAlertFirstButtonReturn, meaning the first button, Continue. Any other
                 // response, including Cancel, counts as cancel.
-                if (response != (nint)1000)
+                if (response != 1000)
                 {
                     return null;
                 }
@@ -929,7 +929,7 @@ namespace MacMBoxExport
                     using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(4) })
                     using (var request = new HttpRequestMessage(HttpMethod.Head, url))
                     {
-                        var response = client.SendAsync(request).GetAwaiter().GetResult();
+                        client.SendAsync(request).GetAwaiter().GetResult();
                         return true;
                     }
                 }

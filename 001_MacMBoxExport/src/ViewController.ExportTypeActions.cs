@@ -493,19 +493,17 @@ namespace MacMBoxExport
 					} else {
 						// For months other than February the current selection is selected again,
 						// so the day is unchanged.
-						nint a = SDate.IndexOfSelectedItem;
-						SDate.SelectItem(a);
+						SDate.SelectItem(SDate.IndexOfSelectedItem);
 					}
 				} else {
 					if (SMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN) {
 						if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWEIDL)
 							SDate.SelectItem(27);
 					} else {
-						nint a = SDate.IndexOfSelectedItem;
-						SDate.SelectItem(a);
+						SDate.SelectItem(SDate.IndexOfSelectedItem);
 					}
 				}
-				bool bl = DateTime.IsLeapYear(iYear);
+				DateTime.IsLeapYear(iYear);
 			} catch (Exception ex) {
 				string strMessage = string.Format(ConstantsDll.One, ex);
 				LogDll.WriteErrorLog(" " + strMessage + " in SYC01");

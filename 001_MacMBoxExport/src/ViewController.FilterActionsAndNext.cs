@@ -476,7 +476,7 @@ namespace MacMBoxExport
                                 NSMutableAttributedString attr =
                                     new NSMutableAttributedString(NextButton.Cell.Title);
                                 attr.AddAttribute(NSStringAttributeKey.ForegroundColor,
-                                    customfontcolor, (NSRange)range);
+                                    customfontcolor, range);
                                 NextButton.Cell.AttributedTitle = attr;
                             }
                             catch (Exception e)
@@ -808,7 +808,7 @@ namespace MacMBoxExport
                             NSMutableAttributedString attr =
                                 new NSMutableAttributedString(StopButton.Cell.Title);
                             attr.AddAttribute(NSStringAttributeKey.ForegroundColor,
-                                customfontcolor, (NSRange)range);
+                                customfontcolor, range);
                             StopButton.Cell.AttributedTitle = attr;
                         }
                         catch (Exception e)
@@ -831,7 +831,7 @@ namespace MacMBoxExport
                     // Each input item gets an equal share of 100. For example, 4 items give 25
                     // each. This is floating-point division, so an empty list gives infinity
                     // instead of an exception.
-                    ConstantsDll.ProgressValue = (double)(100.0 / ConstantsDll.inputListFin.Count);
+                    ConstantsDll.ProgressValue = 100.0 / ConstantsDll.inputListFin.Count;
 
                     try
                     {

@@ -36,8 +36,7 @@ namespace MacMBoxExport
                         // and a file with the same path are kept apart. The duplicate check below
                         // compares against this suffixed key, not the bare path.
                         strFile = strFile + "_D";
-                        var iFlag = FindFileInInputList(strFile);
-                        if(iFlag == false)
+                        if(FindFileInInputList(strFile) == false)
                         {
                             // inputList and Tab1TableList are appended together so that index i in
                             // one matches row i in the other. Tab1RemoveClick removes by the same

@@ -21,7 +21,6 @@ namespace MacMBoxExport
         {
             long nodeNo = 0;
             long nodeNo1 = 0;
-            long nodeNo2 = 0;
             string folder1, search1;
             long store_index = 0;
             Node root11 = null;
@@ -44,7 +43,6 @@ namespace MacMBoxExport
                 // child points back at it.
                 nodeNo = 102;
                 nodeNo1 = 101;
-                nodeNo2 = 0;
                 foreach (var changeStr in inputList)
                 {
                     // Tab2StopFlag is checked at each level (entry, file, message) so that a stop
@@ -60,10 +58,9 @@ namespace MacMBoxExport
                     if (changeStr.EndsWith("_D", StringComparison.Ordinal))
                     {
 
-                        int subname = changeStr.Length;
                         // Drops the two-character "_D" marker to get the real folder path. For
                         // example, "/Users/x/Mail_D" becomes "/Users/x/Mail".
-                        folder1 = (changeStr.Remove(subname - 2));
+                        folder1 = changeStr.Remove(changeStr.Length - 2);
                         search1 = "*.*";
                         // EnumerateFiles is lazy, so it reads directories only as the loop below
                         // advances. Files that appear or vanish during the scan may or may not be
@@ -220,15 +217,6 @@ namespace MacMBoxExport
                                 }
                                 string nameStr = "";
                                 string rootDir = "";
-                                int length2;
-                                if (directFlag == true)
-                                {
-                                    length2 = inputStr.Length;
-                                }
-                                else
-                                {
-                                    length2 = taskitem.Length;
-                                }
                                 // Removes one trailing slash so that LastIndexOf finds the
                                 // folder's last real segment. For example, "/a/Mail/" yields
                                 // rootDir "Mail".
@@ -242,20 +230,16 @@ namespace MacMBoxExport
 
                                 if (nameStart1 != -1)
                                 {
-                                    int length;
-                                    length = previousFolder1.Length;
                                     rootDir = previousFolder1.Substring(nameStart1 + 1);
                                 }
 
                                 if (directFlag == true)
                                 {
                                     nameStart1 = inputStr.LastIndexOf("/", StringComparison.Ordinal);
-                                    length2 = inputStr.Length;
                                 }
                                 else
                                 {
                                     nameStart1 = taskitem.LastIndexOf("/", StringComparison.Ordinal);
-                                    length2 = taskitem.Length;
                                 }
 
                                 if (nameStart1 != -1)
@@ -274,8 +258,6 @@ namespace MacMBoxExport
                                     // position in the picked folder's path, which the file's path
                                     // starts with.
                                     int start2 = previousFolder1.Length - rootDir.Length;
-                                    int length;
-                                    length = nameStr.Length;
                                     nameStr = nameStr.Substring(start2);
                                 }
 
@@ -317,7 +299,6 @@ namespace MacMBoxExport
                                 // another file still gets its own folder node under that file.
                                 defaultFolderDuplicateCheck.Clear();
                                 using FileStream inStream = new FileStream(taskitem, FileMode.Open, FileAccess.Read);
-                                BinaryReader binaryreader = new BinaryReader(inStream);
 
 
                                 /*Step 1 Just initialize the object*/
@@ -564,15 +545,12 @@ namespace MacMBoxExport
                         // nameStr becomes only the name of the file's parent directory. For
                         // example, "/a/Mail/Inbox.mbox" gives "Mail".
                         int nameStart = changeStr.LastIndexOf("/", StringComparison.Ordinal);
-                        int length3 = changeStr.Length;
 
                         string nameStr = "";
                         if (nameStart != -1)
                         {
                             nameStr = changeStr.Substring(0, nameStart);
                             nameStart = nameStr.LastIndexOf("/", StringComparison.Ordinal);
-                            int length;
-                            length = nameStr.Length;
                             if (nameStart != -1)
                             {
                                 nameStr = nameStr.Substring(nameStart + 1);
@@ -603,7 +581,6 @@ namespace MacMBoxExport
                         );
                         defaultFolderDuplicateCheck.Clear();
                         using FileStream inStream = new FileStream(changeStr, FileMode.Open, FileAccess.Read);
-                        BinaryReader binaryreader = new BinaryReader(inStream);
 
 
                         /*Step 1 Just initialize the object*/
@@ -676,7 +653,6 @@ namespace MacMBoxExport
                                                     string LName = "";
                                                     defaultFolderDuplicateCheck.Add(folderStr);
                                                     int index2 = folderStr.LastIndexOf("/");
-                                                    var lastIndex2_3 = folderStr.LastIndexOf("Employees");
                                                     if (index2 != -1)
                                                     {
                                                         LName = folderStr.Substring(index2 + 1);
@@ -715,7 +691,6 @@ namespace MacMBoxExport
                                                 string LName = "";
                                                 defaultFolderDuplicateCheck.Add(line);
                                                 int index2 = line.LastIndexOf("/");
-                                                var lastIndex2_3 = line.LastIndexOf("Employees");
                                                 if (index2 != -1)
                                                 {
                                                     LName = line.Substring(index2 + 1);
@@ -869,7 +844,6 @@ namespace MacMBoxExport
                 {
                     return 1;
                 }
-                int length2 = subStr.Length;
                 if (found == 1)
                 {
                     root2 = root;
@@ -930,7 +904,6 @@ namespace MacMBoxExport
                     }
                 }
                 string nameStr = "";
-                int length1 = item.Length;
                 string previousDir = newStr;
                 int lastIndex = newStr.LastIndexOf("/", StringComparison.Ordinal);
                 if (lastIndex == (newStr.Length - 1))
@@ -940,17 +913,13 @@ namespace MacMBoxExport
                 }
                 if (lastIndex != -1)
                 {
-                    length1 = previousDir.Length;
                     nameStr = previousDir.Substring(lastIndex + 1);
                 }
                 lastIndex = item.LastIndexOf("/", StringComparison.Ordinal);
-                int length;
-                length = item.Length;
                 if (lastIndex != -1)
                 {
                     string rootDir = item.Substring(0, lastIndex);
                     lastIndex = rootDir.LastIndexOf(nameStr, StringComparison.Ordinal);
-                    length = rootDir.Length;
                     rootDir.Substring(lastIndex);
                 }
 
@@ -991,10 +960,9 @@ namespace MacMBoxExport
         {
             try
             {
-                int rootLength = root.Length;
                 // The removal assumes file starts with root and then one separator. For example,
                 // root "/a" and file "/a/b/c" give "b/c".
-                string str = file.Remove(0, rootLength + 1);
+                string str = file.Remove(0, root.Length + 1);
                 return (str.Split('/'));
             }
             catch (Exception Ex)
@@ -1061,19 +1029,16 @@ namespace MacMBoxExport
                 string str = folder.Remove(0, root.Length + 1);
                 var array = str.Split('/');
                 int arrayLength = array.Length;
-                int found = 0;
                 int j = 0;
                 foundLevel = 0;
                 Node prevNode = null;
                 for (; j < (arrayLength - 1); ++j)
                 {
-                    found = 0;
                     // Only the direct children are searched, so a same-named node deeper down
                     // (another folder's, or a label's) is not taken as the next level.
                     node = node.leaf.FirstOrDefault(x => x.Name == array[j]);
                     if (node == null)
                     {
-                        found = 0;
                         break;
                     }
                     prevNode = node;
