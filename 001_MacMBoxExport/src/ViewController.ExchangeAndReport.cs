@@ -423,7 +423,7 @@ namespace MacMBoxExport
 
                 // 1000 is NSAlertFirstButtonReturn, meaning the first button, Continue. Any other
                 // response, including Cancel, counts as cancel.
-                if (response != 1000)
+                if (response != (int)NSAlertButtonReturn.First)
                 {
                     return null;
                 }
@@ -1105,7 +1105,7 @@ namespace MacMBoxExport
                     alert.AddButton("Exit");
 
                     bool dialogOpen = true;
-                    nint continueCode = 1000;
+                    nint continueCode = (int)NSAlertButtonReturn.First;
 
                     var token = cts.Token;
 

@@ -340,7 +340,7 @@ namespace MacMBoxExport
 				// A year counts as a leap year if it is divisible by 4 and not by ONHUDL, or if it
 				// is divisible by 400. The same test is repeated in SMonthClick and SYearClick, so
 				// all three must change together.
-				if (((iYear % 4 == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
+				if (((iYear % ConstantsDll.FODL == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
 					if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
 						SDate.SelectItem(ConstantsDll.TWEIDL);
 				} else {
@@ -395,7 +395,7 @@ namespace MacMBoxExport
 		private void SMonthClick (Foundation.NSObject sender){
 			if (SMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN) {
 				int iYear = int.Parse(SYear.SelectedItem.Title);
-				if (((iYear % 4 == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
+				if (((iYear % ConstantsDll.FODL == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
 					if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWNIDL) {
 						SDate.SelectItem(ConstantsDll.TWEIDL);
 						return;
@@ -450,7 +450,7 @@ namespace MacMBoxExport
 					// 1000 is the AppKit return code for the first added button, which is "Ok"
 					// here. The order of the AddButton calls therefore decides which choice stops
 					// the work.
-					if (alertCA.RunModal() == 1000) {
+					if (alertCA.RunModal() == (int)NSAlertButtonReturn.First) {
 						StopFlag = true;
 					}
 				} else if (StopButton.Title == ConstantsDll.SixThree) {
@@ -483,7 +483,7 @@ namespace MacMBoxExport
 		private void SYearClick (Foundation.NSObject sender){
 			try {
 				int iYear = int.Parse(SYear.SelectedItem.Title);
-				if (((iYear % 4 == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
+				if (((iYear % ConstantsDll.FODL == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
 					if (SMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN) {
 						if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWNIDL) {
 							try {

@@ -181,7 +181,7 @@ namespace MacMBoxExport
                 int iYear = int.Parse(EYear.SelectedItem.Title);
                 // A year divisible by 400 always counts as leap here. Otherwise it must be
                 // divisible by 4 and not by ONHUDL.
-                if (((iYear % 4 == 0) && (iYear % ConstantsDll.ONHUDL != 0)) || (iYear % 400 == 0))
+                if (((iYear % ConstantsDll.FODL == 0) && (iYear % ConstantsDll.ONHUDL != 0)) || (iYear % 400 == 0))
                 {
                     if (int.Parse(EDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
                     {
@@ -228,7 +228,7 @@ namespace MacMBoxExport
             if (EMonth.SelectedItem.Title == ConstantsDll.TENNINETEEN)
             {
                 int iYear = int.Parse(EYear.SelectedItem.Title);
-                if (((iYear % 4 == 0) && (iYear % ConstantsDll.ONHUDL != 0)) || (iYear % 400 == 0))
+                if (((iYear % ConstantsDll.FODL == 0) && (iYear % ConstantsDll.ONHUDL != 0)) || (iYear % 400 == 0))
                 {
                     if (int.Parse(EDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
                     {

@@ -196,7 +196,7 @@ namespace MacMBoxExport
             // AddButton calls changes which choice sets the flag.
             var ret = alert3.RunModal();
 
-            if (ret == 1000)
+            if (ret == (int)NSAlertButtonReturn.First)
             {
                 // Setting Tab2StopFlag to 1 is the only effect of a confirmed stop; the flag is
                 // never reset in this handler.
@@ -246,7 +246,7 @@ namespace MacMBoxExport
 
             var retv = alert.RunModal();
             // A result of 1000 means the first button, "No", was chosen, so the exit is declined.
-            if(retv == 1000)
+            if(retv == (int)NSAlertButtonReturn.First)
             {
                 exitFlag = false;
                 return false;

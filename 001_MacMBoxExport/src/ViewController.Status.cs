@@ -283,7 +283,7 @@ namespace MacMBoxExport
 				}
 				// "Ok" opens the log folder under Desktop/PRODUCTROOTDIR/PRODUCTNAMEDIR. "Cancel"
 				// skips only this step.
-				if (response == 1000)
+				if (response == (int)NSAlertButtonReturn.First)
 				{
                     string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
                     folderPath = folderPath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.FourNine;
@@ -373,7 +373,7 @@ namespace MacMBoxExport
 					};
 					complete1.RunModal();
 				}
-				if (response == 1000)
+				if (response == (int)NSAlertButtonReturn.First)
 				{
                     string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
                     folderPath = folderPath + "/" + ConstantsDll.PRODUCTROOTDIR + "/" + ConstantsDll.PRODUCTNAMEDIR + "/" + ConstantsDll.FourNine;
