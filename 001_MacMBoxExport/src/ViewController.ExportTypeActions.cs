@@ -503,7 +503,6 @@ namespace MacMBoxExport
 						SDate.SelectItem(SDate.IndexOfSelectedItem);
 					}
 				}
-				DateTime.IsLeapYear(iYear);
 			} catch (Exception ex) {
 				string strMessage = string.Format(ConstantsDll.One, ex);
 				LogDll.WriteErrorLog(" " + strMessage + " in SYC01");

@@ -303,7 +303,6 @@ namespace MacMBoxExport
                         EDate.SelectItem(27);
                     }
                 }
-                DateTime.IsLeapYear(iYear);
             }
             catch (Exception e)
             {
