@@ -24,7 +24,7 @@ namespace MacMBoxExport
         /// Walks up from node through Parent until null. Each node takes state when all its direct
         /// children in leaf already equal it, otherwise 3 (mixed).
         /// </summary>
-        public void ShowAllParent(Node node, int state)
+        public void UpdateParentStates(Node node, int state)
         {
             try
             {
@@ -45,7 +45,7 @@ namespace MacMBoxExport
                         node.State = 3;
                     }
 
-                    ShowAllParent(node.Parent, state);
+                    UpdateParentStates(node.Parent, state);
                 }
             }
             catch (Exception ex)
@@ -65,14 +65,13 @@ namespace MacMBoxExport
         {
             try
             {
-                int iState = state;
                 int iRet = 0;
 
                 if (node.HasChildren == true)
                 {
                     foreach (Node x in node.leaf)
                     {
-                        if (iState != x.State)
+                        if (state != x.State)
                         {
                             iRet = 1;
                             break;
@@ -94,7 +93,7 @@ namespace MacMBoxExport
         /// Sets state on every descendant through leaf, recursively. The node passed in is not
         /// changed.
         /// </summary>
-        public void ShowAllNodes(Node node, int state)
+        public void SetDescendantStates(Node node, int state)
         {
             try
             {
@@ -104,7 +103,7 @@ namespace MacMBoxExport
                     {
                         x.State = state;
 
-                        ShowAllNodes(x, state);
+                        SetDescendantStates(x, state);
                     }
                 }
             }
@@ -152,7 +151,6 @@ namespace MacMBoxExport
                 {
                     cb.Activated += (sender, e) =>
                     {
-                        NSButton vButton = (NSButton)sender;
                         // Checked becomes unchecked and unchecked becomes checked. Mixed or
                         // unknown becomes unchecked.
                         if (NodeObj.State == 1)
@@ -171,8 +169,8 @@ namespace MacMBoxExport
                         // Pushes the new state to all descendants and up through the parents
                         // (mixed where their children differ), then reloads so every visible
                         // checkbox is rebuilt from node states.
-                        ShowAllNodes(NodeObj, NodeObj.State);
-                        ShowAllParent(NodeObj.Parent, NodeObj.State);
+                        SetDescendantStates(NodeObj, NodeObj.State);
+                        UpdateParentStates(NodeObj.Parent, NodeObj.State);
 
                         outlineView.ReloadData();
                     };
@@ -217,12 +215,11 @@ namespace MacMBoxExport
         {
             try
             {
-                NSCellStateValue vState = checkbox.State;
-                switch ((int)vState)
+                switch (checkbox.State)
                 {
-                    case (int)NSCellStateValue.On: return 2;
-                    case (int)NSCellStateValue.Off: return 1;
-                    case (int)NSCellStateValue.Mixed: return 3;
+                    case NSCellStateValue.On: return 2;
+                    case NSCellStateValue.Off: return 1;
+                    case NSCellStateValue.Mixed: return 3;
                     default:
                         return 1;
                 }
@@ -271,11 +268,11 @@ namespace MacMBoxExport
 
                 string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 string logFilePath = folderPath+"/DirInfo.txt";
-                System.IO.Stream LogFilePath = new System.IO.FileStream(logFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
-                var sw = new System.IO.StreamWriter(LogFilePath);
+                System.IO.Stream logStream = new System.IO.FileStream(logFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
+                var sw = new System.IO.StreamWriter(logStream);
                 sw.WriteLine(strMessage);
                 sw.Close();
-                LogFilePath.Close();
+                logStream.Close();
                 return true;
             }
             catch (Exception ex)

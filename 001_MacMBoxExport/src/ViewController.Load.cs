@@ -6,8 +6,7 @@ using CoreGraphics;
 
 namespace MacMBoxExport
 {
-	// The main window's start: constructor, view life cycle and window title. The methods at the
-	// end are written by the issues of their jobs (shared/JOBS.md).
+	// The main window's start: constructor, view life cycle and window title.
 	public partial class ViewController : NSViewController
 	{
 		// Called when created from unmanaged code
@@ -23,7 +22,7 @@ namespace MacMBoxExport
 			Tab4DataSourceObj = new Tab4TableDataSource ();
 			nodeTree = new Node { Name = "MBOX Files" };
 			inputList = new List<string> ();
-			inputOSTFilesList = new List<string> ();
+			inputMboxFilesList = new List<string> ();
 			inputListFullDirPath = new List<string> ();
 			inputListFinGTakeFlag = new List<int> ();
 			inputListFinRoot = new List<string> ();
@@ -122,7 +121,7 @@ namespace MacMBoxExport
 			});
 			int iRet = FillDataforTab2 ();
 			InvokeOnMainThread (() => {
-				Tab2UIStatusUpdatePostOLMScan ();
+				Tab2UIStatusUpdatePostScan ();
 				Tab2WaitCursor.StopAnimation (this);
 				Tab2WaitCursor.Hidden = true;
 				RefreshTab2 ();

@@ -11,8 +11,8 @@ using Aspose.Email.Storage.Pst;
 
 namespace MacMBoxExport
 {
-	// The export run started by Export on Tab31 (shared/JOBS.md "ThreadRunFunc"), the PST split
-	// size it uses and the Tab4 column resize scheduled before it.
+	// The export run started by Export on Tab31 (ThreadRunFunc), the PST split size it uses and
+	// the Tab4 column resize scheduled before it.
 	public partial class ViewController : NSViewController
 	{
 		// The size in bytes at which Split PST starts the next PST file.
@@ -22,7 +22,7 @@ namespace MacMBoxExport
 		{
 			// CheckPST3's items in order: 500 MB, 1 GB, 2 GB, 5 GB, 10 GB, 20 GB.
 			long[] sizesMB = { 500, 1024, 2048, 5120, 10240, 20480 };
-			lSplitSize = sizesMB [iSelectedCheckBox3Val] * 1024 * 1024;
+			lSplitSize = sizesMB [iSplitSizeIndex] * 1024 * 1024;
 		}
 
 		void ScheduleTab4ColumnResize ()
@@ -89,7 +89,7 @@ namespace MacMBoxExport
 			// Split PST: the next store, with the current MBOX's folder made again in it.
 			void SplitPst ()
 			{
-				if (bSelectedChcekBox1Val) {
+				if (bSeparatePst) {
 					int n = 0;
 					do
 						strDestFile = strPathCreate + "/" + name + "(" + ++n + ").pst";
@@ -129,7 +129,7 @@ namespace MacMBoxExport
 							saved = exporter.AppendMessageToImapFolder (ref imapClient, folder);
 						}
 					} else if (graph) {
-						// The Graph calls throw what the service refused (MailExporter.GraphMessage.cs): a failed save like any other.
+						// The Graph calls throw what the service refused: a failed save like any other.
 						try {
 							saved = GraphSaveWithNetworkRetry (msg, MboxFolderMapping.MapToDefault (name, out _) == DefaultMailFolder.Drafts, folder) != null;
 						} catch (Exception e) {
@@ -144,7 +144,7 @@ namespace MacMBoxExport
 				}
 				string dir = label.Length == 0 ? strPathCreate : strPathCreate + "/" + label;
 				if (iExportType == 0) {
-					if (bSelectedChcekBox2Val && new FileInfo (strDestFile).Length >= lSplitSize)
+					if (bSplitPst && new FileInfo (strDestFile).Length >= lSplitSize)
 						SplitPst ();
 					FolderInfo labelFolder = folderInfo;
 					if (label.Length > 0)
@@ -198,7 +198,7 @@ namespace MacMBoxExport
 
 			try {
 				// A. Start: counters, report, sign-in by family, then the first progress bar hidden.
-				ThreadInitializaion ();
+				ThreadInitialization ();
 				BeginSavingLogReport ();
 				Action[] restore = { OnimapLogined5, OnimapLogined7, OnimapLogined8, OnimapLogined9 };
 				if (gmailOAuthActive) {
@@ -228,7 +228,7 @@ namespace MacMBoxExport
 						LogDll.WriteErrorLog (" " + string.Format (ConstantsDll.One, e) + " in VC.TRF.004");
 					}
 				} else if (graph) {
-					if (dlgDM_000_IAN_002 ().GetAwaiter ().GetResult () != 0) {
+					if (GetGraphAccessToken ().GetAwaiter ().GetResult () != 0) {
 						RunOnMain (OnimapLogined);
 						RunOnMain (restore);
 						return;
@@ -264,17 +264,17 @@ namespace MacMBoxExport
 					} else if (iExportType == 0) {
 						// One PST for the run, or one per MBOX with Separate PST (its folder is the
 						// MBOX's); in the one PST each MBOX gets the folder <root>\<name>.
-						if (PSObj == null || bSelectedChcekBox1Val) {
-							if (bSelectedChcekBox1Val) {
+						if (PSObj == null || bSeparatePst) {
+							if (bSeparatePst) {
 								PSObj?.Dispose ();
 								Directory.CreateDirectory (strPathCreate);
 							}
-							if (!exporter.CreateExportStore (bSelectedChcekBox1Val, ref folderInfo, ref strDestFile, strDestFilePath, ref PSObj, strDateTime,
+							if (!exporter.CreateExportStore (bSeparatePst, ref folderInfo, ref strDestFile, strDestFilePath, ref PSObj, strDateTime,
 								strRoot, Path.GetDirectoryName (item), name, strPathCreate, name))
 								throw new IOException ("The PST file " + strDestFile + " could not be created.");
 							strPstBase = Path.ChangeExtension (strDestFile, null);
 						}
-						if (!bSelectedChcekBox1Val) {
+						if (!bSeparatePst) {
 							folderInfo = PSObj.RootFolder;
 							exporter.EnsurePstFolderPath (ref folderInfo, (strRoot + "/" + name).Replace ('/', ConstantsDll.backSlash));
 						}

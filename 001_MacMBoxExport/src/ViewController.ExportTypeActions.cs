@@ -288,13 +288,13 @@ namespace MacMBoxExport
 				// every type, including account types whose destination box is hidden.
 				if (PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleThunderbird || PopupExportType.SelectedItem.Title == ConstantsDll.ExportTitleThunderbirdProfile) {
 
-					string ThndbirdPath = Constants.class1Obj.FindThunderbirdPath(ref TBInstallFlag);
+					string thunderbirdPath = Constants.class1Obj.FindThunderbirdPath(ref TBInstallFlag);
 
 					// The lookup reports failure by returning the literal "Not Found" rather than
 					// null. The comparison has to match that text exactly.
-					if (ThndbirdPath != "Not Found") {
-						strDestFilePathTab3 = ThndbirdPath;
-						DestPathField.StringValue = ThndbirdPath;
+					if (thunderbirdPath != "Not Found") {
+						strDestFilePathTab3 = thunderbirdPath;
+						DestPathField.StringValue = thunderbirdPath;
 						Tab3Box2THelp.Hidden = true;
 					} else {
 						// TBInstallFlag is forced to 1 on failure, whatever the lookup wrote
@@ -322,8 +322,8 @@ namespace MacMBoxExport
 					PDFAtt.Hidden = false;
 					PDFAttLabel.Hidden = false;
 				}
-			} catch (Exception ex41) {
-				string strExMessage = string.Format(ConstantsDll.One, ex41);
+			} catch (Exception ex) {
+				string strExMessage = string.Format(ConstantsDll.One, ex);
 				LogDll.WriteErrorLog(" " + strExMessage + " in VC.PUETC.001 ");
 			}
 		}
@@ -340,7 +340,7 @@ namespace MacMBoxExport
 				// A year counts as a leap year if it is divisible by 4 and not by ONHUDL, or if it
 				// is divisible by 400. The same test is repeated in SMonthClick and SYearClick, so
 				// all three must change together.
-				if (((iYear % 4 == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
+				if (((iYear % ConstantsDll.FODL == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
 					if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
 						SDate.SelectItem(ConstantsDll.TWEIDL);
 				} else {
@@ -395,7 +395,7 @@ namespace MacMBoxExport
 		private void SMonthClick (Foundation.NSObject sender){
 			if (SMonth.SelectedItem.Title == ConstantsDll.MonthFebruary) {
 				int iYear = int.Parse(SYear.SelectedItem.Title);
-				if (((iYear % 4 == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
+				if (((iYear % ConstantsDll.FODL == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
 					if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWNIDL) {
 						SDate.SelectItem(ConstantsDll.TWEIDL);
 						return;
@@ -450,7 +450,7 @@ namespace MacMBoxExport
 					// 1000 is the AppKit return code for the first added button, which is "Ok"
 					// here. The order of the AddButton calls therefore decides which choice stops
 					// the work.
-					if (alertCA.RunModal() == 1000) {
+					if (alertCA.RunModal() == (int)NSAlertButtonReturn.First) {
 						StopFlag = true;
 					}
 				} else if (StopButton.Title == ConstantsDll.FinishButtonTitle) {
@@ -483,7 +483,7 @@ namespace MacMBoxExport
 		private void SYearClick (Foundation.NSObject sender){
 			try {
 				int iYear = int.Parse(SYear.SelectedItem.Title);
-				if (((iYear % 4 == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
+				if (((iYear % ConstantsDll.FODL == 0) && !(iYear % ConstantsDll.ONHUDL == 0)) || (iYear % 400 == 0)) {
 					if (SMonth.SelectedItem.Title == ConstantsDll.MonthFebruary) {
 						if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWNIDL) {
 							try {
@@ -493,19 +493,16 @@ namespace MacMBoxExport
 					} else {
 						// For months other than February the current selection is selected again,
 						// so the day is unchanged.
-						nint a = SDate.IndexOfSelectedItem;
-						SDate.SelectItem(a);
+						SDate.SelectItem(SDate.IndexOfSelectedItem);
 					}
 				} else {
 					if (SMonth.SelectedItem.Title == ConstantsDll.MonthFebruary) {
 						if (int.Parse(SDate.SelectedItem.Title) > ConstantsDll.TWEIDL)
 							SDate.SelectItem(27);
 					} else {
-						nint a = SDate.IndexOfSelectedItem;
-						SDate.SelectItem(a);
+						SDate.SelectItem(SDate.IndexOfSelectedItem);
 					}
 				}
-				bool bl = DateTime.IsLeapYear(iYear);
 			} catch (Exception ex) {
 				string strMessage = string.Format(ConstantsDll.One, ex);
 				LogDll.WriteErrorLog(" " + strMessage + " in SYC01");

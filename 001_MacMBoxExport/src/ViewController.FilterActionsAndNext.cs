@@ -178,10 +178,10 @@ namespace MacMBoxExport
             // title, so the argument is a position in the day popup.
             if (EMonth.SelectedItem.Title == ConstantsDll.MonthFebruary)
             {
-                int Tempear = int.Parse(EYear.SelectedItem.Title);
+                int iYear = int.Parse(EYear.SelectedItem.Title);
                 // A year divisible by 400 always counts as leap here. Otherwise it must be
                 // divisible by 4 and not by ONHUDL.
-                if (((Tempear % 4 == 0) && (Tempear % ConstantsDll.ONHUDL != 0)) || (Tempear % 400 == 0))
+                if (((iYear % ConstantsDll.FODL == 0) && (iYear % ConstantsDll.ONHUDL != 0)) || (iYear % 400 == 0))
                 {
                     if (int.Parse(EDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
                     {
@@ -227,8 +227,8 @@ namespace MacMBoxExport
             // that no longer exists. The 30-day checks run only when the first month test fails.
             if (EMonth.SelectedItem.Title == ConstantsDll.MonthFebruary)
             {
-                int Tempear = int.Parse(EYear.SelectedItem.Title);
-                if (((Tempear % 4 == 0) && (Tempear % ConstantsDll.ONHUDL != 0)) || (Tempear % 400 == 0))
+                int iYear = int.Parse(EYear.SelectedItem.Title);
+                if (((iYear % ConstantsDll.FODL == 0) && (iYear % ConstantsDll.ONHUDL != 0)) || (iYear % 400 == 0))
                 {
                     if (int.Parse(EDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
                     {
@@ -275,9 +275,9 @@ namespace MacMBoxExport
             // throws. The exception is logged and the selection is left unchanged.
             try
             {
-                int Tempear = int.Parse(EYear.SelectedItem.Title);
-                if (((Tempear % ConstantsDll.FODL == 0) && (Tempear % ConstantsDll.ONHUDL != 0)) ||
-                (Tempear % 400 == 0))
+                int iYear = int.Parse(EYear.SelectedItem.Title);
+                if (((iYear % ConstantsDll.FODL == 0) && (iYear % ConstantsDll.ONHUDL != 0)) ||
+                (iYear % 400 == 0))
                 {
                     if (EMonth.SelectedItem.Title == ConstantsDll.MonthFebruary &&
                     int.Parse(EDate.SelectedItem.Title) > ConstantsDll.TWNIDL)
@@ -288,10 +288,10 @@ namespace MacMBoxExport
                         {
                             EDate.SelectItem(ConstantsDll.TWEIDL);
                         }
-                        catch (Exception el)
+                        catch (Exception ex)
                         {
-                            string sd = string.Format(ConstantsDll.One, el);
-                            LogDll.WriteErrorLog(" " + sd + " in EC01");
+                            string msg = string.Format(ConstantsDll.One, ex);
+                            LogDll.WriteErrorLog(" " + msg + " in EC01");
                         }
                     }
                 }
@@ -303,12 +303,11 @@ namespace MacMBoxExport
                         EDate.SelectItem(27);
                     }
                 }
-                DateTime.IsLeapYear(Tempear);
             }
             catch (Exception e)
             {
-                string at = string.Format(ConstantsDll.One, e);
-                LogDll.WriteErrorLog(" " + at + " in EC13");
+                string msg = string.Format(ConstantsDll.One, e);
+                LogDll.WriteErrorLog(" " + msg + " in EC13");
             }
         }
 
@@ -323,8 +322,8 @@ namespace MacMBoxExport
             }
             catch (Exception e)
             {
-                string bb = String.Format("{0} exception caught", e);
-                Log.WriteErrorLog(" " + bb + " in HelpButtonClick func");
+                string msg = String.Format("{0} exception caught", e);
+                Log.WriteErrorLog(" " + msg + " in HelpButtonClick func");
             }
         }
 
@@ -476,7 +475,7 @@ namespace MacMBoxExport
                                 NSMutableAttributedString attr =
                                     new NSMutableAttributedString(NextButton.Cell.Title);
                                 attr.AddAttribute(NSStringAttributeKey.ForegroundColor,
-                                    customfontcolor, (NSRange)range);
+                                    customfontcolor, range);
                                 NextButton.Cell.AttributedTitle = attr;
                             }
                             catch (Exception e)
@@ -808,7 +807,7 @@ namespace MacMBoxExport
                             NSMutableAttributedString attr =
                                 new NSMutableAttributedString(StopButton.Cell.Title);
                             attr.AddAttribute(NSStringAttributeKey.ForegroundColor,
-                                customfontcolor, (NSRange)range);
+                                customfontcolor, range);
                             StopButton.Cell.AttributedTitle = attr;
                         }
                         catch (Exception e)
@@ -831,7 +830,7 @@ namespace MacMBoxExport
                     // Each input item gets an equal share of 100. For example, 4 items give 25
                     // each. This is floating-point division, so an empty list gives infinity
                     // instead of an exception.
-                    ConstantsDll.ProgressValue = (double)(100.0 / ConstantsDll.inputListFin.Count);
+                    ConstantsDll.ProgressValue = 100.0 / ConstantsDll.inputListFin.Count;
 
                     try
                     {
@@ -856,10 +855,10 @@ namespace MacMBoxExport
                     // from a message of a previous run.
                     _gmailLastUploaded = null;
                     _gmailLastUploadedId = null;
-                    bSelectedChcekBox1Val = CheckPST1.State == NSCellStateValue.On;
-                    bSelectedChcekBox2Val = CheckPst2.State == NSCellStateValue.On;
+                    bSeparatePst = CheckPST1.State == NSCellStateValue.On;
+                    bSplitPst = CheckPst2.State == NSCellStateValue.On;
                     SelectedNamingCon = (int)PopupNameCon.IndexOfSelectedItem;
-                    iSelectedCheckBox3Val = (int)CheckPST3.IndexOfSelectedItem;
+                    iSplitSizeIndex = (int)CheckPST3.IndexOfSelectedItem;
                     // The split size is computed after the PST checkbox values are read.
                     PSTSplitSizeCalculation();
 

@@ -423,7 +423,7 @@ namespace MacMBoxExport
 
                 // 1000 is NSAlertFirstButtonReturn, meaning the first button, Continue. Any other
                 // response, including Cancel, counts as cancel.
-                if (response != (nint)1000)
+                if (response != (int)NSAlertButtonReturn.First)
                 {
                     return null;
                 }
@@ -716,10 +716,10 @@ namespace MacMBoxExport
                 bool localPst = iExportType == 0;
 
                 Row("Separate PST per MBox",
-                    localPst ? (bSelectedChcekBox1Val ? "Selected" : "Not Selected") : "Not Applicable");
+                    localPst ? (bSeparatePst ? "Selected" : "Not Selected") : "Not Applicable");
                 Row("Split PST",
                     localPst
-                        ? (bSelectedChcekBox2Val ? "Selected - " + (CheckPST3?.TitleOfSelectedItem ?? string.Empty) : "Not Selected")
+                        ? (bSplitPst ? "Selected - " + (CheckPST3?.TitleOfSelectedItem ?? string.Empty) : "Not Selected")
                         : "Not Applicable");
                 Row("Create Single CSV File",
                     iExportType == 6 ? (bSingleCSV ? "Selected" : "Not Selected") : "Not Applicable");
@@ -929,7 +929,7 @@ namespace MacMBoxExport
                     using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(4) })
                     using (var request = new HttpRequestMessage(HttpMethod.Head, url))
                     {
-                        var response = client.SendAsync(request).GetAwaiter().GetResult();
+                        client.SendAsync(request).GetAwaiter().GetResult();
                         return true;
                     }
                 }
@@ -1105,7 +1105,7 @@ namespace MacMBoxExport
                     alert.AddButton("Exit");
 
                     bool dialogOpen = true;
-                    nint continueCode = 1000;
+                    nint continueCode = (int)NSAlertButtonReturn.First;
 
                     var token = cts.Token;
 

@@ -36,8 +36,7 @@ namespace MacMBoxExport
                         // and a file with the same path are kept apart. The duplicate check below
                         // compares against this suffixed key, not the bare path.
                         strFile = strFile + "_D";
-                        var iFlag = FindFileInInputList(strFile);
-                        if(iFlag == false)
+                        if(FindFileInInputList(strFile) == false)
                         {
                             // inputList and Tab1TableList are appended together so that index i in
                             // one matches row i in the other. Tab1RemoveClick removes by the same
@@ -131,10 +130,10 @@ namespace MacMBoxExport
 		{
             try
             {
-                var idx2 = Tab1Table.SelectedRows;
+                var selectedRows = Tab1Table.SelectedRows;
                 // With no selected rows there is nothing to remove, so the user is warned and the
                 // lists are left as they are.
-                if(idx2.Count == 0)
+                if(selectedRows.Count == 0)
                 {
                     var alert = new NSAlert
                     {
@@ -151,7 +150,7 @@ namespace MacMBoxExport
                 // up by one, so count, the number already removed, is subtracted. For example,
                 // with rows 2 and 5 selected, row 2 is removed first and the old row 5 is then at
                 // index 4.
-                foreach(var idx in idx2)
+                foreach(var idx in selectedRows)
                 {
                     // The same adjusted index is used on both lists, which only holds while they
                     // stay index-aligned.
@@ -197,7 +196,7 @@ namespace MacMBoxExport
             // AddButton calls changes which choice sets the flag.
             var ret = alert3.RunModal();
 
-            if (ret == 1000)
+            if (ret == (int)NSAlertButtonReturn.First)
             {
                 // Setting Tab2StopFlag to 1 is the only effect of a confirmed stop; the flag is
                 // never reset in this handler.
@@ -247,7 +246,7 @@ namespace MacMBoxExport
 
             var retv = alert.RunModal();
             // A result of 1000 means the first button, "No", was chosen, so the exit is declined.
-            if(retv == 1000)
+            if(retv == (int)NSAlertButtonReturn.First)
             {
                 exitFlag = false;
                 return false;
