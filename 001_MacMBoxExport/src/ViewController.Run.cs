@@ -38,7 +38,7 @@ namespace MacMBoxExport
 		// ResolveUniqueFileName has no extension case for EMLX, MHTML and PDF (type 0, its case that
 		// reads hidden values), so their numbered duplicate names get none.
 		static readonly string[] FileExtensions = { ".pst", ".msg", ".eml", ".emlx", ".html", ".mhtml", ".pdf" };
-		static readonly int[] OneOneFileTypes = { 9, 3, 5, 0, 6, 0, 0 };
+		static readonly int[] UniqueNameFileTypes = { 9, 3, 5, 0, 6, 0, 0 };
 
 		void ThreadRunFunc ()
 		{
@@ -170,7 +170,7 @@ namespace MacMBoxExport
 					int type = iExportType == 10 ? 6 : iExportType;
 					string strFileSavingName = exporter.GetSavingName (mapi, msg, iMsgNo, SelectedNamingCon);
 					string strActualFileName = dir + "/" + strFileSavingName + FileExtensions [type];
-					exporter.ResolveUniqueFileName (ref strActualFileName, dir, strFileSavingName, strDestFilePath, strRoot + "/" + name, dir, OneOneFileTypes [type]);
+					exporter.ResolveUniqueFileName (ref strActualFileName, dir, strFileSavingName, strDestFilePath, strRoot + "/" + name, dir, UniqueNameFileTypes [type]);
 					string bdy = "", strAttachement = "", strPathAttachement = Path.ChangeExtension (strActualFileName, null);
 					switch (iExportType) {
 					case 1:
